@@ -1,0 +1,33 @@
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+
+namespace Pelvonor.Product.Guru.Domain
+{
+    public class BotACL : CosmosDbBase
+    {
+        public Guid ContactBotId { get; set; }
+        public string ContactBotname { get; set; }
+        public string Email { get; set; }
+        public Guid TenantId { get; set; }
+        public string TenantName { get; set; }
+
+        public bool Deleted { get; set; } = false;
+
+        #region methods--------------------------------------------------------------------------------------------
+
+        public override bool Equals(object o)
+        {
+            var user = o as BotACL;
+            if (user?.Id is null)
+                return false;
+            return user.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
+
+        #endregion
+
+    }
+}

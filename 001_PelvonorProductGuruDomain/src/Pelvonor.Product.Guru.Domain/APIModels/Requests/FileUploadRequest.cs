@@ -1,0 +1,9 @@
+namespace Pelvonor.Product.Guru.Domain.APIModels.Requests
+{
+    public class FileUploadRequest
+    {
+        public FileUpload FileUpload { get; set; }
+        public string Content { get; set; }
+        public string Source { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pelvonor.Product.Guru.Domain.APIModels.Requests
+{
+    public class NotificationCreateRequest
+    {
+        public Notification Notification { get; set; }
+        public string Content { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Pelvonor.Product.Guru.Domain.DTO
+{
+    public class ChatMsgPromptTemplateDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public Guid TenantId { get; set; }
+        public string TenantName { get; set; }
+        public Guid ContactBotId { get; set; }
+        public string BotName { get; set; }
+        public string UserEmail { get; set; }
+        public ChatMsg Prompt { get; set; }
+        public ChatMsg Message { get; set; }
+        public string MessageContent { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pelvonor.Product.Guru.Domain
+{
+    public enum KnowledgeBaseType
+    {
+        Files = 0,
+        Cosmos = 1
+    }
+}

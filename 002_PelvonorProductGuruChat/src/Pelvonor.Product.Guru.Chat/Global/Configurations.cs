@@ -1,0 +1,44 @@
+namespace Pelvonor.Product.Guru.Chat.Global
+{
+    public static class Configurations
+    {
+        public const string HomePage = "/";
+        public const string StartPage = "/ChatBots";
+        public const string AccessDeniedPage = "/Errors/AccessDenied";
+        public const string ErrorPage = "/Errors/AccessDenied";
+        public const string NotFoundPage = "/Errors/AccessDenied";
+
+
+
+        public static string? JwtToken { get; set; }
+        public static string? Pid { get; set; }
+        public static Guid TokenId { get; set; }
+
+        public static readonly List<string> Claims = new List<string>()
+        {
+            "Chat with Bots",
+            "Create Bots",
+            "Update Bots",
+            "Supplementary Instructions",
+            "List Users",
+            "Create Users",
+            "Build Documents",
+            "Save Response",
+            "Share Response",
+            "Guru Vision",
+            "Notifications"
+        };
+
+        public static List<string> Allowed = new List<string>()
+{
+    "user.one@corp.example",
+    "user.two@corp.example",
+    "user.three@corp.example",
+    "user.four@corp.example",
+    "user.five@corp.example",
+    "user.six@corp.example",
+    "user.seven@corp.example"
+};
+
+    }
+}

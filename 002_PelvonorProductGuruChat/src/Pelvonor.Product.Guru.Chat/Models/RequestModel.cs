@@ -1,0 +1,7 @@
+namespace Pelvonor.Product.Guru.Chat.Models
+{
+    public class RequestModel
+    {
+        public string? Value { get; set; }
+    }
+}

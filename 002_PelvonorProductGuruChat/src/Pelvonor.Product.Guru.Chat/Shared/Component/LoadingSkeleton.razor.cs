@@ -1,0 +1,6 @@
+namespace Pelvonor.Product.Guru.Chat.Shared.Component
+{
+    public partial class LoadingSkeleton
+    {
+    }
+}

@@ -1,0 +1,82 @@
+using Blazored.TextEditor;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using MudBlazor;
+using System;
+using System.Linq;
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using Pelvonor.Product.Guru.Application.Dto;
+using Pelvonor.Product.Guru.Application.Features.Documents.Queries.GetDocumentsPaged;
+using Pelvonor.Product.Guru.Application.Features.Message.Queries.GetAllMessageBookByThreadId;
+using Pelvonor.Product.Guru.Application.Features.Message.Queries.GetMessageBookPaged;
+using Pelvonor.Product.Guru.Application.Features.Prompt.Queries.GetAllPrompt;
+using Pelvonor.Product.Guru.Application.Features.Thread.Queries.GetThreadsById;
+using Pelvonor.Product.Guru.Application.Models.Settings;
+using Pelvonor.Product.Guru.Chat.Auth;
+using Pelvonor.Product.Guru.Chat.Components;
+using Pelvonor.Product.Guru.Chat.ComponentsModals;
+using Pelvonor.Product.Guru.Chat.FieldModels;
+using Pelvonor.Product.Guru.Chat.HtmlConfig;
+using Pelvonor.Product.Guru.Chat.Managers;
+using Pelvonor.Product.Guru.Chat.Managers.Common;
+using Pelvonor.Product.Guru.Chat.MarkDig;
+using Pelvonor.Product.Guru.Chat.Pages.Document;
+using Pelvonor.Product.Guru.Chat.Validators;
+using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Domain.Enums;
+using Pelvonor.Product.Guru.Domain.Models.BusinessModels;
+using static Pelvonor.Product.Guru.Chat.Global.Configurations;
+using static Pelvonor.Product.Guru.Chat.QueryParameters;
+
+namespace Pelvonor.Product.Guru.Chat.Shared.Menu.MenuElements
+{
+    public partial class LeftMainMenuSideList
+    {
+        [Inject]
+        Authenticate Authenticate { get; set; }
+
+        string UserName { get; set; }
+        string UserEmail { get; set; }
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+                await JsRuntime.InvokeVoidAsync("setActiveInMenu");
+
+            if (string.IsNullOrEmpty(UserName))
+            {
+                var currentUser = AuthStateServices.GetAuthenticatedUser();
+                UserName = currentUser.Name;
+                UserEmail = currentUser.Email;
+                await InvokeAsync(StateHasChanged);
+            }
+        }
+
+
+        public async Task Logout()
+        {
+            await Authenticate.Logout();
+            AuthStateServices.Logout();
+            NavManager.NavigateTo("/security/authorize");
+        }
+
+        private void OpenChatBotPage()
+        {
+            NavigationManager.NavigateTo("/ChatBots");
+            Console.WriteLine("OpenChatBotPage->new ContactBot");
+            StateHasChanged();
+        }
+
+        private bool AllowView()
+        {
+            if (string.IsNullOrEmpty(UserEmail))
+            {
+                return false;
+            }
+
+            return Pelvonor.Product.Guru.Chat.Global.Configurations.Allowed.Contains(UserEmail.ToLower());
+        }
+    }
+}

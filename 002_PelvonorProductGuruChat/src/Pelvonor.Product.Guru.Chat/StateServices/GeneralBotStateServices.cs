@@ -1,0 +1,7 @@
+using Pelvonor.Product.Guru.Chat.StateServices.Base;
+
+namespace Pelvonor.Product.Guru.Chat.StateServices;
+
+public class GeneralBotStateServices<T> : GenericStateService<string?>
+{
+}

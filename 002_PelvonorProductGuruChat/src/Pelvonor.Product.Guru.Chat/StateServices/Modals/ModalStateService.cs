@@ -1,0 +1,7 @@
+using Pelvonor.Product.Guru.Chat.StateServices.Base;
+
+namespace Pelvonor.Product.Guru.Chat.StateServices.Modals;
+
+public class ModalStateService<T> : GenericStateService<bool>
+{
+}

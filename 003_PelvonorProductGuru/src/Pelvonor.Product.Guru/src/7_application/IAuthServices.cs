@@ -1,0 +1,6 @@
+namespace Pelvonor.Product.Guru.Application;
+
+public interface IAuthServices
+{
+    Task<string> GetAuthorizeUrl(string stateId);
+}

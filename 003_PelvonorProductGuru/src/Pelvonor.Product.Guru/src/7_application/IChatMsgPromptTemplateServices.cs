@@ -1,0 +1,10 @@
+using Pelvonor.Product.Guru.Domain;
+
+namespace Pelvonor.Product.Guru.Application
+{
+    public interface IChatMsgPromptTemplateServices
+    {
+        Task<ChatMsgPromptTemplate> Create(ChatMsgPromptTemplate feedbackMessage);
+        Task<List<ChatMsgPromptTemplate>> Get(string username, Guid ContactBotId);
+    }
+}

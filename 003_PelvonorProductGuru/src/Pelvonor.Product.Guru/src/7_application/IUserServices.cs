@@ -1,0 +1,30 @@
+using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Domain.Layouts;
+
+namespace Pelvonor.Product.Guru.Application
+{
+    public interface IUserServices
+    {
+        Task<User> Create(User user, Dictionary<string, string> otherData = null);
+
+        Task<User> Update(User user);
+
+        Task<bool> Delete(string userEmail, Guid tenantId);
+
+        Task<List<User>> GetByTenant(Guid tenantId);
+
+        Task<User> GetByEmail(string email);
+
+        Task<User> GetById(Guid userId);
+
+        Task<User> EditClaims(Guid tenantId, User user, List<string> removedClaims = null);
+
+        Task<User> ChangeTenant(string email, Guid tenantId);
+
+        Task DeleteUsersBasedOnACL(string email);
+        Task DeleteInactiveUsers(DateTime limitDate = default);
+        Task DeleteUsersBasedToken();
+        Task<Tuple<int, List<TenantACL>>> GetPaginated(Domain.APIModels.TablePaginationState state);
+        Task<Tuple<bool, ProcessStatus>> ImportFromFile(LayoutProcess layout, Stream document, bool sendWelcomeEmail = false);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pelvonor.Product.Guru.Application.Layouts
+{
+    public interface IProcessLayoutServices
+    {
+        Task Process(Guid layoutId);
+    }
+}
