@@ -9,6 +9,7 @@ namespace Pelvonor.Product.Guru.Domain
         public string Email { get; set; }
         public Guid TenantId { get; set; }
         public string TenantName { get; set; }
+        public string Author { get; set; }
 
         public bool Deleted { get; set; } = false;
 

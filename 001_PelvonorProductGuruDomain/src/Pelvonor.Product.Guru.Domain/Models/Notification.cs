@@ -2,17 +2,6 @@ using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.Cosmo
 
 namespace Pelvonor.Product.Guru.Domain
 {
-    public enum NotificationTriggerType
-    {
-        Manual = 0,
-        Automatic = 1
-    }
-
-    public enum NotificationType
-    {
-        Email = 0
-    }
-
     public class Notification : CosmosDbBase, INotificationBase
     {
         public String Country { get; set; }
@@ -27,5 +16,9 @@ namespace Pelvonor.Product.Guru.Domain
         public int Day  { get; set; }
         public NotificationTriggerType TriggerType  { get; set; }
         public NotificationType Type  { get; set; }
+        public string Author { get; set; }
+        public string LastModifiedAuthor { get; set; }
+        public bool Deleted { get; set; }
+        public bool Disabled { get; set; }
     }
 }

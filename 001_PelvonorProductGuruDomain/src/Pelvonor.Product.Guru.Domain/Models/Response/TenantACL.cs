@@ -15,6 +15,7 @@ namespace Pelvonor.Product.Guru.Domain
         public List<String> Claims { get; set; }
         public string Author { get; set; }
         public bool Deleted { get; set; } = false;
+        public bool Disabled { get; set; } = false;
         public DateTime? LastLogin { get; set; }
         public DateTime? LimitDate { get; set; }
 

@@ -1,8 +1,0 @@
-namespace Pelvonor.Product.Guru.Domain
-{
-    public enum KnowledgeBaseType
-    {
-        Files = 0,
-        Cosmos = 1
-    }
-}
