@@ -5,6 +5,8 @@ namespace Pelvonor.Product.Guru.Domain
     public enum LayoutType
     {
         [Display(Name = nameof(AddUsers), Description = "Add Users")]
-        AddUsers
+        AddUsers,
+        [Display(Name = nameof(Users), Description = "Users")]
+        Users
     }
 }

@@ -18,5 +18,11 @@ namespace Pelvonor.Product.Guru.Domain
         ReadError = 501,
         [Display(Name = "Warning", Description = "Warning")]
         Warning = 2,
+        [Display(Name = "Finished", Description = "Finished")]
+        Finished = 3,
+        [Display(Name = "Success", Description = "Success")]
+        Success = 200,
+        [Display(Name = "Unknown", Description = "Unknown")]
+        Unknown = -1,
     }
 }

@@ -4,7 +4,7 @@ using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq.Expressions;
 using System.Security.Claims;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
 using Pelvonor.Product.Guru.Domain;
 
 

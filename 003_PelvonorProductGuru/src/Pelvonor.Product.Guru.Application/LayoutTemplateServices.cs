@@ -1,8 +1,8 @@
 using Microsoft.Extensions.Configuration;
 using System.Linq.Expressions;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Queues;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Queues;
 using Pelvonor.Product.Guru.Domain.Layouts;
 
 namespace Pelvonor.Product.Guru.Application

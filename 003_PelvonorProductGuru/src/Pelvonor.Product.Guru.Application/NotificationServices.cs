@@ -3,8 +3,8 @@ using Microsoft.Azure.Cosmos;
 using Microsoft.Extensions.Configuration;
 using System.Linq.Expressions;
 using System.Reflection;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Domain.APIModels;
 
@@ -96,7 +96,7 @@ namespace Pelvonor.Product.Guru.Application
             var where = CreatePredicatePaginated(state);
 
             var data = await _notificationRepository.GetItemsAsync(where,
-                                    state.PageSize, state.Page * state.PageSize, TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB.OrderType.Descending,
+                                    state.PageSize, state.Page * state.PageSize, LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB.OrderType.Descending,
                                     null,
                                     sortLabel: orderBySql
              );

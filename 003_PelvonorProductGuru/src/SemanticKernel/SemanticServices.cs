@@ -1,7 +1,6 @@
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Domain.APIModels.Requests;
 using Pelvonor.Product.Guru.Domain.APIModels.Responses;
-using Pelvonor.Product.Guru.Domain.Enums;
 using Newtonsoft.Json;
 using Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions;
 using System.Text;

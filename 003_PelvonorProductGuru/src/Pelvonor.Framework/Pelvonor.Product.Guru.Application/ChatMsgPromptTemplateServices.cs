@@ -1,6 +1,5 @@
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
 using LORVELOR.Guru.Framework.Base.Extensions;
-using LORVELOR.Guru.Framework.Base.Structures;
 using Pelvonor.Product.Guru.Domain;
 
 namespace Pelvonor.Product.Guru.Application

@@ -33,7 +33,7 @@ public class IntegrationsServices: IIntegrationServices
     public async Task<bool> FileUplaodedFinished(Guid fileUplaodedId)
     {
         var file = await _fileUploadServices.GetById(fileUplaodedId);
-        return file != null && file.Status == (int)ProcessStatus.Finished && !file.Indexing;
+        return file != null && file.Status == (int)FileStatus.Processed && !file.Indexing;
     }
 
     public async Task<string> AnswerPromptWithoutRestriction(Guid botId, string prompt)
@@ -47,7 +47,7 @@ public class IntegrationsServices: IIntegrationServices
             ContactBotId = botId
         };
 
-        var response = await _promptServices.AnswerPromptWithoutRestriction(promptRequest, bot, retries: false, includeBotInitialPrompt: false);
+        var response = await _promptServices.AnswerPromptWithoutRestriction(promptRequest, bot, streamResponse: false, sendToClient: false);
 
         return response;
     }

@@ -15,7 +15,6 @@ using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Cognitive.OpenA
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Cognitive.Search;
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
 using LORVELOR.Guru.Framework.Base.Extensions;
-using LORVELOR.Guru.Framework.Base.LogServices;
 using Pelvonor.Product.Guru.Application.OCRServices.OCRFileTypes;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Domain.OCR;
@@ -75,7 +74,7 @@ namespace Pelvonor.Product.Guru.Application.OCRServices
             var doc = await _fileUploadServices.GetById(idFile);
             if (doc == null)
                 return;
-            if (doc == null || doc.Deleted || (doc != null && !doc.Indexing && doc.Status == (int)FileUploadStatus.Finished))
+            if (doc == null || doc.Deleted || (doc != null && !doc.Indexing && doc.Status == (int)FileStatus.Processed))
                 if (forceReindex == false)
                     return;
 
@@ -98,7 +97,7 @@ namespace Pelvonor.Product.Guru.Application.OCRServices
             await IndexContent(content, doc);
 
             doc.IndexVersion = 2;
-            doc.Status = (int)FileUploadStatus.Finished;
+            doc.Status = (int)FileStatus.Processed;
             doc.Indexing = false;
             doc.BlockCount = content.Blocks.Count;
             doc.CheckSum = content.CheckSum;

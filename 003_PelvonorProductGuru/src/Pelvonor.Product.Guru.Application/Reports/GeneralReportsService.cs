@@ -3,7 +3,6 @@ using Microsoft.Extensions.Configuration;
 using System.Linq.Expressions;
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blobs;
-using LORVELOR.Guru.Framework.Base.Domain;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Infrastructure;
 
@@ -157,7 +156,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
                 Country = "Default"
             };
             await _sendEmailService.SentEmailWithAttachment(emailData,
-                output.ToArray(), $"{zipName}", sendPassword: true);
+                output.ToArray(), $"{zipName}", useSendgrid: true);
 
         }
 
@@ -201,7 +200,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
                 Country = "Default"
             };
             await _sendEmailService.SentEmailWithAttachment(emailData,
-                output.ToArray(), $"{zipName}", sendPassword: true);
+                output.ToArray(), $"{zipName}", useSendgrid: true);
         }
 
         public Task GenerateFeedbackGeneralReport()

@@ -34,7 +34,7 @@ namespace Pelvonor.Product.Guru.Application
 
             var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
 
-            var _urlBase = "https://email-service.example/api/Email/Send";
+            var _urlBase = _config["Email:ServiceUrl"];
 
             var response = await client.PostAsync(_urlBase, content);
             var result = await response.Content.ReadAsStringAsync();
@@ -73,7 +73,7 @@ namespace Pelvonor.Product.Guru.Application
         {     
             string apiKey = _config["Email:Sendgrid:ApiKey"];
 
-            var client = new SendGrid.SendGridClient(apiKey);
+            var client = new SendGrid.SendGridClient(apiKey, _config["Email:Sendgrid:Host"]);
 
             var from = new SendGrid.Helpers.Mail.EmailAddress(msgData.From, "Pelvonor-weguru");
             var subject = msgData.Subject;

@@ -944,12 +944,7 @@ namespace Pelvonor.Product.Guru.Application
                 {
                     Filter = queryFilter,
                     QueryType = SearchQueryType.Semantic,
-                    QueryLanguage = QueryLanguage.EsMx,
                     Size = maxSize,
-                    HybridSearch = new HybridSearch
-                    {
-                        CountAndFacetMode = HybridCountAndFacetMode.CountRetrievableResults
-                    },
                     VectorSearch = new VectorSearchOptions
                     {
                         FilterMode = VectorFilterMode.PreFilter,
@@ -980,7 +975,6 @@ namespace Pelvonor.Product.Guru.Application
                 {
                     Filter = queryFilter,
                     QueryType = SearchQueryType.Semantic,
-                    QueryLanguage = QueryLanguage.EsMx,
                     Size = maxSize,
                     MinimumCoverage = minimumCoverage,
                     SemanticSearch = new SemanticSearchOptions
@@ -1074,7 +1068,7 @@ namespace Pelvonor.Product.Guru.Application
 
         private async Task<PiiEntityRecognitionResults> CheckPersonalInformation(string text)
         {
-            string endpoint = "https://language-service.example/language/:analyze-text?api-version=2022-10-01-preview";
+            string endpoint = _configuration["PiiCheck:Url"];
             string subscriptionKey = "<language-service-subscription-key>";
             string requestBody = @"
         {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
 using Pelvonor.Product.Guru.Domain;
-using TTT.Guru.Framework.Base.Extensions;
+using LORVELOR.Guru.Framework.Base.Extensions;
 using System;
 using Microsoft.Azure.Cosmos;
 

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
 using Pelvonor.Product.Guru.Domain;
-using TTT.Guru.Framework.Base.Extensions;
+using LORVELOR.Guru.Framework.Base.Extensions;
 using System;
 using Microsoft.Extensions.Configuration;
 using Pelvonor.Product.Guru.Infrastructure;
-using TTT.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Queues;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Queues;
 
 namespace Pelvonor.Product.Guru.Application
 {
@@ -144,7 +144,7 @@ namespace Pelvonor.Product.Guru.Application
             CleanSpecialCharacter(bot);
 
             bot.ChangedAt = DateTime.UtcNow;
-            if (bot.KnowledgeType == KnowledgeBaseType.CosmosDB)
+            if (bot.KnowledgeType == KnowledgeBaseType.Cosmos)
             {
                 bot.CosmosKnowledge = new CosmosKnowledgeBase();
                 bot.CosmosKnowledge.CollectionDesccriptor = @"

@@ -1,4 +1,3 @@
-using Pelvonor.Product.Guru.Domain.Enums;
 
 namespace Pelvonor.Product.Guru.Application
 {
