@@ -20,8 +20,6 @@ namespace Pelvonor.Product.Guru.Domain
         Warning = 2,
         [Display(Name = "Finished", Description = "Finished")]
         Finished = 3,
-        [Display(Name = "Success", Description = "Success")]
-        Success = 200,
         [Display(Name = "Unknown", Description = "Unknown")]
         Unknown = -1,
     }

@@ -31,12 +31,12 @@ namespace Pelvonor.Product.Guru.Application
                 {
                     msgExists.Deleted = false;
                     msgExists.Name = message.Name;
-                    return await Update(message);
+                    return await Update(msgExists);
                 }
                 else
                 {
                     msgExists.Name = message.Name;
-                    return await Update(message);
+                    return await Update(msgExists);
                 }
             }
 

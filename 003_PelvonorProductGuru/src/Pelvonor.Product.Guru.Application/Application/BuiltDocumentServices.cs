@@ -49,8 +49,9 @@ namespace Pelvonor.Product.Guru.Application
 
             if (saved)
             {
+                var created = (await _documentRepository.CreateItemAsync(document)).Resource;
                 _queueService.Send(document.Id.ToString(), "guru-ondocumentbuild" + _configuration["Slot"]);
-                return (await _documentRepository.CreateItemAsync(document)).Resource;
+                return created;
             }
 
             return null;

@@ -144,6 +144,7 @@ namespace Pelvonor.Product.Guru.Application.OCRServices
                 "cs" => await _csDocumentServices.Process(bytes, doc),
                 "xml" => await _textDocumentServices.Process(bytes, doc),
                 "txt" => await _textDocumentServices.Process(bytes, doc),
+                "xlsx" => await _xlsxDocumentServices.Process(new MemoryStream(bytes), doc),
                 _ => new OcrResult()
             };
             

@@ -391,7 +391,7 @@ public class UserServices : IUserServices
 
             await SendUserNotification(notifications, usersCreated);
 
-            return new Tuple<bool, ProcessStatus>(false, ProcessStatus.Success);
+            return new Tuple<bool, ProcessStatus>(true, ProcessStatus.Finished);
         }
         catch (Exception)
         {
