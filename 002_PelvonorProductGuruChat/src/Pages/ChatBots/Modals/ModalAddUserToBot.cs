@@ -11,8 +11,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Pelvonor.Product.Guru.Domain;
-using Pelvonor.Product.Guru.Infrastructure.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
-using Pelvonor.Product.Guru.Chat.UIComponents;
 using MudBlazor;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;

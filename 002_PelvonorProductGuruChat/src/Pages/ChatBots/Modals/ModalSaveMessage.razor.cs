@@ -17,7 +17,6 @@ using Pelvonor.Product.Guru.Chat.ApiServices;
 using Pelvonor.Product.Guru.Chat.Auth;
 using Pelvonor.Product.Guru.Chat.StateServices.Modals;
 using Pelvonor.Product.Guru.Domain;
-using Pelvonor.Product.Guru.Domain.Constants;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 {

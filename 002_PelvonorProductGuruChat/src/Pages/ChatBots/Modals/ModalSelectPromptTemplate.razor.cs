@@ -18,8 +18,6 @@ using Pelvonor.Product.Guru.Chat.Shared.Component;
 using Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
 using Pelvonor.Product.Guru.Chat.StateServices.Modals;
 using Pelvonor.Product.Guru.Domain;
-using Pelvonor.Product.Guru.Domain.Constants;
-using Pelvonor.Product.Guru.Infrastructure.Dtos;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 {
@@ -55,7 +53,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
             builder.AddAttribute(5, "Body", (RenderFragment)(body =>
             {
                 body.OpenComponent<MudTable<ChatMsgPromptTemplate>>(6);
-                body.AddAttribute(7, "ServerData", new Func<TableState, Task<TableData<ChatMsgPromptTemplate>>>(HandleServerData));
+                body.AddAttribute(7, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ChatMsgPromptTemplate>>>(HandleServerData));
                 body.AddAttribute(8, "Dense", true);
                 body.AddAttribute(9, "Hover", true);
                 body.AddAttribute(10, "FixedHeader", true);
@@ -147,7 +145,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
             await InvokeAsync(StateHasChanged);
         }
 
-        private async Task<TableData<ChatMsgPromptTemplate>> HandleServerData(TableState state)
+        private async Task<TableData<ChatMsgPromptTemplate>> HandleServerData(TableState state, CancellationToken cancellationToken)
         {
             var contactBotId = ContactBotStateServices.Bot.Id;
 

@@ -434,7 +434,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.SavedMessages.Components
         private async Task DownloadSource(Guid docRefKnowledgeId, string fileName, string extension)
         {
             var base64String =
-                await KnowledgeBaseStateService.DownloadFile(docRefKnowledgeId, isPublic: false);
+                await KnowledgeBaseStateService.DownloadFile(docRefKnowledgeId, metadata: false);
             await JSRuntime.InvokeVoidAsync("DownloadFile", base64String, fileName + "." + extension);
         }
 

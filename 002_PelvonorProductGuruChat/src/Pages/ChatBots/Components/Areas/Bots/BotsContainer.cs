@@ -1,15 +1,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Pelvonor.Product.Guru.ApiServices.UserServices;
 using Pelvonor.Product.Guru.Chat.Auth;
-using Pelvonor.Product.Guru.Chat.Components.Areas.Chat.ChatMessage;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.BotList;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.Tenant;
-using Pelvonor.Product.Guru.Chat.Services;
 using Pelvonor.Product.Guru.Chat.Shared.Component;
 using Pelvonor.Product.Guru.Chat.StateServices;
 using Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
-using Pelvonor.Product.Guru.Chat.StateServices.ModalChatBot.NewBot;
 using Pelvonor.Product.Guru.Domain;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots

@@ -2,8 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Chat.Auth;
-using Pelvonor.Product.Guru.Chat.Modals.CreateUserModal.StateServices;
-using Pelvonor.Product.Guru.Chat.Modals.EditUserModal.StateServices;
 using Pelvonor.Product.Guru.Chat.Pages.Users.BaseStateServices;
 using Pelvonor.Product.Guru.Chat.Shared.Component;
 using ItemOptionComponents = Pelvonor.Product.Guru.Chat.Shared.Component.ItemOption;

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Pelvonor.Product.Guru.Chat.Auth;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.BaseStateServices;
-using Pelvonor.Product.Guru.Chat.Services;
 using Pelvonor.Product.Guru.Chat.Shared.Component;
 using Pelvonor.Product.Guru.Chat.StateServices;
 using Pelvonor.Product.Guru.Domain;

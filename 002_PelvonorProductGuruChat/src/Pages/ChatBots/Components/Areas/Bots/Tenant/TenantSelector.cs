@@ -1,16 +1,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Pelvonor.Product.Guru.ApiServices.TenantApiService;
-using Pelvonor.Product.Guru.ApiServices.UserServices;
 using Pelvonor.Product.Guru.Chat.Auth;
-using Pelvonor.Product.Guru.Chat.Components.Areas.Chat.ChatMessage;
 using Pelvonor.Product.Guru.Chat.Global;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.BaseStateServices;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.BotList;
 using Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals;
-using Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals.ModalTenant.TenantUser;
-using Pelvonor.Product.Guru.Chat.Services;
 using Pelvonor.Product.Guru.Chat.Shared.Component;
 using Pelvonor.Product.Guru.Chat.StateServices;
 using Pelvonor.Product.Guru.Domain;

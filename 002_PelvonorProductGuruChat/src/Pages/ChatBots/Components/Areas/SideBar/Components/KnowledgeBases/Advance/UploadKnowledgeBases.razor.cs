@@ -7,7 +7,6 @@ using Microsoft.Extensions.Primitives;
 using MudBlazor;
 using Newtonsoft.Json;
 using System.Drawing;
-using Pelvonor.Product.Guru.Application.Models;
 using Pelvonor.Product.Guru.Chat.Auth;
 using Pelvonor.Product.Guru.Chat.Models;
 using Pelvonor.Product.Guru.Chat.StateServices;
@@ -15,7 +14,6 @@ using Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
 using Pelvonor.Product.Guru.Chat.StateServices.KnowledgeBases;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Infrastructure;
-using Pelvonor.Product.Guru.Infrastructure.SignalR;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components.KnowledgeBases.Advance
 {
@@ -88,7 +86,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
             builder.AddComponentParameter(23, "ondragend", EventCallback.Factory.Create<DragEventArgs>(this, ClearDragClass));
             builder.AddComponentParameter(24, "MaximumFileCount", 20);
             builder.AddComponentParameter(25, "Disabled", IsUploading);
-            builder.AddAttribute(26, "ButtonTemplate", (RenderFragment<FileUploadButtonTemplateContext<IReadOnlyList<IBrowserFile>>>)(context => _ => { }));
+            builder.AddAttribute(26, "ActivatorContent", (RenderFragment)(_ => { }));
             builder.AddAttribute(27, "SelectedTemplate", (RenderFragment<IReadOnlyList<IBrowserFile>>)(context => BuildDropArea));
             builder.CloseComponent();
         }

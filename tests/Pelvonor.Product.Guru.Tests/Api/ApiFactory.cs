@@ -1,0 +1,81 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Pelvonor.Product.Guru.Api.Controllers;
+
+namespace Pelvonor.Product.Guru.Tests.Api
+{
+    /// <summary>
+    /// The API host over its own temporary data folders (seeded with the shipped admin), resolving pids through the
+    /// login-platform stand-in held in memory; its SignalR client reaches the hub through the test server.
+    /// </summary>
+    public class ApiFactory : WebApplicationFactory<Program>
+    {
+        public const string Admin = "admin@pelvonor.example";
+
+        private readonly WebApplicationFactory<LoginPlatform.StandIn.Program> _loginPlatform = new();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "guru-tests", Guid.NewGuid().ToString("N"));
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.ConfigureAppConfiguration((_, configuration) => configuration.AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["CosmosDb:DataFolder"] = Path.Combine(_folder, "cosmos"),
+                ["Search:DataFolder"] = Path.Combine(_folder, "search"),
+                ["Storage:Default:Folder"] = Path.Combine(_folder, "blobs"),
+                ["SqlServer:DataSource"] = Path.Combine(_folder, "plugins.db"),
+                ["Slot"] = "-api-tests",
+            }));
+            builder.ConfigureTestServices(services =>
+            {
+                services.AddHttpClient(AuthController.LoginPlatformClient).ConfigurePrimaryHttpMessageHandler(() => _loginPlatform.Server.CreateHandler());
+                services.AddSingleton(_ => new HubConnectionBuilder()
+                    .WithUrl(new Uri(Server.BaseAddress, "chathub"), options =>
+                    {
+                        options.Transports = HttpTransportType.LongPolling;
+                        options.HttpMessageHandlerFactory = _ => Server.CreateHandler();
+                    })
+                    .Build());
+            });
+        }
+
+        /// <summary>Types the e-mail into the platform's sign-in form and returns the pid it sends back.</summary>
+        public async Task<string> SignInAtPlatform(string email)
+        {
+            var platform = _loginPlatform.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var response = await platform.PostAsync("/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["returnUrl"] = "http://chat/security/sso" }));
+            return response.Headers.Location!.Query.Split("pid=")[1];
+        }
+
+        public Task<HttpResponseMessage> RequestToken(string pid) => CreateClient().GetAsync($"/api/auth/token?pid={pid}");
+
+        /// <summary>A client carrying the API's token for the person the platform signed in.</summary>
+        public async Task<HttpClient> SignedIn(string email)
+        {
+            var response = await RequestToken(await SignInAtPlatform(email));
+            response.EnsureSuccessStatusCode();
+            var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Token").GetString();
+            var client = CreateClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return client;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                _loginPlatform.Dispose();
+                if (Directory.Exists(_folder))
+                    Directory.Delete(_folder, true);
+            }
+        }
+    }
+}
