@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Components.Server.Circuits;
+using Pelvonor.Product.Guru.Chat.Global;
 using Microsoft.AspNetCore.SignalR.Client;
 using MudBlazor.Services;
 using Pelvonor.Product.Guru.Application;
@@ -59,6 +61,8 @@ builder.Services.AddScoped<ITrendingServices, TrendingServices>();
 #endregion
 
 #region Auth
+builder.Services.AddScoped<CircuitState>();
+builder.Services.AddScoped<CircuitHandler>(sp => sp.GetRequiredService<CircuitState>());
 builder.Services.AddScoped<AuthStateServices>();
 builder.Services.AddScoped<Authenticate>();
 builder.Services.AddScoped<ClaimsChecker>();

@@ -10,9 +10,9 @@ namespace Pelvonor.Product.Guru.Chat.Global
 
 
 
-        public static string? JwtToken { get; set; }
-        public static string? Pid { get; set; }
-        public static Guid TokenId { get; set; }
+        public static string? JwtToken { get => CircuitState.Current.JwtToken; set => CircuitState.Current.JwtToken = value; }
+        public static string? Pid { get => CircuitState.Current.Pid; set => CircuitState.Current.Pid = value; }
+        public static Guid TokenId { get => CircuitState.Current.TokenId; set => CircuitState.Current.TokenId = value; }
 
         public static readonly List<string> Claims = new List<string>()
         {
