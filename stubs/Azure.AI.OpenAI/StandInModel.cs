@@ -46,9 +46,14 @@ internal static class StandInModel
             .Select(p => $"{p.Source} \"{Quote(p.Text, questionWords)}\"")
             .ToList();
 
+        // A request with no passages in that form (e.g. a Semantic Kernel prompt with its context inline) is quoted as a whole.
+        var inline = quotes.Count == 0 && list.Count > 0 ? Quote(string.Join("\n", list.Select(m => m.Content)), questionWords) : null;
+
         var answer = new StringBuilder();
         answer.Append("Question: ").Append(question).Append('\n');
-        if (quotes.Count == 0)
+        if (inline != null)
+            answer.Append("From what was given: \"").Append(inline).Append('"');
+        else if (quotes.Count == 0)
             answer.Append("No knowledge passages came with this question, so there is nothing to answer it from.");
         else
         {

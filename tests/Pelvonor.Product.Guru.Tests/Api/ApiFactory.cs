@@ -31,7 +31,7 @@ namespace Pelvonor.Product.Guru.Tests.Api
                 ["Search:DataFolder"] = Path.Combine(_folder, "search"),
                 ["Storage:Default:Folder"] = Path.Combine(_folder, "blobs"),
                 ["SqlServer:DataSource"] = Path.Combine(_folder, "plugins.db"),
-                ["Slot"] = "-api-tests",
+                ["Slot"] = "-tests-" + Guid.NewGuid().ToString("N"),
             }));
             builder.ConfigureTestServices(services =>
             {

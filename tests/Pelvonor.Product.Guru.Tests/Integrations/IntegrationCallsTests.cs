@@ -1,0 +1,89 @@
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using Pelvonor.Product.Guru.Tests.Api;
+
+namespace Pelvonor.Product.Guru.Tests.Integrations
+{
+    /// <summary>The API's calls for other systems, against an indexed .txt file of a bot.</summary>
+    public class IntegrationCallsTests : IClassFixture<ApiFactory>
+    {
+        private const string Manual = "The zephyr valve opens at forty bars. Lubricate the zephyr valve with blue grease every spring.";
+        private const string Other = "The cafeteria serves tacos on Fridays and soup on Mondays.";
+        private readonly ApiFactory _api;
+
+        public IntegrationCallsTests(ApiFactory api)
+        {
+            _api = api;
+        }
+
+        private static async Task<JsonElement> Read(HttpResponseMessage response, string key)
+        {
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
+        }
+
+        /// <summary>A bot with two indexed .txt files (the manual and another one); returns the client, the bot id and the manual's id.</summary>
+        private async Task<(HttpClient Client, Guid BotId, Guid ManualId)> BotWithIndexedFiles()
+        {
+            var client = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await Read(await client.PostAsJsonAsync("/api/bot/create", new { Name = "Valves " + Guid.NewGuid().ToString("N")[..6], Alias = "Valves", Description = "Valves", Owner = ApiFactory.Admin, AccuracyLevel = 2 }), "Bot");
+            var botId = bot.GetProperty("Id").GetGuid();
+            var ids = new List<Guid>();
+            foreach (var (name, text) in new[] { ("manual", Manual), ("cafeteria", Other) })
+            {
+                var file = await Read(await client.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
+                {
+                    FileUpload = new { FileName = name, Extension = "txt", ContactBotId = botId, Author = "system", Size = text.Length },
+                    Content = Convert.ToBase64String(Encoding.UTF8.GetBytes(text))
+                }), "FileUpload");
+                ids.Add(file.GetProperty("Id").GetGuid());
+            }
+            foreach (var id in ids)
+                for (var i = 0; i < 100 && !(await Read(await client.GetAsync($"/api/integration/fileUploadedFinished?fileUploadId={id}"), "Success")).GetBoolean(); i++)
+                    await Task.Delay(200);
+            return (client, botId, ids[0]);
+        }
+
+        [Fact]
+        public async Task A_question_about_one_file_is_answered_in_the_response_from_that_file_only()
+        {
+            var (client, _, manualId) = await BotWithIndexedFiles();
+
+            var answer = (await Read(await client.PostAsJsonAsync("/api/prompt/AnswerFromFile", new { FileUploadId = manualId, Prompt = "When does the zephyr valve open?", Source = "tests" }), "Data")).GetString();
+
+            Assert.Contains("forty bars", answer);
+            Assert.DoesNotContain("tacos", answer);
+        }
+
+        [Fact]
+        public async Task A_bot_answers_without_restriction_and_a_finished_file_gives_its_read_text()
+        {
+            var (client, botId, manualId) = await BotWithIndexedFiles();
+
+            var answer = (await Read(await client.PostAsJsonAsync($"/api/integration/answer?botId={botId}", "What about the zephyr valve?"), "Data")).GetString();
+            var read = Encoding.UTF8.GetString(Convert.FromBase64String((await Read(await client.GetAsync($"/api/integration/ocrFile?fileUploadId={manualId}"), "File")).GetString()));
+
+            Assert.Contains("zephyr valve", answer);
+            Assert.True((await Read(await client.GetAsync($"/api/integration/fileUploadedFinished?fileUploadId={manualId}"), "Success")).GetBoolean());
+            Assert.Contains("blue grease", read);
+        }
+
+        [Fact]
+        public async Task A_kernel_function_runs_over_the_read_text_of_the_file_and_returns_the_model_answer()
+        {
+            var (client, _, manualId) = await BotWithIndexedFiles();
+
+            var result = (await Read(await client.PostAsJsonAsync("/api/semantic/executeFunction", new
+            {
+                FileUploadId = manualId,
+                AboutData = "valves",
+                Prompt = "How often is the zephyr valve lubricated?",
+                Source = "tests",
+                FunctionProperties = new { Description = "Answers from the context", PromptTemplate = "How often is the zephyr valve lubricated? ", MaxTokenResponse = 200 }
+            }), "Data")).GetString();
+
+            Assert.Contains(manualId.ToString(), result);
+        }
+    }
+}
