@@ -129,6 +129,12 @@ foreach (var seed in Directory.GetFiles(Path.Combine(contentRoot, "SeedData"), "
         File.Copy(seed, target);
 }
 
+// The users' import layout that LayoutTemplateServices.GetUserLayout reads: the header row of ImportUser's [Excel] column names.
+var blobs = app.Services.GetRequiredService<IBlobService>();
+if (!blobs.Exists(app.Configuration["Blob:Container"], "imports/layouts/users/Layout_Users.xlsx"))
+    await blobs.Upload(app.Configuration["Blob:Container"], "imports/layouts/users/Layout_Users.xlsx",
+        new Pelvonor.Product.Guru.Infrastructure.ExcelManager.ExcelManager().GenerateExcel(new List<Pelvonor.Product.Guru.Domain.Layouts.ImportUser>()));
+
 SqlServerStandIn.DataSource = Path.Combine(contentRoot, app.Configuration["SqlServer:DataSource"] ?? "App_Data/plugins.db");
 QueueConsumers.Register(app);
 

@@ -30,6 +30,8 @@ namespace Pelvonor.Product.Guru.Chat.Auth
 
         public List<string> GetTokenClaims()
         {
+            if (string.IsNullOrEmpty(Configurations.JwtToken)) return new List<string>(); // signed out: no claims
+
             var handler = new JwtSecurityTokenHandler();
             var JWT = handler.ReadJwtToken(Configurations.JwtToken);
             var roles = JWT.Claims.Where(x => x.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role").Select(z => z.Value).ToList();

@@ -72,7 +72,7 @@ public class ContactGroupsStateServices : StateServiceBase
 
         if (_botStateServices is not null && _rightBarOpenCloseBtnStateServices is not null)
         {
-            _botStateServices.Bot = null!;
+            _botStateServices.Bot = new ContactBot();
             _rightBarOpenCloseBtnStateServices.StateValue = false;
         }
     }
@@ -81,7 +81,7 @@ public class ContactGroupsStateServices : StateServiceBase
     {
         var newBot = await _botApiServices.Create(bot);
         await RefreshListFromServer();
-        _botStateServices!.Bot = newBot;
+        _botStateServices!.Bot = newBot ?? new ContactBot();
         _rightBarOpenCloseBtnStateServices!.StateValue = false;
     }
 

@@ -28,7 +28,8 @@ namespace Pelvonor.Product.Guru.Api.Controllers
             bot.Country = User.FindFirst(CallerClaims.Country)?.Value;
             bot.AccountCode = User.FindFirst(CallerClaims.AccountCode)?.Value;
             bot.Author = User.Email();
-            return Ok(new { Bot = await _botServices.Create(bot) });
+            try { return Ok(new { Bot = await _botServices.Create(bot) }); }
+            catch (Exception ex) { return BadRequest(new { Message = ex.Message }); }
         }
 
         /// <summary>Also read by the anonymous conversation page before it has a token: then only a bot that allows anonymous use.</summary>

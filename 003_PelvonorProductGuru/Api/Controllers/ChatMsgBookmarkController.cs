@@ -8,7 +8,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 {
     /// <summary>Saved chat messages.</summary>
     [ApiController]
-    [Authorize]
+    [Authorize(Roles = "Save Response,Share Response")]
     [Route("api/[controller]")]
     public class ChatMsgBookmarkController : ControllerBase
     {

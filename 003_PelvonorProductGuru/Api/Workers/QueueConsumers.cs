@@ -16,7 +16,7 @@ namespace Pelvonor.Product.Guru.Api.Workers
         public static void Register(WebApplication app)
         {
             Consume(app, "guru-onchatuploadfile", (services, fileId) =>
-                services.GetRequiredService<IOcrProcessDocuments>().ProcessDocument(Guid.Parse(fileId)));
+                services.GetRequiredService<IOcrProcessDocuments>().ProcessDocument(Guid.Parse(fileId), forceReindex: true));
             Consume(app, "guru-onchangefilepublish", (services, fileId) =>
                 services.GetRequiredService<IOcrProcessDocuments>().ProcessDocument(Guid.Parse(fileId), forceReindex: true));
             Consume(app, "guru-ondeletefile", RemoveFromIndex);

@@ -63,6 +63,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots
             AddBotModal.NewBot.ChangedAt = DateTime.UtcNow;
             AddBotModal.NewBot.TenantId = AuthStateServices.GetAuthenticatedUser().CurrentTenantId;
             AddBotModal.NewBot.TenantName = AuthStateServices.GetAuthenticatedUser().CurrentTenantName;
+            AddBotModal.NewBot.Owner = AuthStateServices.GetAuthenticatedUser().Email;
             AddBotModal.NewBot.Alias= AddBotModal.NewBot.Name;
             AddBotModal.NewBot.PartitionKey = AddBotModal.NewBot.Id.ToString();
             AddBotModal.NewBot.GroupId = contactGrop.Id;

@@ -57,7 +57,7 @@ public class Conversation : ConversationBaseStateServices, IDisposable
         SelectedContactStateService.Bot = await _botApiServices.GetById(System.Guid.Parse(BotId));
         _selectedContact = SelectedContactStateService.Bot;
 
-        if (_selectedContact.AllowAnonymous)
+        if (_selectedContact?.AllowAnonymous == true)
         {
             if (!_isSubscribed)
             {

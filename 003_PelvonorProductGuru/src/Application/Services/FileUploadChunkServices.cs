@@ -117,7 +117,7 @@ namespace Pelvonor.Product.Guru.Application
         {
             var chunks = await GetByFileIdentifier(fileIdentifier);
             byte[] fullFileData = new byte[0];
-            foreach (var chunk in chunks)
+            foreach (var chunk in chunks.OrderBy(x => x.ChunkNumber))
             {
                 var fileResult = await GetFile(chunk.Id);
                 // Concatenate the byte arrays

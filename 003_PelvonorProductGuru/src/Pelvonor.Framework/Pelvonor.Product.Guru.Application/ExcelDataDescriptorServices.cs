@@ -106,6 +106,7 @@ namespace Pelvonor.Product.Guru.Application
                 var _worksheet = new WorksSheetExtructure()
                 {
                     Name = worksheet.Name,
+                    Alias = worksheet.Name.NormalizeWords(),
                     NumberPosition = worksheet.NumberPosition,
                     Columns = []
                 };
@@ -126,6 +127,7 @@ namespace Pelvonor.Product.Guru.Application
                         _column.Name = $"{columnName}";
                     }
 
+                    _column.Alias = _column.Name;
                     _column.DataType = column.OriginalFormat.Trim().ToUpper();
                     _column.ColumnIndex = column.ColumnIndex;
                     _worksheet.Columns.Add(_column);

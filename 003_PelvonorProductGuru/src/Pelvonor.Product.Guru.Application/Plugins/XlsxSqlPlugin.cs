@@ -37,6 +37,15 @@ namespace Pelvonor.Product.Guru.Application.Plugins
             transaction.Commit();
         }
 
+        /// <summary>Drops a sheet's table, so that loading the sheet again (re-index, publish) does not add its rows twice.</summary>
+        public void DropTable(string tableAlias)
+        {
+            using var connection = SqlServerStandIn.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = $"DROP TABLE IF EXISTS {Quote(tableAlias)}";
+            command.ExecuteNonQuery();
+        }
+
         /// <summary>Runs a query: (true, rows as tab-separated lines) or (false, the error).</summary>
         public Tuple<bool, string>? ExecuteQuery(string sql)
         {

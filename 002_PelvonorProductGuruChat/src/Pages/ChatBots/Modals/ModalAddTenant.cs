@@ -118,7 +118,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
                 Email = user.Email,
                 TenantId = created.Id,
                 TenantName = created.Name,
-                Country = user.CurrentCountry,
+                Country = created.Country,
                 AccountCode = created.AccountCode,
                 Claims = Configurations.Claims
             };

@@ -114,6 +114,9 @@ public class ModalExcelDescriptor : ComponentBase
         builder.OpenComponent<MudTh>(28);
         builder.AddAttribute(29, "ChildContent", (RenderFragment)(cell => cell.AddContent(30, "Name")));
         builder.CloseComponent();
+        builder.OpenComponent<MudTh>(84);
+        builder.AddAttribute(85, "ChildContent", (RenderFragment)(cell => cell.AddContent(86, "Alias")));
+        builder.CloseComponent();
         builder.OpenComponent<MudTh>(32);
         builder.AddAttribute(33, "ChildContent", (RenderFragment)(cell => cell.AddContent(34, "Data Type")));
         builder.CloseComponent();
@@ -127,6 +130,17 @@ public class ModalExcelDescriptor : ComponentBase
         builder.OpenComponent<MudTd>(40);
         builder.AddComponentParameter(41, "DataLabel", "Name");
         builder.AddAttribute(42, "ChildContent", (RenderFragment)(cell => cell.AddContent(43, column.Name.Replace("_", " "))));
+        builder.CloseComponent();
+
+        builder.OpenComponent<MudTd>(87);
+        builder.AddComponentParameter(88, "DataLabel", "Alias");
+        builder.AddAttribute(89, "ChildContent", (RenderFragment)(cell =>
+        {
+            cell.OpenComponent<MudTextField<string>>(90);
+            cell.AddComponentParameter(91, "Value", column.Alias);
+            cell.AddComponentParameter(92, "ValueChanged", EventCallback.Factory.Create<string>(this, value => column.Alias = value));
+            cell.CloseComponent();
+        }));
         builder.CloseComponent();
 
         builder.OpenComponent<MudTd>(45);

@@ -32,7 +32,7 @@ public class XlsxDocumentServices : IXlsxDocumentServices
 
     public async Task<OcrResult> Process(Stream stream, FileUpload doc)
     {
-        var descriptor = await _excelDataDescriptorServices.GenerateExcelDataDescriptor(
+        var descriptor = await _excelDataDescriptorServices.GetByFileUploadId(doc.Id) ?? await _excelDataDescriptorServices.GenerateExcelDataDescriptor(
             await GetExcelStructure(stream),
             doc);
         await _excelDataDescriptorServices.Update(descriptor);
@@ -78,6 +78,7 @@ public class XlsxDocumentServices : IXlsxDocumentServices
             var lastColumn = worksheet.RangeUsed().LastColumnUsed().ColumnNumber();
             var lastRow = worksheet.RangeUsed().LastRowUsed().RowNumber();
             var dataTable = new System.Data.DataTable();
+            _xlsxSqlPlugin.DropTable(worksheetExcel.Alias);
 
             worksheetExcel.Columns.ToList().ForEach(col =>
             {

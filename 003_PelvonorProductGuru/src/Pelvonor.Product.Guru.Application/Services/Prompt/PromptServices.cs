@@ -506,7 +506,7 @@ namespace Pelvonor.Product.Guru.Application
         {
             var options = new ChatCompletionsOptions
             {
-                Temperature = (float)(bot.AccuracyLevel / 10)
+                Temperature = (float)bot.AccuracyLevel / 10
             };
 
             var (pastMessages, _) = PastMessages(prompt.Messages, 1000);
@@ -676,7 +676,7 @@ namespace Pelvonor.Product.Guru.Application
 
             var options = new ChatCompletionsOptions
             {
-                Temperature = (float)(bot.AccuracyLevel / 10),
+                Temperature = (float)bot.AccuracyLevel / 10,
                 ChoiceCount = 1
             };
 

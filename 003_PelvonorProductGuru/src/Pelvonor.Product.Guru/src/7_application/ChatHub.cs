@@ -40,6 +40,12 @@ namespace Pelvonor.Product.Guru.Application.Hubs
                     
                 });
             }
+            else if (false)
+            {
+                // the row OnConnectedAsync wrote for this connection (no headers: "anonymous", no token); an anonymous conversation token has that e-mail too
+                clientOld.TokenId = Guid.Parse(id);
+                await _signalRClientServices.UpdateClient(clientOld);
+            }
         }
 
         

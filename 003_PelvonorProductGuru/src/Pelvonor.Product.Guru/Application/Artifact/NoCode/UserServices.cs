@@ -305,7 +305,7 @@ public class UserServices : IUserServices
 
         var notifications = await _notificationServices.GetType(
             layout.TenantId,
-            NotificationType.InstructionFinished
+            NotificationType.UserCreation
         );
 
         var usersCreated = new List<string>();

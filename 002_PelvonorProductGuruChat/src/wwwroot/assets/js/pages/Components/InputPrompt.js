@@ -21,3 +21,10 @@ window.closeToggle = function (id) {
     t.setAttribute('aria-expanded', 'false');
   });
 };
+// Enter sends the prompt (ChatPrompt.HandleKeyDown, which also adds the line break for Shift+Enter): the browser must not insert one too.
+if (!window.promptEnterListener) {
+  window.promptEnterListener = true;
+  document.addEventListener('keydown', function (e) {
+    if (e.key === 'Enter' && e.target.classList && e.target.classList.contains('chat-input')) e.preventDefault();
+  }, true);
+}

@@ -107,7 +107,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.Tenant
         private async Task HandleActiveTenant(Guid tenantId)
         {
             await UserApi.ChangeTenant(tenantId);
-            NavigationManager.NavigateTo("/", forceLoad: true);
+            NavigationManager.NavigateTo($"/security/sso?pid={Configurations.Pid}", forceLoad: true);
         }
 
         private Tuple<string, string> HandleActiveTenantCss(TenantACL tenantAcl)

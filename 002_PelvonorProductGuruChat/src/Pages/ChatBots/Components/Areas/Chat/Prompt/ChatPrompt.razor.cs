@@ -232,9 +232,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.Prompt
             await InvokeAsync(StateHasChanged);
         }
 
-        private async Task HandleInput(ChangeEventArgs e)
+        private async Task HandleInput()
         {
-            InputMessage = e.Value.ToString();
             await JsRuntime.InvokeVoidAsync("resizeTextarea", _textareaRef);
             var height = await JsRuntime.InvokeAsync<string>("getTextareaHeight", _textareaRef);
             _textareaHeight = height;

@@ -14,6 +14,7 @@ public partial class KnowledgeBasesTable
     [Inject] private ContactBotStateServices ContactBotStateServices { get; set; }
 
     public MudTable<FileUpload> Table { get; set; }
+    private string _searchText;
 
     private async Task<TableData<FileUpload>> ServerData(TableState state, CancellationToken cancellationToken)
     {
@@ -22,6 +23,7 @@ public partial class KnowledgeBasesTable
 
         var pagination = state.Cast<TableState, TablePaginationState>();
         pagination.ContactBotId = ContactBotStateServices.Bot.Id;
+        pagination.SearchText = _searchText;
 
         var files = await KnowledgeBaseStateService.GetForTables(pagination);
 
@@ -30,5 +32,11 @@ public partial class KnowledgeBasesTable
             TotalItems = files?.Item1 ?? 0,
             Items = files?.Item2 ?? new List<FileUpload>()
         };
+    }
+
+    private void OnSearch(string text)
+    {
+        _searchText = text;
+        _ = Table.ReloadServerData();
     }
 }

@@ -188,7 +188,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
 
         private async Task OnInputFileChanged(InputFileChangeEventArgs e)
         {
-            ClearDragClass();
+            await Clear();
 
             var files = e.GetMultipleFiles(20);
 
@@ -210,6 +210,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
                         SelectedFiles.Add(new(customBrowserFile, data));
 
                     }
+                    else
+                        Snackbar.Add($"{_file.Name}: this type of file is not accepted", Severity.Warning);
                 }
 
                 if (SelectedFiles.Any())

@@ -1,0 +1,158 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
+
+namespace Pelvonor.Product.Guru.Tests.Api
+{
+    /// <summary>[chat] Chatting with a bot over its knowledge files; the answer streams through the hub to the token that logged in.</summary>
+    public class ChatJobTests : IClassFixture<ApiFactory>
+    {
+        private const string Zorblax = "The Zorblax fruit grows only on the floating islands of Quenmar. Zorblax juice is brewed into a drink called Humbrew.";
+        private const string Plinthorn = "The Plinthorn beetle lives in the copper caves of Vodramel and glows green when frightened.";
+
+        private readonly ApiFactory _api;
+
+        public ChatJobTests(ApiFactory api)
+        {
+            _api = api;
+        }
+
+        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
+        {
+            var response = await request;
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
+        }
+
+        /// <summary>A bot with one .txt file per (name, text, tags, published), each indexed by the queue consumer (a published one as live).</summary>
+        private static async Task<Guid> BotWithFiles(HttpClient admin, bool allowAnonymous, params (string Name, string Text, object[] Tags, bool Live)[] files)
+        {
+            var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Lore", Owner = ApiFactory.Admin, KnowledgeBaseResponse = true, AllowAnonymous = allowAnonymous }), "Bot")).GetProperty("Id").GetGuid();
+            foreach (var file in files)
+            {
+                var content = Encoding.UTF8.GetBytes(file.Text);
+                var upload = await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
+                {
+                    FileUpload = new { FileName = file.Name, Extension = "txt", Size = content.Length, ContactBotId = bot, ReadAllDocument = true, Tags = file.Tags, file.Live },
+                    Content = Convert.ToBase64String(content)
+                }), "FileUpload");
+                for (var i = 0; i < 100 && (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={upload.GetProperty("Id")}"), "Data")).GetProperty("Status").GetInt32() != 1; i++)
+                    await Task.Delay(100);
+            }
+            return bot;
+        }
+
+        /// <summary>The answer as the API returns it when generation ends.</summary>
+        private static async Task<string> Answer(HttpClient caller, Guid bot, string prompt, bool playground = false, object[] filterAllTags = null, object[] filterAnyTags = null, object[] messages = null) =>
+            (await Read(caller.PostAsJsonAsync("/api/prompt/Answer", new { Prompt = prompt, ContactBotId = bot, MessageId = Guid.NewGuid(), Playground = playground, FilterAllTags = filterAllTags, FilterAnyTags = filterAnyTags, Messages = messages ?? [] }), "Data")).GetString();
+
+        /// <summary>A hub client of the test server, logged in with the caller's token, collecting what ReceiveMessage brings for one message.</summary>
+        private async Task<(HubConnection Hub, StringBuilder Received, TaskCompletionSource Ended)> LoggedInHub(string token, Guid messageId)
+        {
+            var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(_api.Server.BaseAddress, "chathub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => _api.Server.CreateHandler();
+                })
+                .Build();
+            var received = new StringBuilder();
+            var ended = new TaskCompletionSource();
+            hub.On<string, Guid>("ReceiveMessage", (chunk, id) =>
+            {
+                if (id != messageId) return;
+                received.Append(chunk);
+                if (chunk.Contains("[End Message]")) ended.TrySetResult();
+            });
+            await hub.StartAsync();
+            await hub.InvokeAsync("Login", token, "ChatBot");
+            return (hub, received, ended);
+        }
+
+        [Fact]
+        public async Task An_answer_reaches_the_hub_client_registered_for_the_token()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await BotWithFiles(admin, false, ("zorblax", Zorblax, [], true));
+            var messageId = Guid.NewGuid();
+            var (hub, received, ended) = await LoggedInHub(admin.DefaultRequestHeaders.Authorization!.Parameter, messageId);
+
+            await Read(admin.PostAsJsonAsync("/api/prompt/Answer", new { Prompt = "What drink is brewed from Zorblax juice?", ContactBotId = bot, MessageId = messageId, Messages = Array.Empty<object>() }), "Data");
+            await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await hub.DisposeAsync();
+
+            Assert.Contains("What drink is brewed from Zorblax juice?", received.ToString());
+            Assert.Contains("[zorblax, page 1]", received.ToString());
+            Assert.Contains("Humbrew", received.ToString());
+        }
+
+        [Fact]
+        public async Task The_embedded_anonymous_conversation_is_answered_only_for_a_bot_that_allows_it()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var open = await BotWithFiles(admin, true, ("zorblax", Zorblax, [], true));
+            var closed = await BotWithFiles(admin, false, ("zorblax", Zorblax, [], true));
+            var token = (await Read(_api.CreateClient().GetAsync($"/api/auth/anonymousToken?botId={open}"), "Token")).GetString();
+            var visitor = _api.CreateClient();
+            visitor.DefaultRequestHeaders.Authorization = new("Bearer", token);
+            var messageId = Guid.NewGuid();
+            var (hub, received, ended) = await LoggedInHub(token, messageId);
+
+            await Read(visitor.PostAsJsonAsync("/api/prompt/AnswerEmbeddedAnonymous", new { Prompt = "Where does the Zorblax fruit grow?", ContactBotId = open, MessageId = messageId, Messages = Array.Empty<object>() }), "Data");
+            await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await hub.DisposeAsync();
+
+            Assert.Contains("floating islands of Quenmar", received.ToString());
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().GetAsync($"/api/auth/anonymousToken?botId={closed}")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await visitor.PostAsJsonAsync("/api/prompt/AnswerEmbeddedAnonymous", new { Prompt = "Where does the Zorblax fruit grow?", ContactBotId = closed, MessageId = Guid.NewGuid() })).StatusCode);
+        }
+
+        [Fact]
+        public async Task Retrieval_takes_unpublished_files_only_in_the_playground_and_keeps_to_the_tags_asked_for()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await BotWithFiles(admin, false,
+                ("zorblax", Zorblax, [new { Key = "area", Value = "islands" }], true),
+                ("plinthorn", Plinthorn, [], false));
+            const string question = "Where do the Zorblax fruit and the Plinthorn beetle live?";
+            async Task<string[]> Quoted(bool playground, object[] filterAllTags = null, object[] filterAnyTags = null)
+            {
+                var answer = await Answer(admin, bot, question, playground, filterAllTags, filterAnyTags);
+                return new[] { "plinthorn", "zorblax" }.Where(file => answer.Contains($"[{file}, page")).ToArray();
+            }
+
+            Assert.Equal(["zorblax"], await Quoted(false));
+            Assert.Equal(["plinthorn", "zorblax"], await Quoted(true));
+            Assert.Equal(["zorblax"], await Quoted(true, filterAllTags: [new { Key = "area", Value = "islands" }]));
+            Assert.Equal(["plinthorn"], await Quoted(true, filterAllTags: []));
+            Assert.Empty(await Quoted(true, filterAnyTags: [new { Key = "area", Value = "caves" }]));
+        }
+
+        [Fact]
+        public async Task The_previous_messages_go_along_until_they_pass_the_token_limit()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await BotWithFiles(admin, false, ("zorblax", Zorblax, [], true));
+            async Task<string> MasterPromptWith(string previousQuestion)
+            {
+                var prompt = "Follow-up " + Guid.NewGuid() + ": where is Humbrew brewed?";
+                await Answer(admin, bot, prompt, messages: [new { ContactUserId = bot, AuthorType = 2, Message = previousQuestion, CreatedAt = DateTime.UtcNow }]);
+                for (var i = 0; i < 100; i++)
+                {
+                    var stored = (await Read(admin.GetAsync("/api/reports/getPromptData?botName=Lore"), "Data")).EnumerateArray().FirstOrDefault(x => x.GetProperty("Prompt").GetString() == prompt);
+                    if (stored.ValueKind == JsonValueKind.Object)
+                        return stored.GetProperty("MasterPrompt").GetString();
+                    await Task.Delay(100);
+                }
+                throw new TimeoutException("no prompt data stored");
+            }
+
+            Assert.Contains("User:Where does the Zorblax fruit grow?", await MasterPromptWith("Where does the Zorblax fruit grow?"));
+            var longQuestion = "Where does the Zorblax fruit grow? " + string.Concat(Enumerable.Repeat("Tell me every detail. ", 100));
+            Assert.DoesNotContain("User:Where does the Zorblax fruit grow?", await MasterPromptWith(longQuestion));
+        }
+    }
+}
