@@ -40,7 +40,7 @@ namespace Pelvonor.Product.Guru.Application.Hubs
                     
                 });
             }
-            else if (false)
+            else if (clientOld.TokenId != Guid.Parse(id))
             {
                 // the row OnConnectedAsync wrote for this connection (no headers: "anonymous", no token); an anonymous conversation token has that e-mail too
                 clientOld.TokenId = Guid.Parse(id);
