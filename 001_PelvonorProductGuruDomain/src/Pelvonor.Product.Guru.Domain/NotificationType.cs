@@ -10,7 +10,5 @@ namespace Pelvonor.Product.Guru.Domain
         UserAddedToBot = 1,
         [Display(Name = "Create Bot", Description = "Create Bot")]
         CreateBot = 2,
-        [Display(Name = "Instruction Finished", Description = "Instruction Finished")]
-        InstructionFinished = 3,
     }
 }

@@ -37,7 +37,8 @@ namespace Pelvonor.Product.Guru.Chat.Global
     "user.four@corp.example",
     "user.five@corp.example",
     "user.six@corp.example",
-    "user.seven@corp.example"
+    "user.seven@corp.example",
+    "admin@pelvonor.example"
 };
 
     }

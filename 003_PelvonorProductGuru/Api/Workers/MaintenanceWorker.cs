@@ -27,6 +27,7 @@ namespace Pelvonor.Product.Guru.Api.Workers
                     var userServices = scope.ServiceProvider.GetRequiredService<IUserServices>();
                     await scope.ServiceProvider.GetRequiredService<IJwtTokenServices>().AutoCloseExpiredSession();
                     await userServices.DeleteInactiveUsers();
+                    await userServices.DeleteUsersBasedToken();
                 }
                 catch (Exception ex)
                 {

@@ -131,7 +131,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.C
         /// <summary>The stored items (not copies) matching the predicate, in insertion order.</summary>
         private List<T> Query(Expression<Func<T, bool>> predicate)
         {
-            var match = predicate?.Compile();
+            var match = predicate == null ? null : ((Expression<Func<T, bool>>)new NullStringTerms().Visit(predicate)).Compile();
             lock (_container)
                 return _container.Items.Values.Where(x => match == null || Matches(match, x)).ToList();
         }
@@ -140,6 +140,18 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.C
         {
             try { return match(item); }
             catch (Exception) { return false; }
+        }
+
+        /// <summary>As in Cosmos, a string test on a missing (null) member is false for that term only, not for the whole filter.</summary>
+        private sealed class NullStringTerms : ExpressionVisitor
+        {
+            protected override Expression VisitMethodCall(MethodCallExpression node)
+            {
+                var call = (MethodCallExpression)base.VisitMethodCall(node);
+                return call.Object is MemberExpression && call.Object.Type == typeof(string) && call.Type == typeof(bool)
+                    ? Expression.AndAlso(Expression.NotEqual(call.Object, Expression.Constant(null, typeof(string))), call)
+                    : call;
+            }
         }
     }
 }

@@ -152,7 +152,7 @@ public class BotPartialPrompt : PromptingBaseStateServices, IDisposable
         HtmlSanitizer sanitizer = new HtmlSanitizer();
         string botPromptTxt = "";
 
-        var systemPromptUpdated = await HandlePromptEngineeringUpdate(SystemPromptStateService.SystemPrompt, PromptsEngineeringTypes.System, botPromptTxt);
+        var systemPromptUpdated = await HandlePromptEngineeringUpdate(SystemPromptStateService.SystemPrompt, PromptsEngineeringTypes.System, SystemPromptStateService.SystemPrompt.SystemPrompt);
 
         botPromptTxt = await botPrompt!.Instance.GetText();
         botPromptTxt = sanitizer.Sanitize(botPromptTxt);
@@ -193,6 +193,7 @@ public class BotPartialPrompt : PromptingBaseStateServices, IDisposable
                 Country = AuthStateServices.GetAuthenticatedUser().CurrentCountry,
                 TenantId = AuthStateServices.GetAuthenticatedUser().CurrentTenantId,
                 UserName = AuthStateServices.GetAuthenticatedUser().Email,
+                BotId = ContactBotStateServices.Bot.Id,
                 Type = (int)promptType
             };
 

@@ -70,7 +70,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
            
                 if (tempPrompts!=null && tempPrompts.Any())
                 {
-
+                    await UpdateState(tempPrompts.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.System) ?? new PromptEngineering());
 
                     PromptEngineering promptEngineering =
                         tempPrompts.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.Master);
@@ -103,7 +103,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
             var sanitizer = new HtmlSanitizer();
             string masterContent ="";
 
-            var systemUpdated = await HandlePromptEngineeringUpdate(SystemPromptStateService.SystemPrompt, (int)PromptsEngineeringTypes.System, masterContent);
+            var systemUpdated = await HandlePromptEngineeringUpdate(SystemPromptStateService.SystemPrompt, (int)PromptsEngineeringTypes.System, SystemPromptStateService.SystemPrompt.SystemPrompt);
 
             masterContent = await masterPrompt.Instance.GetText();
             masterContent = sanitizer.Sanitize(masterContent);

@@ -106,7 +106,7 @@ namespace Pelvonor.Product.Guru.Application
                 var _worksheet = new WorksSheetExtructure()
                 {
                     Name = worksheet.Name,
-                    Alias = worksheet.Name.NormalizeWords(),
+                    Alias = worksheet.Alias,
                     NumberPosition = worksheet.NumberPosition,
                     Columns = []
                 };

@@ -44,6 +44,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting.Modals
             if (result != null)
             {
                 PartialPromptState.StateValue.Add(result);
+                PartialPromptState.NotifyChanged();
             }
             PartialPrompt = new Domain.PartialPrompt();
             Instance.HideLoading();

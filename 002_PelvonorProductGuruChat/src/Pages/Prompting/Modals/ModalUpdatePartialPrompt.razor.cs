@@ -106,6 +106,7 @@ public class ModalUpdatePartialPrompt : ComponentBase
         {
             var idx = PartialPromptState.StateValue.FindIndex(x => x.Id == updated.Id);
             PartialPromptState.StateValue[idx] = updated;
+            PartialPromptState.NotifyChanged();
         }
 
         PartialPrompt = new PartialPrompt();

@@ -1,0 +1,126 @@
+extern alias Chat;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Bunit;
+using Bunit.TestDoubles;
+using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Integrations;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Prompting;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting.Prompts;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
+using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Tests.Api;
+using Pelvonor.Product.Guru.Tests.Chat;
+
+namespace Pelvonor.Product.Guru.Tests.Prompting
+{
+    /// <summary>[prompting] Partial prompts, prompt engineering per tenant and per bot, and the Guru Vision frame.</summary>
+    public class PromptingJobTests : IClassFixture<ApiFactory>
+    {
+        private readonly ApiFactory _api;
+
+        public PromptingJobTests(ApiFactory api)
+        {
+            _api = api;
+        }
+
+        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
+        {
+            var response = await request;
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
+        }
+
+        /// <summary>The Chat's services as its Program.cs registers them for these screens, signed in as the admin through /security/sso.</summary>
+        private async Task<BunitContext> SignedInChat()
+        {
+            var context = ChatFixture.CreateContext(_api);
+            context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+                { ["ApiUrl"] = "http://localhost", ["GuruVisionUrl"] = "http://vision/vision?id=instantId" }).Build());
+            context.Services.AddMudServices();
+            context.Services.AddScoped(typeof(GenericStateService<>));
+            context.Services.AddScoped(typeof(ExternalConversationState<>));
+            context.Services.AddScoped<IBotApiServices, BotApiServices>();
+            context.Services.AddScoped<IPartialPromptApiServices, PartialPromptApiServices>();
+            context.Services.AddScoped<IPromptEngineeringApiServices, PromptEngineeringApiServices>();
+            context.Services.AddScoped<IPromptService, PromptService>();
+            context.Services.AddScoped<ContactBotStateServices>();
+            context.Services.AddScoped<BotPromptEngineeringViewStateService>();
+            context.Services.AddScoped<RightBarOpenCloseBtnStateServices>();
+            context.Services.AddScoped<SystemPromptStateService>();
+            context.Services.AddScoped<MasterPromptStateService>();
+            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
+            navigation.NavigateTo($"/security/sso?pid={await _api.SignInAtPlatform(ApiFactory.Admin)}");
+            context.Render<Sso>();
+            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
+                await Task.Delay(100);
+            return context;
+        }
+
+        [Fact]
+        public async Task The_bots_advance_view_lists_the_partial_prompts_and_shows_the_saved_bot_prompt_when_reopened_and_vision_frames_the_sessions_one_time_id()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            await Read(admin.PostAsJsonAsync("/api/partialPrompt/create", new { Name = "Tone", Prompt = "Answer in a friendly tone.", Author = ApiFactory.Admin }), "Data");
+            var bot = JsonSerializer.Deserialize<ContactBot>((await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Helpdesk", Owner = ApiFactory.Admin }), "Bot")).GetRawText());
+            await using var chat = await SignedInChat();
+            chat.Services.GetRequiredService<ContactBotStateServices>().Bot = bot;
+
+            var view = chat.Render<BotPartialPrompt>();
+            view.WaitForAssertion(() => Assert.Contains("Answer in a friendly tone.", view.Find("table").TextContent), TimeSpan.FromSeconds(10));
+            view.Find(".middle-row textarea").Change("Always mention the ticket number.");
+            await view.Find(".user-chat-topbar button.btn-main").ClickAsync(new());
+            view.Dispose();
+            var reopened = chat.Render<BotPartialPrompt>();
+            reopened.WaitForAssertion(() => Assert.Equal("Always mention the ticket number.", reopened.Find(".middle-row textarea").GetAttribute("value")), TimeSpan.FromSeconds(10));
+
+            var vision = chat.Render<Vision>();
+            vision.WaitForAssertion(() => Assert.StartsWith("http://vision/vision?id=", vision.Find("iframe").GetAttribute("src")), TimeSpan.FromSeconds(10));
+            var sessions = (await Read(admin.GetAsync("/api/auth/sessions"), "Data")).EnumerateArray().Select(x => x.GetProperty("Oti").GetString());
+            Assert.Contains(vision.Find("iframe").GetAttribute("src").Split("id=")[1], sessions);
+        }
+
+        [Fact]
+        public async Task An_update_of_a_partial_prompt_id_that_is_not_stored_stores_it_under_that_id()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var missing = Guid.NewGuid();
+
+            var updated = await Read(admin.PostAsJsonAsync("/api/partialPrompt/update", new { Id = missing, PartitionKey = missing.ToString(), Name = "Ghost", Prompt = "Boo." }), "Data");
+
+            Assert.Equal(missing, updated.GetProperty("Id").GetGuid());
+            Assert.Equal("Boo.", (await Read(admin.GetAsync($"/api/partialPrompt/getById?partialPromptId={missing}"), "Data")).GetProperty("Prompt").GetString());
+            Assert.Single((await Read(admin.GetAsync("/api/partialPrompt/getAll"), "Data")).EnumerateArray(), x => x.GetProperty("Name").GetString() == "Ghost");
+        }
+
+        [Fact]
+        public async Task Prompt_engineering_is_listed_only_in_the_tenant_of_the_token()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var home = (await Read(admin.GetAsync("/api/user/get"), "Data")).GetProperty("CurrentTenantId").GetGuid();
+            var acme = (await Read(admin.PostAsJsonAsync("/api/tenant/create", new { Name = "Acme", AccountCode = "ACME1", Country = "co", Author = ApiFactory.Admin }), "Data")).GetProperty("Id").GetGuid();
+            await Read(admin.PostAsJsonAsync("/api/tenantacl/create", new { Email = ApiFactory.Admin, TenantId = acme, TenantName = "Acme", Country = "co", AccountCode = "ACME1", Claims = new[] { "Create Bots" } }), "Data");
+            await Read(admin.PostAsJsonAsync("/api/promptEngineering/create", new { TenantId = home, Type = 1, MasterPrompt = "Home master" }), "Data");
+            async Task<string[]> MastersIn(Guid tenant)
+            {
+                await Read(admin.PostAsJsonAsync("/api/user/ChangeTenant", tenant), "User");
+                admin = await _api.SignedIn(ApiFactory.Admin);
+                return (await Read(admin.GetAsync("/api/promptEngineering/getAll"), "Data")).EnumerateArray().Where(x => x.GetProperty("Type").GetInt32() == 1).Select(x => x.GetProperty("MasterPrompt").GetString()).ToArray();
+            }
+
+            Assert.Empty(await MastersIn(acme));
+            await Read(admin.PostAsJsonAsync("/api/promptEngineering/create", new { TenantId = acme, Type = 1, MasterPrompt = "Acme master" }), "Data");
+            Assert.Equal(["Acme master"], await MastersIn(acme));
+            Assert.Equal(["Home master"], await MastersIn(home));
+        }
+    }
+}

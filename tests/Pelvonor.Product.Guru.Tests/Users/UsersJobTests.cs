@@ -1,0 +1,167 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using ClosedXML.Excel;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Pelvonor.Product.Guru.Application;
+using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Domain.Request;
+using Pelvonor.Product.Guru.Tests.Api;
+
+namespace Pelvonor.Product.Guru.Tests.Users
+{
+    /// <summary>The API host keeping the e-mails it sends, with queue names of its own (queue consumers are per process).</summary>
+    public class MailedApiFactory : ApiFactory
+    {
+        public ConcurrentQueue<EmailMessageRequest> Emails { get; } = new();
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            base.ConfigureWebHost(builder);
+            builder.ConfigureAppConfiguration((_, configuration) =>
+                configuration.AddInMemoryCollection(new Dictionary<string, string> { ["Slot"] = "-" + Guid.NewGuid().ToString("N") }));
+            builder.ConfigureTestServices(services => services.AddSingleton<ISendEmailService>(new KeptEmails(Emails)));
+        }
+
+        public async Task<EmailMessageRequest> WaitForEmail(Func<EmailMessageRequest, bool> match)
+        {
+            for (var i = 0; i < 100 && !Emails.Any(match); i++)
+                await Task.Delay(100);
+            return Emails.FirstOrDefault(match);
+        }
+
+        private class KeptEmails(ConcurrentQueue<EmailMessageRequest> emails) : ISendEmailService
+        {
+            public Task<string> SendEmailAsync(EmailMessageRequest request)
+            {
+                emails.Enqueue(request);
+                return Task.FromResult("Accepted");
+            }
+
+            public Task<string> SentEmailWithAttachment(EmailMessageData emailMessageData, byte[] file, string name, bool useSendgrid = true) => Task.FromResult("");
+        }
+    }
+
+    public class UsersJobTests : IClassFixture<MailedApiFactory>
+    {
+        private readonly MailedApiFactory _api;
+
+        public UsersJobTests(MailedApiFactory api)
+        {
+            _api = api;
+        }
+
+        /// <summary>Fills the layout the API hands out (columns User Name, Email Address, Bot Name, Chat with bots, …) and uploads it; returns the result e-mail.</summary>
+        public static async Task<EmailMessageRequest> Import(MailedApiFactory api, HttpClient client, string name, params string[][] rows)
+        {
+            var layout = (await client.GetFromJsonAsync<JsonElement>("/api/layoutProcess/DownloadUserLayout")).GetProperty("File").GetString();
+            using var workbook = new XLWorkbook(new MemoryStream(Convert.FromBase64String(layout)));
+            for (var row = 0; row < rows.Length; row++)
+                for (var column = 0; column < rows[row].Length; column++)
+                    workbook.Worksheet(1).Cell(row + 2, column + 1).Value = rows[row][column];
+            using var file = new MemoryStream();
+            workbook.SaveAs(file);
+            var response = await client.PostAsJsonAsync("/api/layoutProcess/UploadLayout", new
+            {
+                Layout = new { Name = name, Extension = "xlsx", Size = file.Length, LayoutType = "Users" },
+                Content = Convert.ToBase64String(file.ToArray())
+            });
+            Assert.True((await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Success").GetBoolean());
+            return await api.WaitForEmail(email => email.Subject == "Layouts | Import users" && email.Body.Contains($"({name})"));
+        }
+
+        public static async Task<Guid> AddUser(HttpClient admin, string email, DateTime? limitDate, params string[] claims)
+        {
+            var me = (await admin.GetFromJsonAsync<JsonElement>("/api/user/get")).GetProperty("Data");
+            var tenantId = me.GetProperty("CurrentTenantId").GetGuid();
+            (await admin.PostAsJsonAsync("/api/user/create", new
+            {
+                Email = email,
+                Name = email.Split('@')[0],
+                Claims = claims,
+                LimitDate = limitDate,
+                CurrentTenantId = tenantId,
+                CurrentTenantName = me.GetProperty("CurrentTenantName").GetString(),
+                CurrentCountry = me.GetProperty("CurrentCountry").GetString(),
+                CurrentAccountCode = me.GetProperty("CurrentAccountCode").GetString()
+            })).EnsureSuccessStatusCode();
+            return tenantId;
+        }
+
+        private static async Task<Dictionary<string, string[]>> Rows(HttpClient admin, string search)
+        {
+            var page = await admin.GetFromJsonAsync<JsonElement>($"/api/user/getPaginated?Page=0&PageSize=50&SearchText={search}");
+            return page.GetProperty("Data").EnumerateArray().ToDictionary(
+                row => row.GetProperty("Email").GetString(),
+                row => row.GetProperty("Claims").EnumerateArray().Select(claim => claim.GetString()).ToArray());
+        }
+
+        [Fact]
+        public async Task Two_users_filled_into_the_downloaded_layout_are_imported_through_the_queue()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+
+            var result = await Import(_api, admin, "two.xlsx",
+                new[] { "Ana Ruiz", "ana@two.com", "Sales", "Yes", "", "", "", "Yes" },
+                new[] { "Luis Gomez", "luis@two.com", "Sales", "sí", "Yes" });
+
+            Assert.Contains("completed successfully", result.Body);
+            Assert.Equal(ApiFactory.Admin, result.To);
+            var rows = await Rows(admin, "@two.com");
+            Assert.Equal(new[] { "Chat with Bots", "List Users" }, rows["ana@two.com"]);
+            Assert.Equal(new[] { "Chat with Bots", "Create Bots" }, rows["luis@two.com"]);
+        }
+
+        [Fact]
+        public async Task A_bad_row_is_left_out_and_a_row_without_email_fails_the_import()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+
+            var skipped = await Import(_api, admin, "bad.xlsx",
+                new[] { "Bad Row", "not-an-email", "Sales", "Yes" },
+                new[] { "Eva Diaz", "eva@bad.com", "Sales", "Yes" });
+            var failed = await Import(_api, admin, "empty.xlsx", new[] { "No Mail", "", "Sales", "Yes" });
+
+            Assert.Contains("completed successfully", skipped.Body);
+            Assert.Equal(new[] { "eva@bad.com" }, (await Rows(admin, "@bad.com")).Keys);
+            Assert.Empty(await Rows(admin, "not-an-email"));
+            Assert.Contains("encountered an error", failed.Body);
+        }
+
+        [Fact]
+        public async Task Claims_left_out_on_edit_are_removed_and_the_users_sessions_in_the_tenant_close()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var tenantId = await AddUser(admin, "edited@claims.com", null, "Chat with Bots", "List Users");
+            var edited = await _api.SignedIn("edited@claims.com");
+
+            (await admin.PostAsJsonAsync("/api/user/UpdateClaims", new
+            {
+                User = new { Email = "edited@claims.com", Claims = new[] { "Chat with Bots", "Build Documents" } },
+                TenantId = tenantId
+            })).EnsureSuccessStatusCode();
+
+            var claims = (await admin.GetFromJsonAsync<JsonElement>("/api/tenantacl/GetClaims?email=edited@claims.com")).GetProperty("Data");
+            Assert.Equal(new[] { "Chat with Bots", "Build Documents" }, claims.EnumerateArray().Select(claim => claim.GetString()));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await edited.GetAsync("/api/user/get")).StatusCode);
+        }
+
+        [Fact]
+        public async Task A_user_whose_limit_date_has_passed_leaves_the_tenant_and_one_whose_has_not_stays()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            await AddUser(admin, "expired@limit.com", DateTime.UtcNow.AddDays(-1), "Chat with Bots");
+            await AddUser(admin, "current@limit.com", DateTime.UtcNow.AddDays(5), "Chat with Bots");
+
+            using (var scope = _api.Services.CreateScope())
+                await scope.ServiceProvider.GetRequiredService<IUserServices>().DeleteInactiveUsers();
+
+            Assert.Equal(new[] { "current@limit.com" }, (await Rows(admin, "@limit.com")).Keys);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("expired@limit.com"))).StatusCode);
+        }
+    }
+}
