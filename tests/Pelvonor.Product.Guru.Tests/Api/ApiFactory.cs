@@ -30,7 +30,7 @@ namespace Pelvonor.Product.Guru.Tests.Api
                 ["CosmosDb:DataFolder"] = Path.Combine(_folder, "cosmos"),
                 ["Search:DataFolder"] = Path.Combine(_folder, "search"),
                 ["Storage:Default:Folder"] = Path.Combine(_folder, "blobs"),
-                ["SqlServer:DataSource"] = Path.Combine(_folder, "plugins.db"),
+                ["SqlServer:DataSource"] = Path.Combine(Path.GetTempPath(), "guru-tests", $"plugins-{Environment.ProcessId}.db"), // one file for every host of the run: the plug-in database is process-wide
                 ["Slot"] = "-tests-" + Guid.NewGuid().ToString("N"),
             }));
             builder.ConfigureTestServices(services =>
