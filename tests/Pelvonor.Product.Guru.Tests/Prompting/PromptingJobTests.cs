@@ -11,6 +11,7 @@ using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Modals;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting.Prompts;
 using Microsoft.Extensions.Configuration;
@@ -48,6 +49,7 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
             context.Services.AddMudServices();
             context.Services.AddScoped(typeof(GenericStateService<>));
             context.Services.AddScoped(typeof(ExternalConversationState<>));
+            context.Services.AddScoped(typeof(ModalStateService<>));
             context.Services.AddScoped<IBotApiServices, BotApiServices>();
             context.Services.AddScoped<IPartialPromptApiServices, PartialPromptApiServices>();
             context.Services.AddScoped<IPromptEngineeringApiServices, PromptEngineeringApiServices>();
@@ -87,6 +89,29 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
             vision.WaitForAssertion(() => Assert.StartsWith("http://vision/vision?id=", vision.Find("iframe").GetAttribute("src")), TimeSpan.FromSeconds(10));
             var sessions = (await Read(admin.GetAsync("/api/auth/sessions"), "Data")).EnumerateArray().Select(x => x.GetProperty("Oti").GetString());
             Assert.Contains(vision.Find("iframe").GetAttribute("src").Split("id=")[1], sessions);
+        }
+
+        [Fact]
+        public async Task A_question_to_a_bot_carries_the_bot_prompt_saved_for_it()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var tenant = (await Read(admin.GetAsync("/api/user/get"), "Data")).GetProperty("CurrentTenantId").GetGuid();
+            var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Printers", Owner = ApiFactory.Admin }), "Bot")).GetProperty("Id").GetGuid();
+            var file = await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
+            {
+                FileUpload = new { FileName = "printers", Extension = "txt", Size = 40, ContactBotId = bot, Live = true },
+                Content = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Reset the printer by holding the red button."))
+            }), "FileUpload");
+            for (var i = 0; i < 100 && (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={file.GetProperty("Id")}"), "Data")).GetProperty("Status").GetInt32() != 1; i++)
+                await Task.Delay(100);
+            await Read(admin.PostAsJsonAsync("/api/promptEngineering/create", new { TenantId = tenant, BotId = bot, Type = (int)PromptsEngineeringTypes.Bot, BotPrompt = "Always quote the ticket number." }), "Data");
+
+            await Read(admin.PostAsJsonAsync("/api/prompt/Answer", new { Prompt = "How do I reset the printer?", ContactBotId = bot, MessageId = Guid.NewGuid(), Messages = Array.Empty<object>() }), "Data");
+
+            string masterPrompt = null;
+            for (var i = 0; i < 100 && masterPrompt == null; i++, await Task.Delay(100))
+                masterPrompt = (await Read(admin.GetAsync("/api/reports/getPromptData?botName=Printers"), "Data")).EnumerateArray().Select(x => x.GetProperty("MasterPrompt").GetString()).FirstOrDefault();
+            Assert.Contains("Always quote the ticket number.", masterPrompt);
         }
 
         [Fact]

@@ -21,7 +21,7 @@ public class Builder : BuiltDocumentsBaseStateServices, IDisposable
 
     protected override Task OnInitializedAsync()
     {
-        _onCreateDocument = async () => { await OpenBuildDocumentModal(); };
+        _onCreateDocument = async () => { if (CreateBuildDocumentStateService.StateValue == null) await OpenBuildDocumentModal(); };
         CreateBuildDocumentStateService.OnStateChanged += _onCreateDocument;
 
         return Task.CompletedTask;

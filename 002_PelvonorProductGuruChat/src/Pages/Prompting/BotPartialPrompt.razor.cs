@@ -157,7 +157,7 @@ public class BotPartialPrompt : PromptingBaseStateServices, IDisposable
         botPromptTxt = await botPrompt!.Instance.GetText();
         botPromptTxt = sanitizer.Sanitize(botPromptTxt);
 
-        var botPromptUpdated = await HandlePromptEngineeringUpdate(BotPromptStateService.StateValue, PromptsEngineeringTypes.Bot, botPromptTxt);
+        var botPromptUpdated = await HandlePromptEngineeringUpdate(BotPromptStateService.StateValue ?? new PromptEngineering(), PromptsEngineeringTypes.Bot, botPromptTxt);
 
         if (!systemPromptUpdated.Item1)
         {

@@ -50,7 +50,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
 
         private async Task OpenModal()
         {
-            CreateBuildDocumentStateService.NotifyChanged();
+            CreateBuildDocumentStateService.StateValue = null;
             await InvokeAsync(StateHasChanged);
         }
         public void Dispose()

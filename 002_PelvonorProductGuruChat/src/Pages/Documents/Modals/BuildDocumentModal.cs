@@ -121,7 +121,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Modals
             await BuiltDocumentApiServices.Create(Document, SelectedFiles.FirstOrDefault().Item2);
             Instance.HideLoading();
             Instance.Close();
-            CreateBuildDocumentStateService.NotifyChanged();
+            CreateBuildDocumentStateService.StateValue = Document;
             StateHasChanged();
         }
 

@@ -44,6 +44,7 @@ namespace Pelvonor.Product.Guru.Application
         private readonly ISearchService<DataIndex> _searchDataIndexService;
         private readonly ISearchService<SystemPlugins> _searchSystemPluginsService;
         private readonly IOpenAiMultiConnectionServices _openAiMultiConnectionServices;
+        private readonly IPromptEngineeringServices _promptEngineeringServices;
 
         public PromptServices(ICosmosDbService<ContactBot> contactBotRepository,
             ISearchService<DataIndex> searchDataIndexService,
@@ -54,8 +55,10 @@ namespace Pelvonor.Product.Guru.Application
             IBlobService blobService,
             IExcelDataDescriptorServices excelDataDescriptorServices,
             IOpenAiMultiConnectionServices openAiMultiConnectionServices,
-            HubConnection hubContext)
+            HubConnection hubContext,
+            IPromptEngineeringServices promptEngineeringServices)
         {
+            _promptEngineeringServices = promptEngineeringServices;
             _contactBotRepository = contactBotRepository;
             _searchDataIndexService = searchDataIndexService;
             _fileUploadRepository = fileUploadRepository;
@@ -78,6 +81,11 @@ namespace Pelvonor.Product.Guru.Application
 
             if (string.IsNullOrEmpty(bot.Knowledges))
                 bot.Knowledges = "General";
+
+            // The bot's own prompt, saved in its prompt engineering view, goes along with its supplementary instructions.
+            var botPrompt = (await _promptEngineeringServices.GetAll(bot.TenantId) ?? []).FirstOrDefault(x => x.BotId == bot.Id && x.Type == (int)PromptsEngineeringTypes.Bot)?.BotPrompt;
+            if (!string.IsNullOrEmpty(botPrompt))
+                bot.AppendPrompt = botPrompt + Environment.NewLine + bot.AppendPrompt;
 
             if (bot.Name.ToLower().Contains("omnibot") || bot.Knowledges.ToLower().Contains("gpt"))
                 return await AnswerPromptWithoutRestriction(prompt, bot);
