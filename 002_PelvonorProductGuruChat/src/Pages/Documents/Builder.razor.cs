@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Pelvonor.Product.Guru.Chat.Auth;
+using Pelvonor.Product.Guru.Chat.Global;
 using Pelvonor.Product.Guru.Chat.Pages.Documents.BaseStateServices;
 using Pelvonor.Product.Guru.Chat.Pages.Documents.Modals;
 using Pelvonor.Product.Guru.Domain;
@@ -14,6 +15,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents;
 public class Builder : BuiltDocumentsBaseStateServices, IDisposable
 {
     [Inject] private ClaimsChecker ClaimsChecker { get; set; } = default!;
+    [Inject] private NavigationManager Navigation { get; set; } = default!;
 
     [AllowNull] private BuildDocumentModal BuildDocumentModal { get; set; } = default!;
 
@@ -21,6 +23,9 @@ public class Builder : BuiltDocumentsBaseStateServices, IDisposable
 
     protected override Task OnInitializedAsync()
     {
+        if (!ClaimsChecker.IsAllowed("Build Documents"))
+            Navigation.NavigateTo(Configurations.AccessDeniedPage);
+
         _onCreateDocument = async () => { if (CreateBuildDocumentStateService.StateValue == null) await OpenBuildDocumentModal(); };
         CreateBuildDocumentStateService.OnStateChanged += _onCreateDocument;
 

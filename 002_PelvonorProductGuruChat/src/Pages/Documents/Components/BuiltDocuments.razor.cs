@@ -192,7 +192,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
             await LoadDocuments();
             await CheckServerConnection();
 
-            int totalPage = (documents.Count - 1) / mudTable.RowsPerPage;
+            int totalPage = (documents.Count - 1) / (mudTable?.RowsPerPage ?? 10);
 
             currentPage = totalPage;
         }

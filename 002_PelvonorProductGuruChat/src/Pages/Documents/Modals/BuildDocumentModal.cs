@@ -107,6 +107,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Modals
         protected override async Task OnInitializedAsync()
         {
             Document = new BuiltDocument();
+            await ContactGroupsStateServices.RefreshListFromServer();
         }
 
         private async Task HandleSubmit()
