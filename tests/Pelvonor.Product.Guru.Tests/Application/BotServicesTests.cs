@@ -48,6 +48,7 @@ namespace Pelvonor.Product.Guru.Tests.Application
             var sharedThenDeleted = await Bot("Shared deleted", deleted: true);
             await _botAcls.CreateItemAsync(new BotACL { Id = Guid.NewGuid(), Email = "ana@example.com", TenantId = _tenantId, ContactBotId = sharedThenDeleted.Id });
             await Bot("Tenant wide", accessAllTenant: true);
+            await Bot("Tenant wide deleted", accessAllTenant: true, deleted: true);
             await Bot("Everyone", tenantId: Guid.NewGuid(), accessAllUser: true);
             await Bot("Other tenant wide", tenantId: Guid.NewGuid(), accessAllTenant: true);
             await Bot("Someone else's");

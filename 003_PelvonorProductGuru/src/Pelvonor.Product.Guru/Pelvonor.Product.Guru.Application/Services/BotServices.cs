@@ -110,7 +110,7 @@ namespace Pelvonor.Product.Guru.Application
             #endregion
 
             #region Publicbots 
-            var publicBots = await _botRepository.GetItemsAsync(x => (x.AccessAllTenant && x.TenantId == tenantId) || x.AccessAllUser);
+            var publicBots = await _botRepository.GetItemsAsync(x => !x.Deleted && ((x.AccessAllTenant && x.TenantId == tenantId) || x.AccessAllUser));
             #endregion
 
             #region OwnerBots 
