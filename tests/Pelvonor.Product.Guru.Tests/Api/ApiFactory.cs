@@ -54,6 +54,28 @@ namespace Pelvonor.Product.Guru.Tests.Api
             return response.Headers.Location!.Query.Split("pid=")[1];
         }
 
+        /// <summary>The value under the key of a successful JSON answer.</summary>
+        public static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
+        {
+            var response = await request;
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
+        }
+
+        /// <summary>Uploads a file to the bot and waits until the queue consumer has read it (Status 1, no longer indexing).</summary>
+        public static async Task<Guid> Uploaded(HttpClient admin, Guid bot, string name, string extension, byte[] content, bool live = false, object[] tags = null)
+        {
+            var id = (await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
+            {
+                FileUpload = new { Author = "system", FileName = name, Extension = extension, Size = content.Length, ContactBotId = bot, Live = live, Tags = tags },
+                Content = Convert.ToBase64String(content)
+            }), "FileUpload")).GetProperty("Id").GetGuid();
+            for (var i = 0; i < 300; i++, await Task.Delay(100))
+                if (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={id}"), "Data") is var file && file.GetProperty("Status").GetInt32() == 1 && !file.GetProperty("Indexing").GetBoolean())
+                    break;
+            return id;
+        }
+
         public Task<HttpResponseMessage> RequestToken(string pid) => CreateClient().GetAsync($"/api/auth/token?pid={pid}");
 
         /// <summary>A client carrying the API's token for the person the platform signed in.</summary>

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
 {
@@ -11,13 +12,6 @@ namespace Pelvonor.Product.Guru.Tests.Api
         public BotJobTests(ApiFactory api)
         {
             _api = api;
-        }
-
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
         }
 
         private static async Task<string[]> BotNames(HttpClient client) =>

@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
 {
@@ -21,25 +22,11 @@ namespace Pelvonor.Product.Guru.Tests.Api
             _api = api;
         }
 
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
-        }
-
         /// <summary>A bot with one published .txt file, indexed by the queue consumer.</summary>
         private static async Task<Guid> BotWithKnowledge(HttpClient admin)
         {
             var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Zorblax Guide", Owner = ApiFactory.Admin, KnowledgeBaseResponse = true }), "Bot")).GetProperty("Id").GetGuid();
-            var content = Encoding.UTF8.GetBytes(Knowledge);
-            var upload = await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
-            {
-                FileUpload = new { FileName = "zorblax", Extension = "txt", Size = content.Length, ContactBotId = bot, ReadAllDocument = true, Live = true },
-                Content = Convert.ToBase64String(content)
-            }), "FileUpload");
-            for (var i = 0; i < 100 && (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={upload.GetProperty("Id")}"), "Data")).GetProperty("Status").GetInt32() != 1; i++)
-                await Task.Delay(100);
+            await Uploaded(admin, bot, "zorblax", "txt", Encoding.UTF8.GetBytes(Knowledge), live: true);
             return bot;
         }
 

@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
 {
@@ -20,28 +21,12 @@ namespace Pelvonor.Product.Guru.Tests.Api
             _api = api;
         }
 
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
-        }
-
         /// <summary>A bot with one .txt file per (name, text, tags, published), each indexed by the queue consumer (a published one as live).</summary>
         private static async Task<Guid> BotWithFiles(HttpClient admin, bool allowAnonymous, params (string Name, string Text, object[] Tags, bool Live)[] files)
         {
             var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Lore", Owner = ApiFactory.Admin, KnowledgeBaseResponse = true, AllowAnonymous = allowAnonymous }), "Bot")).GetProperty("Id").GetGuid();
             foreach (var file in files)
-            {
-                var content = Encoding.UTF8.GetBytes(file.Text);
-                var upload = await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
-                {
-                    FileUpload = new { FileName = file.Name, Extension = "txt", Size = content.Length, ContactBotId = bot, ReadAllDocument = true, Tags = file.Tags, file.Live },
-                    Content = Convert.ToBase64String(content)
-                }), "FileUpload");
-                for (var i = 0; i < 100 && (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={upload.GetProperty("Id")}"), "Data")).GetProperty("Status").GetInt32() != 1; i++)
-                    await Task.Delay(100);
-            }
+                await Uploaded(admin, bot, file.Name, "txt", Encoding.UTF8.GetBytes(file.Text), file.Live, file.Tags);
             return bot;
         }
 

@@ -16,6 +16,7 @@ using UglyToad.PdfPig.Writer;
 using A = DocumentFormat.OpenXml.Drawing;
 using P = DocumentFormat.OpenXml.Presentation;
 using W = DocumentFormat.OpenXml.Wordprocessing;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
 {
@@ -27,13 +28,6 @@ namespace Pelvonor.Product.Guru.Tests.Api
         public KnowledgeJobTests(ApiFactory api)
         {
             _api = api;
-        }
-
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
         }
 
         private static async Task Until(Func<Task<bool>> condition)
@@ -55,15 +49,6 @@ namespace Pelvonor.Product.Guru.Tests.Api
                 FileUpload = new { Author = "system", FileName = name, Extension = extension, Size = content.Length, ContactBotId = bot },
                 Content = Convert.ToBase64String(content)
             });
-
-        /// <summary>Uploads the file and waits until the queue consumer has read it (Status 1, no longer indexing).</summary>
-        private static async Task<Guid> Uploaded(HttpClient admin, Guid bot, string name, string extension, byte[] content)
-        {
-            var id = (await Read(Upload(admin, bot, name, extension, content), "FileUpload")).GetProperty("Id").GetGuid();
-            await Until(async () => (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={id}"), "Data")) is var file
-                && file.GetProperty("Status").GetInt32() == 1 && !file.GetProperty("Indexing").GetBoolean());
-            return id;
-        }
 
         private async Task<List<DataIndex>> Passages(Guid fileId) =>
             (await _api.Services.GetRequiredService<ISearchService<DataIndex>>().SearchAsync("*", new SearchOptions { Filter = $"FileId eq '{fileId}'" }))

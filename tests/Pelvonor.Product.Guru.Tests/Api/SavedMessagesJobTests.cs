@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
 {
@@ -12,13 +13,6 @@ namespace Pelvonor.Product.Guru.Tests.Api
         public SavedMessagesJobTests(ApiFactory api)
         {
             _api = api;
-        }
-
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
         }
 
         /// <summary>What ModalSaveMessage sends for a bot's answer (the bot's tenant, the user's e-mail).</summary>

@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Pelvonor.Product.Guru.Tests.Api;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Integrations
 {
@@ -17,32 +18,15 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
             _api = api;
         }
 
-        private static async Task<JsonElement> Read(HttpResponseMessage response, string key)
-        {
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
-        }
-
         /// <summary>A bot with two indexed .txt files (the manual and another one); returns the client, the bot id and the manual's id.</summary>
         private async Task<(HttpClient Client, Guid BotId, Guid ManualId)> BotWithIndexedFiles()
         {
             var client = await _api.SignedIn(ApiFactory.Admin);
-            var bot = await Read(await client.PostAsJsonAsync("/api/bot/create", new { Name = "Valves " + Guid.NewGuid().ToString("N")[..6], Alias = "Valves", Description = "Valves", Owner = ApiFactory.Admin, AccuracyLevel = 2 }), "Bot");
+            var bot = await Read(client.PostAsJsonAsync("/api/bot/create", new { Name = "Valves " + Guid.NewGuid().ToString("N")[..6], Alias = "Valves", Description = "Valves", Owner = ApiFactory.Admin, AccuracyLevel = 2 }), "Bot");
             var botId = bot.GetProperty("Id").GetGuid();
-            var ids = new List<Guid>();
-            foreach (var (name, text) in new[] { ("manual", Manual), ("cafeteria", Other) })
-            {
-                var file = await Read(await client.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
-                {
-                    FileUpload = new { FileName = name, Extension = "txt", ContactBotId = botId, Author = "system", Size = text.Length },
-                    Content = Convert.ToBase64String(Encoding.UTF8.GetBytes(text))
-                }), "FileUpload");
-                ids.Add(file.GetProperty("Id").GetGuid());
-            }
-            foreach (var id in ids)
-                for (var i = 0; i < 100 && !(await Read(await client.GetAsync($"/api/integration/fileUploadedFinished?fileUploadId={id}"), "Success")).GetBoolean(); i++)
-                    await Task.Delay(200);
-            return (client, botId, ids[0]);
+            var manualId = await Uploaded(client, botId, "manual", "txt", Encoding.UTF8.GetBytes(Manual));
+            await Uploaded(client, botId, "cafeteria", "txt", Encoding.UTF8.GetBytes(Other));
+            return (client, botId, manualId);
         }
 
         [Fact]
@@ -50,7 +34,7 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
         {
             var (client, _, manualId) = await BotWithIndexedFiles();
 
-            var answer = (await Read(await client.PostAsJsonAsync("/api/prompt/AnswerFromFile", new { FileUploadId = manualId, Prompt = "When does the zephyr valve open?", Source = "tests" }), "Data")).GetString();
+            var answer = (await Read(client.PostAsJsonAsync("/api/prompt/AnswerFromFile", new { FileUploadId = manualId, Prompt = "When does the zephyr valve open?", Source = "tests" }), "Data")).GetString();
 
             Assert.Contains("forty bars", answer);
             Assert.DoesNotContain("tacos", answer);
@@ -61,11 +45,11 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
         {
             var (client, botId, manualId) = await BotWithIndexedFiles();
 
-            var answer = (await Read(await client.PostAsJsonAsync($"/api/integration/answer?botId={botId}", "What about the zephyr valve?"), "Data")).GetString();
-            var read = Encoding.UTF8.GetString(Convert.FromBase64String((await Read(await client.GetAsync($"/api/integration/ocrFile?fileUploadId={manualId}"), "File")).GetString()));
+            var answer = (await Read(client.PostAsJsonAsync($"/api/integration/answer?botId={botId}", "What about the zephyr valve?"), "Data")).GetString();
+            var read = Encoding.UTF8.GetString(Convert.FromBase64String((await Read(client.GetAsync($"/api/integration/ocrFile?fileUploadId={manualId}"), "File")).GetString()));
 
             Assert.Contains("zephyr valve", answer);
-            Assert.True((await Read(await client.GetAsync($"/api/integration/fileUploadedFinished?fileUploadId={manualId}"), "Success")).GetBoolean());
+            Assert.True((await Read(client.GetAsync($"/api/integration/fileUploadedFinished?fileUploadId={manualId}"), "Success")).GetBoolean());
             Assert.Contains("blue grease", read);
         }
 
@@ -74,7 +58,7 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
         {
             var (client, _, manualId) = await BotWithIndexedFiles();
 
-            var result = (await Read(await client.PostAsJsonAsync("/api/semantic/executeFunction", new
+            var result = (await Read(client.PostAsJsonAsync("/api/semantic/executeFunction", new
             {
                 FileUploadId = manualId,
                 AboutData = "valves",

@@ -20,6 +20,7 @@ using MudBlazor.Services;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Tests.Api;
 using Pelvonor.Product.Guru.Tests.Chat;
+using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Prompting
 {
@@ -31,13 +32,6 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
         public PromptingJobTests(ApiFactory api)
         {
             _api = api;
-        }
-
-        private static async Task<JsonElement> Read(Task<HttpResponseMessage> request, string key)
-        {
-            var response = await request;
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(key);
         }
 
         /// <summary>The Chat's services as its Program.cs registers them for these screens, signed in as the admin through /security/sso.</summary>
@@ -97,13 +91,7 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
             var admin = await _api.SignedIn(ApiFactory.Admin);
             var tenant = (await Read(admin.GetAsync("/api/user/get"), "Data")).GetProperty("CurrentTenantId").GetGuid();
             var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Printers", Owner = ApiFactory.Admin }), "Bot")).GetProperty("Id").GetGuid();
-            var file = await Read(admin.PostAsJsonAsync("/api/knowledgebase/uploadfile", new
-            {
-                FileUpload = new { FileName = "printers", Extension = "txt", Size = 40, ContactBotId = bot, Live = true },
-                Content = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Reset the printer by holding the red button."))
-            }), "FileUpload");
-            for (var i = 0; i < 100 && (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={file.GetProperty("Id")}"), "Data")).GetProperty("Status").GetInt32() != 1; i++)
-                await Task.Delay(100);
+            await Uploaded(admin, bot, "printers", "txt", System.Text.Encoding.UTF8.GetBytes("Reset the printer by holding the red button."), live: true);
             await Read(admin.PostAsJsonAsync("/api/promptEngineering/create", new { TenantId = tenant, BotId = bot, Type = (int)PromptsEngineeringTypes.Bot, BotPrompt = "Always quote the ticket number." }), "Data");
 
             await Read(admin.PostAsJsonAsync("/api/prompt/Answer", new { Prompt = "How do I reset the printer?", ContactBotId = bot, MessageId = Guid.NewGuid(), Messages = Array.Empty<object>() }), "Data");
