@@ -33,7 +33,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [Authorize(Roles = "Create Users")]
         [HttpGet("deleteByUser")]
         public async Task<IActionResult> DeleteByUser(string userEmail, Guid tenantId) =>
-            User.MayUseTenant(tenantId) ? Ok(new { Success = await _botAclServices.Delete(userEmail, tenantId) }) : Forbid();
+            Ok(new { Success = await _botAclServices.Delete(userEmail, tenantId) });
 
         [HttpGet("getById")]
         public async Task<IActionResult> GetById(Guid botAclId)

@@ -45,7 +45,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [Authorize(Roles = "Create Users")]
         [HttpGet("deleteByUser")]
         public async Task<IActionResult> DeleteByUser(string email, Guid tenantId) =>
-            User.MayUseTenant(tenantId) ? Success(await _tenantAclServices.Delete(email, tenantId)) : Forbid();
+            Success(await _tenantAclServices.Delete(email, tenantId));
 
         /// <summary>The caller's tenants (the tenant switcher).</summary>
         [HttpGet("Get")]
@@ -61,14 +61,14 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 
         [HttpGet("getbyTenantId")]
         public async Task<IActionResult> GetByTenantId(Guid tenantId) =>
-            User.MayUseTenant(tenantId) ? Data(await _tenantAclServices.GetByTenantId(tenantId)) : Forbid();
+            Data(await _tenantAclServices.GetByTenantId(tenantId));
 
         [HttpGet("getById")]
         public async Task<IActionResult> GetById(Guid tenantAclId) => Data(await _tenantAclServices.GetById(tenantAclId));
 
         [HttpGet("getByUserAndTenant")]
         public async Task<IActionResult> GetByUserAndTenant(string email, Guid tenantId) =>
-            User.MayUseTenant(tenantId) ? Data(await _tenantAclServices.GetByUserAndTenant(email, tenantId)) : Forbid();
+            Data(await _tenantAclServices.GetByUserAndTenant(email, tenantId));
 
         [Authorize(Roles = CallerClaims.SuperAdmin)]
         [HttpGet("getUserOnLimitDate")]

@@ -23,8 +23,5 @@ namespace Pelvonor.Product.Guru.Api.Security
 
         /// <summary>A signed-in person (not an anonymous conversation token).</summary>
         public static bool IsPerson(this ClaimsPrincipal user) => user.Identity?.IsAuthenticated == true && !user.IsAnonymousToken();
-
-        /// <summary>The caller's own tenant, or any tenant for a super admin.</summary>
-        public static bool MayUseTenant(this ClaimsPrincipal user, Guid tenantId) => user.IsInRole(SuperAdmin) || tenantId == user.TenantId();
     }
 }
