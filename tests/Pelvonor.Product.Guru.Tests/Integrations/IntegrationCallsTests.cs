@@ -69,5 +69,43 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
 
             Assert.Contains(manualId.ToString(), result);
         }
+
+        [Fact]
+        public async Task Questions_on_a_file_get_one_value_each_taken_from_its_text()
+        {
+            var (client, _, manualId) = await BotWithIndexedFiles();
+            var (opens, grease) = (Guid.NewGuid(), Guid.NewGuid());
+
+            var data = await Read(client.PostAsJsonAsync("/api/semantic/QandA", new
+            {
+                FileUploadId = manualId,
+                AboutData = "valves",
+                Source = "tests",
+                Questions = new Dictionary<Guid, string> { [opens] = "At what pressure does the zephyr valve open?", [grease] = "Which grease is used?" }
+            }), "Data");
+
+            var values = data.EnumerateArray().ToDictionary(x => x.GetProperty("Key").GetGuid(), x => x.GetProperty("Value").GetString());
+            Assert.Contains("forty bars", values[opens]);
+            Assert.Contains("blue grease", values[grease]);
+        }
+
+        [Fact]
+        public async Task A_prompt_evaluated_over_its_files_gives_a_round_per_iteration_with_an_improved_prompt()
+        {
+            var (client, _, manualId) = await BotWithIndexedFiles();
+
+            var rounds = (await Read(client.PostAsJsonAsync("/api/semantic/evaluatePrompt?iterations=2", new
+            {
+                AboutData = "valves",
+                Prompt = "How is the valve lubricated?",
+                ConfigMetadataId = Guid.NewGuid(),
+                Source = "tests",
+                Values = new Dictionary<Guid, string> { [manualId] = "blue grease" }
+            }), "Data")).EnumerateArray().ToList();
+
+            Assert.Equal([1, 2], rounds.Select(r => r.GetProperty("Iteration").GetInt32()));
+            Assert.NotEqual("How is the valve lubricated?", rounds[0].GetProperty("Prompt").GetString());
+            Assert.Contains("blue grease", rounds[1].GetProperty("NewPromptResults")[0].GetProperty("ObteinedValue").GetString());
+        }
     }
 }
