@@ -152,6 +152,7 @@ public class ChatMessagesStateService : StateServiceBase
         foundedMessage.SummaryQuestion = msg.SummaryQuestion;
         foundedMessage.NextQuestions = msg.NextQuestions;
         foundedMessage.AlertMessages = msg.AlertMessages;
+        foundedMessage.PersonalInformation = msg.PersonalInformation;
         NotifyChanged(); return Task.CompletedTask;
     }
 

@@ -2,21 +2,11 @@ extern alias Chat;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Bunit;
-using Bunit.TestDoubles;
-using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Integrations;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Prompting;
-using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
-using Chat::Pelvonor.Product.Guru.Chat.StateServices;
-using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
-using Chat::Pelvonor.Product.Guru.Chat.StateServices.Modals;
-using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting;
-using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting.Prompts;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using MudBlazor.Services;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Tests.Api;
 using Pelvonor.Product.Guru.Tests.Chat;
@@ -34,33 +24,6 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
             _api = api;
         }
 
-        /// <summary>The Chat's services as its Program.cs registers them for these screens, signed in as the admin through /security/sso.</summary>
-        private async Task<BunitContext> SignedInChat()
-        {
-            var context = ChatFixture.CreateContext(_api);
-            context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-                { ["ApiUrl"] = "http://localhost", ["GuruVisionUrl"] = "http://vision/vision?id=instantId" }).Build());
-            context.Services.AddMudServices();
-            context.Services.AddScoped(typeof(GenericStateService<>));
-            context.Services.AddScoped(typeof(ExternalConversationState<>));
-            context.Services.AddScoped(typeof(ModalStateService<>));
-            context.Services.AddScoped<IBotApiServices, BotApiServices>();
-            context.Services.AddScoped<IPartialPromptApiServices, PartialPromptApiServices>();
-            context.Services.AddScoped<IPromptEngineeringApiServices, PromptEngineeringApiServices>();
-            context.Services.AddScoped<IPromptService, PromptService>();
-            context.Services.AddScoped<ContactBotStateServices>();
-            context.Services.AddScoped<BotPromptEngineeringViewStateService>();
-            context.Services.AddScoped<RightBarOpenCloseBtnStateServices>();
-            context.Services.AddScoped<SystemPromptStateService>();
-            context.Services.AddScoped<MasterPromptStateService>();
-            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
-            navigation.NavigateTo($"/security/sso?pid={await _api.SignInAtPlatform(ApiFactory.Admin)}");
-            context.Render<Sso>();
-            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
-                await Task.Delay(100);
-            return context;
-        }
-
         [Fact]
         public async Task The_bots_advance_view_lists_the_partial_prompts_and_shows_the_saved_bot_prompt_when_reopened_and_vision_frames_the_sessions_one_time_id()
         {
@@ -68,7 +31,7 @@ namespace Pelvonor.Product.Guru.Tests.Prompting
             var admin = await _api.SignedIn(ApiFactory.Admin);
             await Read(admin.PostAsJsonAsync("/api/partialPrompt/create", new { Name = "Tone", Prompt = "Answer in a friendly tone.", Author = ApiFactory.Admin }), "Data");
             var bot = JsonSerializer.Deserialize<ContactBot>((await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Helpdesk", Owner = ApiFactory.Admin }), "Bot")).GetRawText());
-            await using var chat = await SignedInChat();
+            await using var chat = await ChatFixture.SignedInChat(_api);
             chat.Services.GetRequiredService<ContactBotStateServices>().Bot = bot;
 
             var view = chat.Render<BotPartialPrompt>();

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Pelvonor.Product.Guru.Chat.Auth;
 using Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
 using Pelvonor.Product.Guru.Domain;
 
@@ -7,6 +8,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.TitleB
     public partial class ChatTitleBar : IDisposable
     {
         [Inject] private ContactBotStateServices ContactBotStateServices { get; set; }
+        [Inject] private ClaimsChecker ClaimsChecker { get; set; }
 
         private ContactBot _selectedContact;
 

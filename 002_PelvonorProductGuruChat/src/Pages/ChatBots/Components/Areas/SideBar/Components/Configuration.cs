@@ -252,6 +252,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         {
             _selectedContact = SelectedContactState.Bot;
             _formId = $"form-config-{_selectedContact.Id}";
+            _selectedPlugins = HandleSelectedPlugins();
 
             if (!_isSubscribed)
             {
@@ -312,7 +313,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         private async Task Update()
         {
             _selectedContact = SelectedContactState.Bot;
-            _selectedOptions = HandleSelectedPlugins();
+            _selectedPlugins = HandleSelectedPlugins();
 
             await InvokeAsync(StateHasChanged);
         }
@@ -334,7 +335,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
                 return new HashSet<Plugin>();
             }
 
-            return _selectedContact.Plugins.Select(x => new Plugin()
+            return _selectedContact.Plugins.Select(x => _plugins.FirstOrDefault(p => p.Id == x.Key) ?? new Plugin()
             {
                 Id = x.Key,
                 Name = x.Value,

@@ -37,7 +37,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
             if (this.TrendingServices != null)
                 this.TrendingTopicsList = await this.TrendingServices.ListTrending(_selectedContact.Id);
 
-            loadingBar.Hide();
+            loadingBar?.Hide();
         }
         private async Task Update()
         {

@@ -8,13 +8,17 @@ using Pelvonor.Product.Guru.Domain.APIModels;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components.KnowledgeBases.Advance;
 
-public partial class KnowledgeBasesTable
+public partial class KnowledgeBasesTable : IDisposable
 {
     [Inject] private KnowledgeBaseStateService KnowledgeBaseStateService { get; set; }
     [Inject] private ContactBotStateServices ContactBotStateServices { get; set; }
 
     public MudTable<FileUpload> Table { get; set; }
     private string _searchText;
+
+    protected override void OnInitialized() => KnowledgeBaseStateService.OnStateChanged += ReloadTable;
+
+    private void ReloadTable() => InvokeAsync(() => Table?.ReloadServerData());
 
     private async Task<TableData<FileUpload>> ServerData(TableState state, CancellationToken cancellationToken)
     {
@@ -39,4 +43,6 @@ public partial class KnowledgeBasesTable
         _searchText = text;
         _ = Table.ReloadServerData();
     }
+
+    public void Dispose() => KnowledgeBaseStateService.OnStateChanged -= ReloadTable;
 }
