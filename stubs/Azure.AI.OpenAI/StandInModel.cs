@@ -60,7 +60,7 @@ internal static class StandInModel
 
         var passages = list
             .SelectMany(m => Passage.Matches(m.Content))
-            .Select(m => (Source: Source(m.Groups["file"].Value, m.Groups["page"].Value), Text: Unquoted(m.Groups["text"].Value)))
+            .Select(m => (Source: Source(m.Groups["file"].Value, m.Groups["page"].Value), Text: m.Groups["text"].Value))
             .Where(p => !string.IsNullOrWhiteSpace(p.Text))
             .ToList();
         var quotes = passages
@@ -181,10 +181,10 @@ internal static class StandInModel
         return (best.Source ?? "[the context]", Quote(best.Text ?? string.Empty, words, onlyBest: true), best.Found, words.Count);
     }
 
-    // An earlier answer of the stand-in read as the sentences it quoted, one a line; any other passage as it is.
+    // An earlier answer of the stand-in read as the text it quoted, one quote a line; any other passage as it is.
     private static string Unquoted(string text) =>
         text.TrimStart().StartsWith("Question:", StringComparison.Ordinal)
-            ? string.Join("\n", QuotedText.Matches(text).SelectMany(m => m.Groups["text"].Value.Split(" … ")).Distinct())
+            ? string.Join("\n", QuotedText.Matches(text).Select(m => m.Groups["text"].Value))
             : text;
 
     // Three questions on the passages' sentences (those least like the question first), named by their first words:
@@ -192,7 +192,7 @@ internal static class StandInModel
     private static IEnumerable<string> NextQuestions(IEnumerable<string> passages, HashSet<string> questionWords)
     {
         var topics = passages
-            .SelectMany(p => Regex.Split(p, @"(?<=[.!?;:])\s+|\n|…"))
+            .SelectMany(p => Regex.Split(Unquoted(p), @"(?<=[.!?;:])\s+|\n|…"))
             .Select((s, i) => (Words: Word.Matches(s).Select(m => m.Value).ToList(), Index: i, Shared: Words(s).Distinct().Count(questionWords.Contains)))
             .Where(s => s.Words.Count >= 3)
             .OrderBy(s => s.Shared).ThenBy(s => s.Index)
