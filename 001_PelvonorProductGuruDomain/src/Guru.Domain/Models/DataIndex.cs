@@ -19,7 +19,7 @@ namespace Pelvonor.Product.Guru.Domain
         public int Paragraph { get; set; } //Parrafo del documento del que se ha extraido los datos
         [SearchableField(IsFilterable = true, AnalyzerName = "es.lucene")]
         public string Text { get; set; } //Contenido
-        [SearchableField(IsFilterable = true)]
+        [SimpleField(IsFilterable = true)]
         public bool Live { get; set; } //Indica si el documento está vigente o no
         public string FileExtension { get; set; }
         public string FullFileName { get; set; }

@@ -6,7 +6,7 @@ namespace Pelvonor.Product.Guru.Domain
     public class FileUpload : CosmosDbBase, IDocumentReaderRange
     {
         public Guid TenantId { get; set; }
-        public Guid TenantName { get; set; }
+        public string TenantName { get; set; }
         public string Country { get; set; }
         public string AccountCode { get; set; }
         public string Author { get; set; }
