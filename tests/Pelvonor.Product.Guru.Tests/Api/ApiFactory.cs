@@ -1,7 +1,9 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -74,6 +76,20 @@ namespace Pelvonor.Product.Guru.Tests.Api
                 if (await Read(admin.GetAsync($"/api/knowledgebase/get?fileUploadId={id}"), "Data") is var file && file.GetProperty("Status").GetInt32() == 1 && !file.GetProperty("Indexing").GetBoolean())
                     break;
             return id;
+        }
+
+        /// <summary>A server on a free port of this machine answering every request with 401 and an error body, as a service does for a bad key.</summary>
+        public static async Task<WebApplication> Refusing()
+        {
+            var app = WebApplication.Create();
+            app.Urls.Add("http://127.0.0.1:0");
+            app.Run(context =>
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                return context.Response.WriteAsJsonAsync(new { error = new { code = "401", message = "Access denied due to invalid subscription key." } });
+            });
+            await app.StartAsync();
+            return app;
         }
 
         public Task<HttpResponseMessage> RequestToken(string pid) => CreateClient().GetAsync($"/api/auth/token?pid={pid}");

@@ -139,5 +139,44 @@ namespace Pelvonor.Product.Guru.Tests.Api
             var longQuestion = "Where does the Zorblax fruit grow? " + string.Concat(Enumerable.Repeat("Tell me every detail. ", 100));
             Assert.DoesNotContain("User:Where does the Zorblax fruit grow?", await MasterPromptWith(longQuestion));
         }
+
+        [Fact]
+        public async Task A_deleted_bot_is_no_longer_open_to_the_anonymous_conversation()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Gone", Owner = ApiFactory.Admin, Embeded = true, AllowAnonymous = true }), "Bot")).GetProperty("Id").GetGuid();
+            var visitor = _api.CreateClient();
+            visitor.DefaultRequestHeaders.Authorization = new("Bearer", (await Read(_api.CreateClient().GetAsync($"/api/auth/anonymousToken?botId={bot}"), "Token")).GetString());
+
+            await Read(admin.GetAsync($"/api/bot/delete?botId={bot}"), "Success");
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.CreateClient().GetAsync($"/api/auth/anonymousToken?botId={bot}")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await _api.CreateClient().GetAsync($"/api/bot/GetEmbeddedAnonymousById?botId={bot}")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await visitor.PostAsJsonAsync("/api/prompt/AnswerEmbeddedAnonymous", new { Prompt = "Hello?", ContactBotId = bot, MessageId = Guid.NewGuid() })).StatusCode);
+        }
+
+        [Fact]
+        public async Task A_bot_that_blocks_private_data_still_answers_when_the_check_service_answers_with_an_error()
+        {
+            await using var refusing = await Refusing();
+            await using var api = _api.WithWebHostBuilder(b => b.UseSetting("PiiCheck:Url", refusing.Urls.First() + "/language/:analyze-text?api-version=2022-10-01-preview"));
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            admin = new HttpClient(api.Server.CreateHandler()) { BaseAddress = api.Server.BaseAddress, DefaultRequestHeaders = { Authorization = admin.DefaultRequestHeaders.Authorization } };
+            var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Careful", Owner = ApiFactory.Admin, BlockPrivateData = true }), "Bot")).GetProperty("Id").GetGuid();
+
+            Assert.Contains("Where does the Zorblax fruit grow?", await Answer(admin, bot, "Where does the Zorblax fruit grow?"));
+        }
+
+        [Fact]
+        public async Task The_omnibot_is_given_the_most_recent_of_the_previous_messages()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = (await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Omnibot", Owner = ApiFactory.Admin }), "Bot")).GetProperty("Id").GetGuid();
+            var start = DateTime.UtcNow.AddHours(-1);
+            var messages = Enumerable.Range(1, 6).Select(i => (object)new { ContactUserId = bot, AuthorType = 2, Message = $"Earlier remark number {i}.", CreatedAt = start.AddMinutes(i) })
+                .Append(new { ContactUserId = bot, AuthorType = 0, Message = "The Zorblax fruit grows on Quenmar.", CreatedAt = start.AddMinutes(7) }).ToArray();
+
+            Assert.Contains("Quenmar", await Answer(admin, bot, "Where does the Zorblax fruit grow?", messages: messages));
+        }
     }
 }

@@ -58,5 +58,18 @@ namespace Pelvonor.Product.Guru.Tests.Application
 
             Assert.Equal(new[] { "Everyone", "Own", "Shared", "Tenant wide" }, bots.Select(x => x.Name).Order());
         }
+
+        [Fact]
+        public async Task An_email_without_a_user_record_gets_the_bots_shared_with_it_or_public_in_the_tenant()
+        {
+            var shared = await Bot("Shared");
+            await _botAcls.CreateItemAsync(new BotACL { Id = Guid.NewGuid(), Email = "new@example.com", TenantId = _tenantId, ContactBotId = shared.Id });
+            await Bot("Tenant wide", accessAllTenant: true);
+            await Bot("Someone else's");
+
+            var bots = await _services.GetByUser(_tenantId, "new@example.com");
+
+            Assert.Equal(new[] { "Shared", "Tenant wide" }, bots.Select(x => x.Name).Order());
+        }
     }
 }

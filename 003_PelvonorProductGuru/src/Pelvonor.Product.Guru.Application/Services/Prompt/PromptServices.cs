@@ -365,7 +365,8 @@ namespace Pelvonor.Product.Guru.Application
 
                 FileUpload fileUpload = await _fileUploadRepository.FirstOrDefaultAsync(x => x.ContactBotId == prompt.ContactBotId
                     && x.Deleted == false
-                    && x.Live == true);
+                    && x.Live == true
+                    && x.Extension == "xlsx");
                 string dataDescriptortxt = "";
 
                 var dataDescriptor = await _excelDataDescriptorServices.GetByFileUploadId(fileUpload.Id);
@@ -465,7 +466,7 @@ namespace Pelvonor.Product.Guru.Application
 
                 string questionEnglishQuery = await GptGetResponse(prompt.TokenId.ToString(), promptData, optionsForDBQuery, "", false, false, false, null , prompt.Source);
 
-                Microsoft.Azure.Cosmos.CosmosClient client = new("AccountEndpoint=https://cosmos-account.example:443/;AccountKey=<cosmos-account-key>;");
+                using Microsoft.Azure.Cosmos.CosmosClient client = new(_configuration["CosmosDb:ConnectionString:InvoicePortal"]);
                 Microsoft.Azure.Cosmos.Container containerDB = client.GetDatabase("Invoice-dev").GetContainer("GlobalDocuments");
 
                 var query = new Microsoft.Azure.Cosmos.QueryDefinition(questionEnglishQuery);
@@ -1050,7 +1051,7 @@ namespace Pelvonor.Product.Guru.Application
             List<ChatRequestMessage> promptMessages = [];
             double tokenCount = 0;
 
-            foreach (var item in messages.OrderBy(x => x.CreatedAt))
+            foreach (var item in messages.OrderByDescending(x => x.CreatedAt))
             {
                 switch (item.AuthorType)
                 {
@@ -1071,13 +1072,14 @@ namespace Pelvonor.Product.Guru.Application
                     break;
             }
 
+            promptMessages.Reverse();
             return new Tuple<List<ChatRequestMessage>, double>(promptMessages, tokenCount);
         }
 
         private async Task<PiiEntityRecognitionResults> CheckPersonalInformation(string text)
         {
             string endpoint = _configuration["PiiCheck:Url"];
-            string subscriptionKey = "<language-service-subscription-key>";
+            string subscriptionKey = _configuration["PiiCheck:Key"];
             string requestBody = @"
         {
             ""kind"": ""PiiEntityRecognition"",
@@ -1118,6 +1120,9 @@ namespace Pelvonor.Product.Guru.Application
                     piiResult.Entities.Remove(item);
                 }
             }
+
+            if (piiResult == null)
+                return null;
 
             var newDist = piiResult.Entities
                 .GroupBy(obj => new { obj.Category, obj.Text })

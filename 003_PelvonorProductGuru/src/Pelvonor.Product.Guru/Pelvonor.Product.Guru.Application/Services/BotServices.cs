@@ -98,7 +98,7 @@ namespace Pelvonor.Product.Guru.Application
         public async Task<List<ContactBot>> GetByUser(Guid tenantId, string email)
         {
             email = email.ToLower();
-            bool isSuperAdmin = (await _userRepository.FirstOrDefaultAsync(x => x.Email == email)).IsSuperAdmin;
+            bool isSuperAdmin = (await _userRepository.FirstOrDefaultAsync(x => x.Email == email))?.IsSuperAdmin == true;
 
             if (isSuperAdmin)
                 return await _botRepository.GetItemsAsync(x => !x.Deleted && x.TenantId == tenantId);
@@ -131,12 +131,12 @@ namespace Pelvonor.Product.Guru.Application
         }
         public async Task<ContactBot> GetEmbeddedAnonymousById(Guid botId)
         {
-            return await _botRepository.FirstOrDefaultAsync(x => x.Id == botId && x.PartitionKey == botId.ToString() && x.Embeded && x.AllowAnonymous);
+            return await _botRepository.FirstOrDefaultAsync(x => x.Id == botId && x.PartitionKey == botId.ToString() && x.Embeded && x.AllowAnonymous && !x.Deleted);
         }
 
         public async Task<bool> AllowAnonymousConection(Guid botId)
         {
-            return await _botRepository.CountItemsAsync(x => x.Id == botId && x.AllowAnonymous) > 0;
+            return await _botRepository.CountItemsAsync(x => x.Id == botId && x.AllowAnonymous && !x.Deleted) > 0;
         }
 
         public async Task<ContactBot> Update(ContactBot bot)
@@ -196,9 +196,9 @@ namespace Pelvonor.Product.Guru.Application
             var original = await GetById(bot.Id);
             var resultBot = new ContactBot();
             try { resultBot = await _botRepository.UpsertItemAsync(bot); }
-            catch (Exception ex) { Console.WriteLine(ex.Message); }
+            catch (Exception ex) { Console.WriteLine(ex.Message); throw; }
 
-            if (original.Name != bot.Name)
+            if (original?.Name != bot.Name)
             {
                 var botAcls = await _botAclRepository.GetItemsAsync(x => x.ContactBotId == bot.Id);
                 foreach (var botAcl in botAcls)
