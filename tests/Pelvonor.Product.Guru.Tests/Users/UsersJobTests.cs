@@ -163,5 +163,55 @@ namespace Pelvonor.Product.Guru.Tests.Users
             Assert.Equal(new[] { "current@limit.com" }, (await Rows(admin, "@limit.com")).Keys);
             Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("expired@limit.com"))).StatusCode);
         }
+
+        /// <summary>Adds the user to a tenant of its own (only its access rows, the tenant itself is not needed).</summary>
+        private static async Task<Guid> AddUserToAnotherTenant(HttpClient admin, string email, DateTime? limitDate)
+        {
+            var tenantId = Guid.NewGuid();
+            (await admin.PostAsJsonAsync("/api/user/create", new
+            {
+                Email = email, Name = email.Split('@')[0], Claims = new[] { "Chat with Bots" }, LimitDate = limitDate,
+                CurrentTenantId = tenantId, CurrentTenantName = "Other", CurrentCountry = "co", CurrentAccountCode = "OTHER1"
+            })).EnsureSuccessStatusCode();
+            return tenantId;
+        }
+
+        [Fact]
+        public async Task A_user_whose_limit_date_has_passed_in_two_tenants_leaves_both()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            await AddUser(admin, "twice@expired.com", DateTime.UtcNow.AddDays(-1), "Chat with Bots");
+            await AddUserToAnotherTenant(admin, "twice@expired.com", DateTime.UtcNow.AddDays(-1));
+
+            using (var scope = _api.Services.CreateScope())
+                await scope.ServiceProvider.GetRequiredService<IUserServices>().DeleteInactiveUsers();
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("twice@expired.com"))).StatusCode);
+        }
+
+        [Fact]
+        public async Task A_deleted_user_created_again_has_only_the_access_given_now()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var home = await AddUser(admin, "back@again.com", null, "Chat with Bots");
+            await AddUserToAnotherTenant(admin, "back@again.com", null);
+            using (var scope = _api.Services.CreateScope())
+                await scope.ServiceProvider.GetRequiredService<IUserServices>().DeleteUsersBasedToken(); // never signed in: the user is deleted
+
+            await AddUser(admin, "back@again.com", null, "Chat with Bots");
+
+            var tenants = (await (await _api.SignedIn("back@again.com")).GetFromJsonAsync<JsonElement>("/api/tenantacl/Get")).GetProperty("Data");
+            Assert.Equal(new[] { home }, tenants.EnumerateArray().Select(acl => acl.GetProperty("TenantId").GetGuid()));
+        }
+
+        [Fact]
+        public async Task An_imported_address_whose_domain_ends_in_a_long_label_is_imported()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+
+            await Import(_api, admin, "long.xlsx", new[] { "Nora Paz", "nora@long.info", "Sales", "Yes" });
+
+            Assert.Equal(new[] { "nora@long.info" }, (await Rows(admin, "@long.info")).Keys);
+        }
     }
 }

@@ -61,7 +61,7 @@ public class UserServices : IUserServices
         user.PartitionKey = user.Id.ToString();
         user.CreatedAt = DateTime.UtcNow;
         user.ChangedAt = DateTime.UtcNow;
-        var exist = await GetById(user.Id);
+        var exist = await _userRepository.FirstOrDefaultAsync(x => x.Id == user.Id);
         if (exist != null)
         {
             if (exist.Deleted)
@@ -226,7 +226,7 @@ public class UserServices : IUserServices
             await _tenantAclServices.Update(item);
         }
 
-        var emails = usersAcl.Select(x => x.Email);
+        var emails = usersAcl.Select(x => x.Email).Distinct();
         foreach (var item in emails)
         {
             await DeleteUsersBasedOnACL(item);
@@ -490,7 +490,7 @@ public class UserServices : IUserServices
 
     private bool ValidEmail(string email)
     {
-        string emailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        string emailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
         Regex regex = new Regex(emailPattern);
         return regex.IsMatch(email);
     }
