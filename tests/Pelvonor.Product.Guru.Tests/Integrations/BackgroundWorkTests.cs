@@ -36,6 +36,17 @@ namespace Pelvonor.Product.Guru.Tests.Integrations
         }
 
         [Fact]
+        public async Task A_report_the_mail_service_refuses_is_answered_as_a_failure()
+        {
+            await using var refusing = await ApiFactory.Refusing();
+            await using var api = _api.WithWebHostBuilder(b => b.UseSetting("Email:Sendgrid:Host", refusing.Urls.First()));
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            admin = new HttpClient(api.Server.CreateHandler()) { BaseAddress = api.Server.BaseAddress, DefaultRequestHeaders = { Authorization = admin.DefaultRequestHeaders.Authorization } };
+
+            Assert.False((await admin.GetAsync("/api/reports/promptData")).IsSuccessStatusCode);
+        }
+
+        [Fact]
         public async Task The_maintenance_timer_takes_away_the_access_of_a_user_whose_limit_date_has_passed()
         {
             await using var api = _api.WithWebHostBuilder(b => b.UseSetting("Maintenance:PeriodMinutes", "0.01"));

@@ -104,6 +104,8 @@ namespace Pelvonor.Product.Guru.Application
             };
 
             var response = await client.SendEmailAsync(msg);
+            if (!response.IsSuccessStatusCode)
+                throw new Exception($"SendGrid answered {response.StatusCode}: {await response.Body.ReadAsStringAsync()}");
         }
     }
 }
