@@ -10,10 +10,11 @@ namespace SqlServer.StandIn
         /// <summary>The database file; the API host sets it from its settings.</summary>
         public static string DataSource { get; set; } = Path.Combine("App_Data", "plugins.db");
 
-        public static DbConnection Open()
+        /// <summary>An open connection; readOnly: one that can read the tables but not change them.</summary>
+        public static DbConnection Open(bool readOnly = false)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DataSource)));
-            var connection = new SqliteConnection($"Data Source={DataSource}");
+            var connection = new SqliteConnection($"Data Source={DataSource}" + (readOnly ? ";Mode=ReadOnly" : ""));
             connection.Open();
             return connection;
         }

@@ -46,13 +46,13 @@ namespace Pelvonor.Product.Guru.Application.Plugins
             command.ExecuteNonQuery();
         }
 
-        /// <summary>Runs a query: (true, rows as tab-separated lines) or (false, the error).</summary>
+        /// <summary>Runs a query on a read-only connection: (true, rows as tab-separated lines) or (false, the error).</summary>
         public Tuple<bool, string>? ExecuteQuery(string sql)
         {
             if (string.IsNullOrWhiteSpace(sql)) return null;
             try
             {
-                using var connection = SqlServerStandIn.Open();
+                using var connection = SqlServerStandIn.Open(readOnly: true);
                 using var command = connection.CreateCommand();
                 command.CommandText = sql;
                 using var reader = command.ExecuteReader();
