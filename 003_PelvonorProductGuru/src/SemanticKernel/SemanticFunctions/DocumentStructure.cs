@@ -2,6 +2,7 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Microsoft.SemanticKernel;
 using Newtonsoft.Json;
 using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Domain.APIModels.Responses;
 using System.Text.RegularExpressions;
 
 namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
@@ -89,13 +90,13 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
                     throw new System.Exception("No Matches Found");
 
 
-                var result = new List<QandAResponse>();
+                var result = new DocumentStructureResponse { Sections = new List<Section>() };
                 foreach (Match match in matches)
                 {
                     var jsonString = match.Groups[1].Value;
 
-                    var answers = JsonConvert.DeserializeObject<List<QandAResponse>>(jsonString);
-                    result.AddRange(answers);
+                    var answers = JsonConvert.DeserializeObject<DocumentStructureResponse>(jsonString);
+                    result.Sections.AddRange(answers.Sections);
                 }
 
                 return JsonConvert.SerializeObject(result);
@@ -103,7 +104,7 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
             catch (System.Exception ex)
             {
                 // Trim ```json from the start if it exists
-                str = str?.TrimStart("```json".ToArray());
+                str = Regex.Replace(str, "^```json", "");
                 // Trim ``` from the end if it exists
                 str = str?.TrimEnd("```".ToArray());
 

@@ -67,7 +67,7 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
             catch (System.Exception ex)
             {
                 // Trim ```json from the start if it exists
-                str = str?.TrimStart("```json".ToArray());
+                str = Regex.Replace(str, "^```json", "");
                 // Trim ``` from the end if it exists
                 str = str?.TrimEnd("```".ToArray());
 

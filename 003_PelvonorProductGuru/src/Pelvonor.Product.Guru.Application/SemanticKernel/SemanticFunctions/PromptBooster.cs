@@ -3,6 +3,7 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
@@ -77,7 +78,8 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
 
             var result =  await kernel.InvokeAsync(GetFunction(kernel), context);
 
-            var output = result.GetValue<string>()?.Replace("[done]", "").TrimStart("```json".ToArray()).TrimEnd("```".ToArray()); ;
+            var output = result.GetValue<string>()?.Replace("[done]", "").TrimEnd("```".ToArray()); ;
+            output = output == null ? null : Regex.Replace(output, "^```json", "");
 
             output = output?.Replace("```json", "").Replace("```", "");
 
