@@ -26,7 +26,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<string> SendEmailAsync(EmailMessageRequest request)
         {
-            var client = new HttpClient();
+            using var client = new HttpClient();
             client.DefaultRequestHeaders.Add("AccessKey", Guid.NewGuid().ToString());
             client.DefaultRequestHeaders.Add("AppName", "Pelvonor-weguru");
             client.DefaultRequestHeaders.Add("Country", "mx");
@@ -36,7 +36,7 @@ namespace Pelvonor.Product.Guru.Application
 
             var _urlBase = _config["Email:ServiceUrl"];
 
-            var response = await client.PostAsync(_urlBase, content);
+            using var response = await client.PostAsync(_urlBase, content);
             var result = await response.Content.ReadAsStringAsync();
 
             var _response = response.StatusCode.ToString();

@@ -226,7 +226,7 @@ public class UserServices : IUserServices
             await _tenantAclServices.Update(item);
         }
 
-        var emails = usersAcl.Select(x => x.Email).Distinct();
+        var emails = usersAcl.Select(x => x.Email);
         foreach (var item in emails)
         {
             await DeleteUsersBasedOnACL(item);
@@ -239,6 +239,9 @@ public class UserServices : IUserServices
         if (!hasActiveTenants)
         {
             var updateUser = await GetByEmail(email);
+            if (updateUser == null)
+                return;
+
             updateUser.Deleted = true;
             await Update(updateUser);
         }
