@@ -61,7 +61,7 @@ public class UserServices : IUserServices
         user.PartitionKey = user.Id.ToString();
         user.CreatedAt = DateTime.UtcNow;
         user.ChangedAt = DateTime.UtcNow;
-        var exist = await GetById(user.Id);
+        var exist = await _userRepository.FirstOrDefaultAsync(x => x.Id == user.Id);
         if (exist != null)
         {
             if (exist.Deleted)
@@ -239,6 +239,9 @@ public class UserServices : IUserServices
         if (!hasActiveTenants)
         {
             var updateUser = await GetByEmail(email);
+            if (updateUser == null)
+                return;
+
             updateUser.Deleted = true;
             await Update(updateUser);
         }
@@ -490,7 +493,7 @@ public class UserServices : IUserServices
 
     private bool ValidEmail(string email)
     {
-        string emailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        string emailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
         Regex regex = new Regex(emailPattern);
         return regex.IsMatch(email);
     }
