@@ -1,8 +1,11 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.Http.Connections.Client;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
@@ -138,6 +141,83 @@ namespace Pelvonor.Product.Guru.Tests.Api
             Assert.Contains("User:Where does the Zorblax fruit grow?", await MasterPromptWith("Where does the Zorblax fruit grow?"));
             var longQuestion = "Where does the Zorblax fruit grow? " + string.Concat(Enumerable.Repeat("Tell me every detail. ", 100));
             Assert.DoesNotContain("User:Where does the Zorblax fruit grow?", await MasterPromptWith(longQuestion));
+        }
+
+        /// <summary>A hub client of the test server, not yet logged in.</summary>
+        private HubConnection Hub(Action<HttpConnectionOptions> configure = null) =>
+            new HubConnectionBuilder()
+                .WithUrl(new Uri(_api.Server.BaseAddress, "chathub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => _api.Server.CreateHandler();
+                    configure?.Invoke(options);
+                })
+                .Build();
+
+        [Fact]
+        public async Task The_hub_refuses_a_token_the_API_did_not_sign_or_whose_session_is_closed()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var token = admin.DefaultRequestHeaders.Authorization!.Parameter;
+            var unsigned = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new JwtSecurityTokenHandler().ReadJwtToken(token).Claims));
+            var closed = await _api.SignedIn(ApiFactory.Admin);
+            await Read(closed.GetAsync("/api/auth/logout"), "Success");
+            await using var hub = Hub();
+            await hub.StartAsync();
+
+            await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync("Login", unsigned, "ChatBot"));
+            await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync("Login", closed.DefaultRequestHeaders.Authorization!.Parameter, "ChatBot"));
+            await hub.InvokeAsync("Login", token, "ChatBot");
+        }
+
+        [Fact]
+        public async Task A_hub_client_that_names_another_session_in_its_headers_gets_none_of_its_answer()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await BotWithFiles(admin, false, ("zorblax", Zorblax, [], true));
+            var token = admin.DefaultRequestHeaders.Authorization!.Parameter;
+            var messageId = Guid.NewGuid();
+            var (hub, received, ended) = await LoggedInHub(token, messageId);
+            await using var other = Hub(options =>
+            {
+                options.Headers["JWT-ID"] = new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.First(c => c.Type == "JWT ID").Value;
+                options.Headers["UserName"] = ApiFactory.Admin;
+            });
+            var overheard = new StringBuilder();
+            other.On<string, Guid>("ReceiveMessage", (chunk, _) => overheard.Append(chunk));
+            await other.StartAsync();
+
+            await Read(admin.PostAsJsonAsync("/api/prompt/Answer", new { Prompt = "What drink is brewed from Zorblax juice?", ContactBotId = bot, MessageId = messageId, Messages = Array.Empty<object>() }), "Data");
+            await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await hub.DisposeAsync();
+
+            Assert.Contains("Humbrew", received.ToString());
+            Assert.Equal("", overheard.ToString());
+        }
+
+        [Fact]
+        public async Task Feedback_given_again_on_an_answer_replaces_the_earlier_one_even_after_it_was_removed()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var tenantId = (await Read(admin.GetAsync("/api/user/get"), "Data")).GetProperty("CurrentTenantId").GetGuid();
+            var (bot, answer) = (Guid.NewGuid(), Guid.NewGuid());
+            Task<JsonElement> Give(bool positive, string comment) => Read(admin.PostAsJsonAsync("/api/ChatMsgFeedback/create", new
+            {
+                TenantId = tenantId, UserEmail = ApiFactory.Admin, ContactBotId = bot, BotName = "Lore", PositiveComment = positive, Comment = comment,
+                Prompt = new { Id = Guid.NewGuid(), Message = "Where does the Zorblax fruit grow?", AuthorType = 2 },
+                Message = new { Id = answer, Message = "On the floating islands of Quenmar.", AuthorType = 0 }
+            }), "Data");
+            async Task<(bool, string)[]> Listed() => (await Read(admin.GetAsync("/api/ChatMsgFeedback/get"), "Data")).EnumerateArray()
+                .Where(x => x.GetProperty("ContactBotId").GetGuid() == bot)
+                .Select(x => (x.GetProperty("PositiveComment").GetBoolean(), x.GetProperty("Comment").GetString())).ToArray();
+
+            var first = await Give(true, "Helpful");
+            await Give(false, "Wrong islands");
+            Assert.Equal(new[] { (false, "Wrong islands") }, await Listed());
+
+            await Read(admin.GetAsync($"/api/ChatMsgFeedback/delete?messageFeedbackId={first.GetProperty("Id")}"), "Success");
+            await Give(true, "Right after all");
+            Assert.Equal(new[] { (true, "Right after all") }, await Listed());
         }
     }
 }

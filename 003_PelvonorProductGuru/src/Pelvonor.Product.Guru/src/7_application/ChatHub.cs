@@ -1,4 +1,6 @@
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Options;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using Pelvonor.Product.Guru.Application.SignalR;
@@ -11,18 +13,21 @@ namespace Pelvonor.Product.Guru.Application.Hubs
     {
         private readonly ISignalRClientServices _signalRClientServices;
         private readonly IQueueService _queueService;
+        private readonly IOptionsMonitor<JwtBearerOptions> _jwtBearerOptions;
 
-        public ChatHub(ISignalRClientServices signalRClientServices, IQueueService queueService)
+        public ChatHub(ISignalRClientServices signalRClientServices, IQueueService queueService, IOptionsMonitor<JwtBearerOptions> jwtBearerOptions)
         {
             _signalRClientServices = signalRClientServices;
             _queueService = queueService;
+            _jwtBearerOptions = jwtBearerOptions;
         }
 
         [HubMethodName("Login")]
         public async Task Login(string bearer, string page)
         {
             var handler = new JwtSecurityTokenHandler();
-            var token = handler.ReadJwtToken(bearer);
+            handler.ValidateToken(bearer, _jwtBearerOptions.Get(JwtBearerDefaults.AuthenticationScheme).TokenValidationParameters, out var validatedToken);
+            var token = (JwtSecurityToken)validatedToken;
             var email = token.Claims.First(c => c.Type == ClaimTypes.Email).Value;
 
             var id = token.Claims.First(c => c.Type == "JWT ID").Value;
@@ -42,7 +47,7 @@ namespace Pelvonor.Product.Guru.Application.Hubs
             }
             else if (clientOld.TokenId != Guid.Parse(id))
             {
-                // the row OnConnectedAsync wrote for this connection (no headers: "anonymous", no token); an anonymous conversation token has that e-mail too
+                // the row OnConnectedAsync wrote for this connection (no token on it: "anonymous", no token id); an anonymous conversation token has that e-mail too
                 clientOld.TokenId = Guid.Parse(id);
                 await _signalRClientServices.UpdateClient(clientOld);
             }
@@ -154,10 +159,10 @@ namespace Pelvonor.Product.Guru.Application.Hubs
 
         private async Task<Tuple<Guid, string>> GetCurrent(Microsoft.AspNetCore.Http.HttpContext context)
         {
-            var headers = context.Request.Headers;
-            if (headers.ContainsKey("JWT-ID") && headers.ContainsKey("UserName"))
+            var user = context.User;
+            if (user.Identity?.IsAuthenticated == true)
             {
-                return new Tuple<Guid, string>(Guid.Parse(headers["JWT-ID"]!), headers["UserName"]);
+                return new Tuple<Guid, string>(Guid.Parse(user.FindFirstValue("JWT ID")!), user.FindFirstValue(ClaimTypes.Email));
             }
 
             return new Tuple<Guid, string>(Guid.Empty, "anonymous");
