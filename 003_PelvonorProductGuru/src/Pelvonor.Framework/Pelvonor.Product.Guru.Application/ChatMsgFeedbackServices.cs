@@ -27,7 +27,9 @@ namespace Pelvonor.Product.Guru.Application
                 feedbackMessage.PartitionKey = feedbackMessage.Id.ToString();
                 return (await _feedbackMessageRepository.CreateItemAsync(feedbackMessage)).Resource;
             }
-            return feedbackMessage;
+            feedbackMessage.CreatedAt = msgExists.CreatedAt;
+            feedbackMessage.PartitionKey = msgExists.PartitionKey;
+            return await Update(feedbackMessage);
         }
 
         public async Task<ChatMsgFeedback> Update(ChatMsgFeedback messageFeedback)
