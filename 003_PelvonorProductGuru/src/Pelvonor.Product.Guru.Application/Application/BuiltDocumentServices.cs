@@ -59,7 +59,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<List<BuiltDocument>> GetAll(Guid tenantId)
         {
-            return await _documentRepository.GetItemsAsync(x => x.TenantId == tenantId);
+            return await _documentRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId);
         }
 
         public async Task<Tuple<BuiltDocument, byte[]>> GetBuiltDocument(Guid id)
