@@ -65,7 +65,18 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 
         [Authorize(Roles = "Create Bots,Update Bots")]
         [HttpPost("update")]
-        public async Task<IActionResult> Update(ContactBot bot) => Ok(new { Bot = await _botServices.Update(bot) });
+        public async Task<IActionResult> Update(ContactBot bot)
+        {
+            var stored = await _botServices.GetById(bot.Id);
+            if (stored == null)
+                return NotFound();
+            if (!User.MayUseTenant(stored.TenantId))
+                return Forbid();
+
+            bot.TenantId = stored.TenantId;
+            bot.Author = stored.Author;
+            return Ok(new { Bot = await _botServices.Update(bot) });
+        }
 
         /// <summary>Only the bot's supplementary instructions (AppendPrompt) change.</summary>
         [Authorize(Roles = "Create Bots,Update Bots,Supplementary Instructions")]
@@ -75,6 +86,8 @@ namespace Pelvonor.Product.Guru.Api.Controllers
             var stored = await _botServices.GetById(bot.Id);
             if (stored == null)
                 return NotFound();
+            if (!User.MayUseTenant(stored.TenantId))
+                return Forbid();
 
             stored.AppendPrompt = bot.AppendPrompt;
             return Ok(new { Bot = await _botServices.Update(stored) });
@@ -82,6 +95,13 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 
         [Authorize(Roles = "Create Bots")]
         [HttpGet("delete")]
-        public async Task<IActionResult> Delete(Guid botId) => Ok(new { Success = await _botServices.Delete(botId) });
+        public async Task<IActionResult> Delete(Guid botId)
+        {
+            var stored = await _botServices.GetById(botId);
+            if (stored != null && !User.MayUseTenant(stored.TenantId))
+                return Forbid();
+
+            return Ok(new { Success = await _botServices.Delete(botId) });
+        }
     }
 }

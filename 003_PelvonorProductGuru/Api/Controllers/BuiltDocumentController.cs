@@ -34,11 +34,23 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [HttpGet("download")]
         public async Task<IActionResult> Download(Guid id)
         {
+            if (!await IsTenants(id))
+                return NotFound();
+
             var content = (await _builtDocumentServices.GetBuiltDocument(id))?.Item2;
             return Ok(new { File = content == null ? "" : Convert.ToBase64String(content) });
         }
 
         [HttpGet("delete")]
-        public async Task<IActionResult> Delete(Guid id) => Ok(new { Success = await _builtDocumentServices.Delete(id) });
+        public async Task<IActionResult> Delete(Guid id)
+        {
+            if (!await IsTenants(id))
+                return NotFound();
+
+            return Ok(new { Success = await _builtDocumentServices.Delete(id) });
+        }
+
+        /// <summary>A document of the caller's tenant that is not deleted.</summary>
+        private async Task<bool> IsTenants(Guid id) => (await _builtDocumentServices.GetAll(User.TenantId())).Any(x => x.Id == id);
     }
 }

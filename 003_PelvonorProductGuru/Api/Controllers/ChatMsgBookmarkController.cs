@@ -27,12 +27,19 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         public async Task<IActionResult> Get() => Ok(new { Data = await _chatMsgServices.Get(User.TenantId(), User.Email()) });
 
         [HttpGet("getById")]
-        public async Task<IActionResult> GetById(Guid savedMessageId) => Ok(new { Data = await _chatMsgServices.GetById(savedMessageId) });
+        public async Task<IActionResult> GetById(Guid savedMessageId) => await IsOthers(savedMessageId) ? Forbid() :
+            Ok(new { Data = await _chatMsgServices.GetById(savedMessageId) });
 
         [HttpPost("update")]
-        public async Task<IActionResult> Update(ChatMsgBookmark message) => Ok(new { Data = await _chatMsgServices.Update(message) });
+        public async Task<IActionResult> Update(ChatMsgBookmark message) => await IsOthers(message.Id) ? Forbid() :
+            Ok(new { Data = await _chatMsgServices.Update(message) });
 
         [HttpGet("delete")]
-        public async Task<IActionResult> Delete(Guid savedMessageId) => Ok(new { Success = await _chatMsgServices.Delete(savedMessageId) });
+        public async Task<IActionResult> Delete(Guid savedMessageId) => await IsOthers(savedMessageId) ? Forbid() :
+            Ok(new { Success = await _chatMsgServices.Delete(savedMessageId) });
+
+        /// <summary>A saved message of another user (false when there is none).</summary>
+        private async Task<bool> IsOthers(Guid savedMessageId) =>
+            await _chatMsgServices.GetById(savedMessageId) is { } stored && stored.UserEmail != User.Email();
     }
 }

@@ -44,7 +44,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 
         [Authorize(Roles = "Create Users")]
         [HttpGet("deleteByUser")]
-        public async Task<IActionResult> DeleteByUser(string email, Guid tenantId) =>
+        public async Task<IActionResult> DeleteByUser(string email, Guid tenantId) => !User.MayUseTenant(tenantId) ? Forbid() :
             Success(await _tenantAclServices.Delete(email, tenantId));
 
         /// <summary>The caller's tenants (the tenant switcher).</summary>
@@ -60,14 +60,18 @@ namespace Pelvonor.Product.Guru.Api.Controllers
             Data((await _tenantAclServices.GetByUserAndTenant(email, User.TenantId())).FirstOrDefault()?.Claims ?? new List<string>());
 
         [HttpGet("getbyTenantId")]
-        public async Task<IActionResult> GetByTenantId(Guid tenantId) =>
+        public async Task<IActionResult> GetByTenantId(Guid tenantId) => !User.MayUseTenant(tenantId) ? Forbid() :
             Data(await _tenantAclServices.GetByTenantId(tenantId));
 
         [HttpGet("getById")]
-        public async Task<IActionResult> GetById(Guid tenantAclId) => Data(await _tenantAclServices.GetById(tenantAclId));
+        public async Task<IActionResult> GetById(Guid tenantAclId)
+        {
+            var tenantAcl = await _tenantAclServices.GetById(tenantAclId);
+            return tenantAcl != null && !User.MayUseTenant(tenantAcl.TenantId) ? Forbid() : Data(tenantAcl);
+        }
 
         [HttpGet("getByUserAndTenant")]
-        public async Task<IActionResult> GetByUserAndTenant(string email, Guid tenantId) =>
+        public async Task<IActionResult> GetByUserAndTenant(string email, Guid tenantId) => !User.MayUseTenant(tenantId) ? Forbid() :
             Data(await _tenantAclServices.GetByUserAndTenant(email, tenantId));
 
         [Authorize(Roles = CallerClaims.SuperAdmin)]

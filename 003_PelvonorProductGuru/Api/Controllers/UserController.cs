@@ -28,6 +28,8 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [HttpPost("create")]
         public async Task<IActionResult> Create(User user)
         {
+            if (!User.MayUseTenant(user.CurrentTenantId))
+                return Forbid();
             user.Author = User.Email();
             return Ok(new { User = await _userServices.Create(user) });
         }
@@ -70,6 +72,8 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [HttpGet("Delete")]
         public async Task<IActionResult> Delete(string userEmail, Guid tenantId)
         {
+            if (!User.MayUseTenant(tenantId))
+                return Forbid();
             return Ok(new { Data = await _userServices.Delete(userEmail, tenantId) });
         }
 
@@ -84,6 +88,8 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [HttpPost("UpdateClaims")]
         public async Task<IActionResult> UpdateClaims(UpdateUserRequest request)
         {
+            if (!User.MayUseTenant(request.TenantId))
+                return Forbid();
             var removedClaims = request.RemovedClaims ?? (await _tenantAclServices.GetByUserAndTenant(request.User.Email, request.TenantId))
                 .FirstOrDefault()?.Claims?.Except(request.User.Claims ?? new List<string>()).ToList();
             return Ok(new { User = await _userServices.EditClaims(request.TenantId, request.User, removedClaims) });

@@ -21,6 +21,9 @@ namespace Pelvonor.Product.Guru.Api.Security
 
         public static bool IsAnonymousToken(this ClaimsPrincipal user) => user.HasClaim(Anonymous, "true");
 
+        /// <summary>The caller's own tenant, or any tenant for a super admin.</summary>
+        public static bool MayUseTenant(this ClaimsPrincipal user, Guid tenantId) => user.IsInRole(SuperAdmin) || user.TenantId() == tenantId;
+
         /// <summary>A signed-in person (not an anonymous conversation token).</summary>
         public static bool IsPerson(this ClaimsPrincipal user) => user.Identity?.IsAuthenticated == true && !user.IsAnonymousToken();
     }

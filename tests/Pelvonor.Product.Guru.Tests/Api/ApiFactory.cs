@@ -89,6 +89,16 @@ namespace Pelvonor.Product.Guru.Tests.Api
             return client;
         }
 
+        /// <summary>A person signed in to a tenant of their own, which the super admin opens for them with the given claims.</summary>
+        public async Task<(HttpClient Client, Guid TenantId)> SignedInToOtherTenant(string email, params string[] claims)
+        {
+            var admin = await SignedIn(Admin);
+            var code = "T" + Guid.NewGuid().ToString("N")[..8].ToUpper();
+            var tenantId = (await Read(admin.PostAsJsonAsync("/api/tenant/create", new { Name = code, AccountCode = code, Country = "co", Author = Admin }), "Data")).GetProperty("Id").GetGuid();
+            await Read(admin.PostAsJsonAsync("/api/user/create", new { Email = email, Name = email.Split('@')[0], Claims = claims, CurrentTenantId = tenantId, CurrentTenantName = code, CurrentCountry = "co", CurrentAccountCode = code }), "User");
+            return (await SignedIn(email), tenantId);
+        }
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);

@@ -80,5 +80,21 @@ namespace Pelvonor.Product.Guru.Tests.Api
             Assert.Equal(new[] { ApiFactory.Admin, "owner@pelvonor.example" }, await AclsOfNewBot("owner@pelvonor.example"));
             Assert.Equal(new[] { ApiFactory.Admin }, await AclsOfNewBot(ApiFactory.Admin));
         }
+
+        [Fact]
+        public async Task A_user_who_may_update_bots_does_not_change_move_or_delete_a_bot_of_another_tenant()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await Read(admin.PostAsJsonAsync("/api/bot/create", new { Name = "Guarded", Owner = ApiFactory.Admin }), "Bot");
+            var (editor, otherTenant) = await _api.SignedInToOtherTenant("editor@elsewhere.example", "Create Bots", "Update Bots");
+
+            var changed = JsonSerializer.Deserialize<Dictionary<string, object>>(bot.GetRawText());
+            changed["Name"] = "Taken"; changed["TenantId"] = otherTenant;
+
+            Assert.Equal(HttpStatusCode.Forbidden, (await editor.PostAsJsonAsync("/api/bot/update", changed)).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await editor.GetAsync($"/api/bot/delete?botId={bot.GetProperty("Id")}")).StatusCode);
+            var stored = await Read(admin.GetAsync($"/api/bot/getById?botId={bot.GetProperty("Id")}"), "Bot");
+            Assert.Equal(("Guarded", bot.GetProperty("TenantId").GetGuid(), false), (stored.GetProperty("Name").GetString(), stored.GetProperty("TenantId").GetGuid(), stored.GetProperty("Deleted").GetBoolean()));
+        }
     }
 }

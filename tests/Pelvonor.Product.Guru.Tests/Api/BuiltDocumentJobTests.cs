@@ -146,5 +146,23 @@ namespace Pelvonor.Product.Guru.Tests.Api
             Assert.Contains(kept, listed);
             Assert.DoesNotContain(deleted, listed);
         }
+
+        [Fact]
+        public async Task A_deleted_document_is_not_downloaded_nor_one_of_another_tenant_downloaded_or_deleted()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = await BotWithKnowledge(admin);
+            var document = await Build(admin, bot);
+            var deleted = await Build(admin, bot);
+            await WaitUntilBuilt(admin, document);
+            await WaitUntilBuilt(admin, deleted);
+            await Read(admin.GetAsync($"/api/builtDocument/delete?id={deleted}"), "Success");
+            var (builder, _) = await _api.SignedInToOtherTenant("builder@elsewhere.example", "Build Documents");
+
+            Assert.False((await admin.GetAsync($"/api/builtDocument/download?id={deleted}")).IsSuccessStatusCode);
+            Assert.False((await builder.GetAsync($"/api/builtDocument/download?id={document}")).IsSuccessStatusCode);
+            Assert.False((await builder.GetAsync($"/api/builtDocument/delete?id={document}")).IsSuccessStatusCode);
+            Assert.NotEmpty(await DownloadedText(admin, document));
+        }
     }
 }

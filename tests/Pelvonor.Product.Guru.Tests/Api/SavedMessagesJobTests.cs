@@ -87,5 +87,32 @@ namespace Pelvonor.Product.Guru.Tests.Api
 
             Assert.Equal(HttpStatusCode.Forbidden, (await reader.GetAsync("/api/ChatMsgBookmark/get")).StatusCode);
         }
+
+        [Fact]
+        public async Task Another_user_can_neither_read_change_nor_remove_a_saved_message()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var bot = Guid.NewGuid();
+            var saved = await Save(admin, "Mine", bot, Guid.NewGuid());
+            var me = await Read(admin.GetAsync("/api/user/get"), "Data");
+            await Read(admin.PostAsJsonAsync("/api/user/create", new
+            {
+                Email = "colleague@pelvonor.example",
+                Name = "Colleague",
+                Claims = new[] { "Save Response" },
+                CurrentTenantId = me.GetProperty("CurrentTenantId").GetGuid(),
+                CurrentTenantName = me.GetProperty("CurrentTenantName").GetString(),
+                CurrentCountry = me.GetProperty("CurrentCountry").GetString(),
+                CurrentAccountCode = me.GetProperty("CurrentAccountCode").GetString()
+            }), "User");
+            var colleague = await _api.SignedIn("colleague@pelvonor.example");
+            var renamed = JsonSerializer.Deserialize<Dictionary<string, object>>(saved.GetRawText());
+            renamed["Name"] = "Theirs";
+
+            Assert.Equal(HttpStatusCode.Forbidden, (await colleague.GetAsync($"/api/ChatMsgBookmark/getById?savedMessageId={saved.GetProperty("Id")}")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await colleague.PostAsJsonAsync("/api/ChatMsgBookmark/update", renamed)).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await colleague.GetAsync($"/api/ChatMsgBookmark/delete?savedMessageId={saved.GetProperty("Id")}")).StatusCode);
+            Assert.Equal(new[] { "Mine" }, await SavedNames(admin, bot));
+        }
     }
 }

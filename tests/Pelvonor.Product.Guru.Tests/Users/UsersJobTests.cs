@@ -163,5 +163,45 @@ namespace Pelvonor.Product.Guru.Tests.Users
             Assert.Equal(new[] { "current@limit.com" }, (await Rows(admin, "@limit.com")).Keys);
             Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("expired@limit.com"))).StatusCode);
         }
+
+        [Fact]
+        public async Task A_user_administrator_is_refused_the_members_of_another_tenant_and_the_super_admin_is_not()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var home = await AddUser(admin, "manager@rights.com", null, "Create Users", "List Users");
+            var (_, other) = await _api.SignedInToOtherTenant("member@rights.com", "Chat with Bots");
+            var manager = await _api.SignedIn("manager@rights.com");
+            var memberAccess = $"/api/tenantacl/getByUserAndTenant?email=member@rights.com&tenantId={other}";
+            var memberAclId = (await ApiFactory.Read(admin.GetAsync(memberAccess), "Data"))[0].GetProperty("Id").GetGuid();
+
+            foreach (var request in new Func<Task<HttpResponseMessage>>[]
+            {
+                () => manager.GetAsync($"/api/tenantacl/getbyTenantId?tenantId={other}"),
+                () => manager.GetAsync($"/api/tenantacl/getById?tenantAclId={memberAclId}"),
+                () => manager.GetAsync(memberAccess),
+                () => manager.GetAsync($"/api/tenantacl/deleteByUser?email=member@rights.com&tenantId={other}"),
+                () => manager.GetAsync($"/api/user/Delete?userEmail=member@rights.com&tenantId={other}"),
+                () => manager.PostAsJsonAsync("/api/user/UpdateClaims", new { User = new { Email = "member@rights.com", Claims = new[] { "Create Users" } }, TenantId = other }),
+                () => manager.PostAsJsonAsync("/api/user/create", new { Email = "member@rights.com", Name = "member", Claims = new[] { "Create Users" }, CurrentTenantId = other }),
+            })
+                Assert.Equal(HttpStatusCode.Forbidden, (await request()).StatusCode);
+
+            var member = Assert.Single((await ApiFactory.Read(admin.GetAsync($"/api/tenantacl/getbyTenantId?tenantId={other}"), "Data")).EnumerateArray());
+            Assert.Equal(new[] { "Chat with Bots" }, member.GetProperty("Claims").EnumerateArray().Select(claim => claim.GetString()));
+            Assert.Equal(HttpStatusCode.OK, (await manager.GetAsync($"/api/tenantacl/getByUserAndTenant?email=manager@rights.com&tenantId={home}")).StatusCode);
+        }
+
+        [Fact]
+        public async Task Deleting_a_user_by_the_e_mail_in_other_letter_case_removes_them_and_closes_their_sessions()
+        {
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var tenantId = await AddUser(admin, "casey@case.com", null, "Chat with Bots");
+            var casey = await _api.SignedIn("casey@case.com");
+
+            Assert.True((await ApiFactory.Read(admin.GetAsync($"/api/user/Delete?userEmail=Casey@Case.com&tenantId={tenantId}"), "Data")).GetBoolean());
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await casey.GetAsync("/api/user/get")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("casey@case.com"))).StatusCode);
+        }
     }
 }
