@@ -50,7 +50,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task ExpiredByUserAndTenant(string email, Guid tenatId)
         {
-            var tokenToExpired = await _tokenRepository.GetItemsAsync(x => x.Email == email && x.Tenant == tenatId.ToString() && x.Expired == false && x.SessionClosed == false);
+            var tokenToExpired = await _tokenRepository.GetItemsAsync(x => x.Email == email.ToLower() && x.Tenant == tenatId.ToString() && x.Expired == false && x.SessionClosed == false);
             foreach (var record in tokenToExpired)
             {
                 record.SessionClosed = true;
@@ -109,7 +109,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<List<TokenInformation>> GetByEmail(string email)
         {
-            var tokenByEmail = await _tokenRepository.GetItemsAsync(x => x.Email == email);
+            var tokenByEmail = await _tokenRepository.GetItemsAsync(x => x.Email == email.ToLower());
             return tokenByEmail;
         }
 

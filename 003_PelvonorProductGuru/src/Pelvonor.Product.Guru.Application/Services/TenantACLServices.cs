@@ -24,7 +24,7 @@ namespace Pelvonor.Product.Guru.Application
         {
             tenantAcl.Id = $"{tenantAcl.Country.ToLower()}-{tenantAcl.AccountCode.ToLower()}-{tenantAcl.TenantId}-{tenantAcl.Email.ToUpper()}".ToGuid();
 
-            var acl = await _tenantAclRepository.FirstOrDefaultAsync(x => (x.Email == tenantAcl.Email && x.TenantId == tenantAcl.TenantId));
+            var acl = await _tenantAclRepository.FirstOrDefaultAsync(x => (string.Equals(x.Email, tenantAcl.Email, StringComparison.OrdinalIgnoreCase) && x.TenantId == tenantAcl.TenantId));
             if (acl != null)
             {
                 if (acl.Deleted)
@@ -71,7 +71,7 @@ namespace Pelvonor.Product.Guru.Application
         {
             try
             {
-                var items = await _tenantAclRepository.GetItemsAsync(x => x.Email == email && x.TenantId == tenantId);
+                var items = await _tenantAclRepository.GetItemsAsync(x => string.Equals(x.Email, email, StringComparison.OrdinalIgnoreCase) && x.TenantId == tenantId);
                 foreach (var item in items)
                 {
                     item.Deleted = true;
