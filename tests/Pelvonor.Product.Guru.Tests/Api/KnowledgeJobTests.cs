@@ -198,5 +198,19 @@ namespace Pelvonor.Product.Guru.Tests.Api
             Assert.Equal(0, (await Read(admin.GetAsync($"/api/knowledgebase/getbases?contactBotId={bot}"), "Bases")).GetArrayLength());
             await Until(async () => (await Passages(file)).Count == 0);
         }
+
+        [Fact]
+        public async Task A_pdf_uploaded_again_under_another_name_is_read_as_that_file()
+        {
+            var (admin, bot) = await AdminWithBot();
+            var content = Pdf("Harbour rules pdf");
+            await Uploaded(admin, bot, "rules", "pdf", content);
+
+            var copy = await Uploaded(admin, bot, "rules copy", "pdf", content);
+
+            var read = JsonSerializer.Deserialize<JsonElement>(await Download(admin, copy, true));
+            Assert.Equal(("rules copy", copy), (read.GetProperty("FileName").GetString(), read.GetProperty("FileId").GetGuid()));
+            Assert.Contains("Harbour rules pdf", read.GetProperty("Blocks").GetRawText());
+        }
     }
 }

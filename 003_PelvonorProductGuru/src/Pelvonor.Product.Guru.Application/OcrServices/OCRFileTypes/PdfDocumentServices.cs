@@ -30,6 +30,8 @@ public class PdfDocumentServices : IPdfDocumentServices
             var result = JsonConvert.DeserializeObject<OcrResult>(await _blobServices.GetText(_configuration["Blob:Container"], ResultCachePath(doc)));
             if (result.Blocks.Count != 0)
             {
+                result.FileName = doc.FileName;
+                result.FileId = doc.Id;
                 return result;
             }
         }
