@@ -53,8 +53,7 @@ public class PartialPromptServices : IPartialPromptServices
         {
             var card = await GetById(partialPromptId);
             card.Deleted = true;
-            await Update(card);
-            return true;
+            return await Update(card) != null;
         }
         catch
         {

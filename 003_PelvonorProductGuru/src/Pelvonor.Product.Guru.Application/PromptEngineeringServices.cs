@@ -62,8 +62,7 @@ public class PromptEngineeringServices : IPromptEngineeringServices
         {
             var card = await GetById(promptEngineeringId);
             card.Deleted = true;
-            await Update(card);
-            return true;
+            return await Update(card) != null;
         }
         catch
         {
