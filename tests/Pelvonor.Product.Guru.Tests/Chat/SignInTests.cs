@@ -3,7 +3,9 @@ using Bunit;
 using Bunit.TestDoubles;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Pelvonor.Product.Guru.Application;
 using Pelvonor.Product.Guru.Tests.Api;
 
 namespace Pelvonor.Product.Guru.Tests.Chat
@@ -46,6 +48,20 @@ namespace Pelvonor.Product.Guru.Tests.Chat
         public async Task An_e_mail_with_no_user_is_denied_access()
         {
             Assert.Equal("/Errors/AccessDenied", await ReturnFromPlatform("stranger@pelvonor.example"));
+        }
+
+        [Fact]
+        public async Task The_authorize_page_sends_the_person_to_the_platform_with_its_state()
+        {
+            await using var context = ChatFixture.CreateContext(_api);
+            context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+                { ["AppCode"] = "GURU", ["PlatformLogin"] = "http://platform/login?app=#APP_CODE&returnUrl=http://chat/security/sso" }).Build());
+            context.Services.AddScoped<IAuthServices, AuthServices>();
+            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
+
+            context.Render<Authorize>();
+
+            Assert.Matches(@"^http://platform/login\?app=GURU&returnUrl=http://chat/security/sso&state=GURU-0000-", navigation.Uri);
         }
     }
 }

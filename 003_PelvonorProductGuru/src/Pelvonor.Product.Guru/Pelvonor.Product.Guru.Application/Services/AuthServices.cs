@@ -15,7 +15,7 @@ namespace Pelvonor.Product.Guru.Application
         public Task<string> GetAuthorizeUrl(string stateId)
         {
 
-            return Task.FromResult(_configuration["PlatformLogin"].Replace("#APP_CODE", _configuration["AppCode"]));
+            return Task.FromResult(_configuration["PlatformLogin"].Replace("#APP_CODE", _configuration["AppCode"]) + "&state=" + Uri.EscapeDataString(stateId));
         }
     }
 }
