@@ -24,7 +24,10 @@ namespace Pelvonor.Product.Guru.Application
                 promptTemplate.PartitionKey = promptTemplate.Id.ToString();
                 return (await _promptTemplateRepository.CreateItemAsync(promptTemplate)).Resource;
             }
-            return promptTemplate;
+            promptTemplate.CreatedAt = msgExists.CreatedAt;
+            promptTemplate.ChangedAt = DateTime.UtcNow;
+            promptTemplate.PartitionKey = msgExists.PartitionKey;
+            return await _promptTemplateRepository.UpsertItemAsync(promptTemplate);
         }
 
         public async Task<List<ChatMsgPromptTemplate>> Get(string username, Guid ContactBotId)

@@ -194,8 +194,8 @@ namespace Pelvonor.Product.Guru.Application
                 var worksheetOrig = original.Worksheets.FirstOrDefault(x => x.Name == worksheetChanged.Name);
                 foreach (var changedColumn in worksheetChanged.Columns)
                 {
-                    var originalColumn = worksheetOrig.Columns.FirstOrDefault(x => x.Name == changedColumn.Name);
-                    if (changedColumn.DataType != originalColumn.DataType) return true;
+                    var originalColumn = worksheetOrig?.Columns.FirstOrDefault(x => x.Name == changedColumn.Name);
+                    if (changedColumn.DataType != originalColumn?.DataType) return true;
                 }
             }
 

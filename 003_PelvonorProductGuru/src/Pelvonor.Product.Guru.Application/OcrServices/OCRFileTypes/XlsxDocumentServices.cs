@@ -44,7 +44,7 @@ public class XlsxDocumentServices : IXlsxDocumentServices
 
     private async Task<bool> InsertRows(Stream stream, DocumentExcelStructure structure) 
     {
-        var workbook = new XLWorkbook(stream);
+        using var workbook = new XLWorkbook(stream);
 
         foreach (var worksheetExcel in structure.Worksheets)
         {
@@ -71,7 +71,7 @@ public class XlsxDocumentServices : IXlsxDocumentServices
 
     private async Task<bool> InsertRowsBulk(Stream stream, ExcelDataDescriptor structure, int bulkRange=0) 
     {
-        var workbook = new XLWorkbook(stream);
+        using var workbook = new XLWorkbook(stream);
         foreach (var worksheetExcel in structure.Worksheets)
         {
             var worksheet = workbook.Worksheet(worksheetExcel.Name);
