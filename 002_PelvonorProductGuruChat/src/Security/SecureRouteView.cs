@@ -33,7 +33,7 @@ namespace Pelvonor.Product.Guru.Chat.Security
         protected override void Render(RenderTreeBuilder builder)
         {
             
-            if (_anonymousPages.Any(allowed => Navigation.Uri.ToLower().Contains(allowed)) || AuthStateServices.IsAuthenticated())
+            if (_anonymousPages.Any(allowed => new Uri(Navigation.Uri).AbsolutePath.ToLower().Contains(allowed)) || AuthStateServices.IsAuthenticated())
             {
                 base.Render(builder);
             }

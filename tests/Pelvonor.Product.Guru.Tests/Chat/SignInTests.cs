@@ -3,6 +3,9 @@ using Bunit;
 using Bunit.TestDoubles;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
+using Chat::Pelvonor.Product.Guru.Chat.Security;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.DependencyInjection;
 using Pelvonor.Product.Guru.Tests.Api;
 
@@ -46,6 +49,27 @@ namespace Pelvonor.Product.Guru.Tests.Chat
         public async Task An_e_mail_with_no_user_is_denied_access()
         {
             Assert.Equal("/Errors/AccessDenied", await ReturnFromPlatform("stranger@pelvonor.example"));
+        }
+
+        private class ProtectedPage : ComponentBase
+        {
+            protected override void BuildRenderTree(RenderTreeBuilder builder) => builder.AddContent(0, "Protected content");
+        }
+
+        [Fact]
+        public async Task A_signed_out_visitor_sees_a_page_whose_path_is_open_but_is_sent_to_sign_in_from_one_whose_query_carries_a_pid()
+        {
+            await using var context = ChatFixture.CreateContext(_api);
+            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
+            string Visit(string uri)
+            {
+                navigation.NavigateTo(uri);
+                return context.Render<SecureRouteView>(parameters => parameters.Add(view => view.RouteData, new RouteData(typeof(ProtectedPage), new Dictionary<string, object>()))).Markup;
+            }
+
+            Assert.Contains("Protected content", Visit("/security/sso?pid=1"));
+            Assert.DoesNotContain("Protected content", Visit("/Users?pid=1"));
+            Assert.Equal("/security/authorize", new Uri(navigation.Uri).AbsolutePath);
         }
     }
 }
