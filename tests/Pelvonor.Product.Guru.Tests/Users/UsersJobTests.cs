@@ -1,16 +1,35 @@
+extern alias Chat;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Bunit;
+using Bunit.TestDoubles;
+using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.Areas.UsersList;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.Areas.UsersList.Search;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.UserManagement.Modals;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Modals;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Modals;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Notifications;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Users;
 using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
 using Pelvonor.Product.Guru.Application;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Domain.Request;
 using Pelvonor.Product.Guru.Tests.Api;
+using Pelvonor.Product.Guru.Tests.Chat;
 
 namespace Pelvonor.Product.Guru.Tests.Users
 {
@@ -162,6 +181,123 @@ namespace Pelvonor.Product.Guru.Tests.Users
 
             Assert.Equal(new[] { "current@limit.com" }, (await Rows(admin, "@limit.com")).Keys);
             Assert.Equal(HttpStatusCode.Unauthorized, (await _api.RequestToken(await _api.SignInAtPlatform("expired@limit.com"))).StatusCode);
+        }
+
+        /// <summary>Holds the Chat's requests to one API path until released, as a slow answer would.</summary>
+        public class HeldRequests(string path) : DelegatingHandler
+        {
+            public TaskCompletionSource Release { get; } = new();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (request.RequestUri!.AbsolutePath.Equals(path, StringComparison.OrdinalIgnoreCase))
+                    await Release.Task;
+                return await base.SendAsync(request, cancellationToken);
+            }
+        }
+
+        /// <summary>The Chat's services as its Program.cs registers them for the users and notifications screens, signed in as the admin through /security/sso (the test sets its own circuit state first).</summary>
+        public static async Task<BunitContext> AdminChat(ApiFactory api, params DelegatingHandler[] handlers)
+        {
+            var chat = ChatFixture.CreateContext(api);
+            chat.Services.AddSingleton(api.CreateDefaultClient(handlers));
+            chat.Services.AddMudServices();
+            chat.Services.AddScoped(typeof(GenericStateService<>));
+            chat.Services.AddScoped(typeof(ModalStateService<>));
+            chat.Services.AddScoped<ITenantAclApiServices, TenantAclApiServices>();
+            chat.Services.AddScoped<INotificationsApiServices, NotificationsApiServices>();
+            chat.Services.AddScoped<SelectedTenantStateServices>();
+            chat.Services.AddScoped<UserListStateServices>();
+            chat.Services.AddScoped<EditUserModalStateService>();
+            chat.Services.AddScoped<ImportUserModalStateService>();
+            chat.Services.AddScoped<UserManagementTableState>();
+            chat.Services.AddScoped<NotificationsStateServices>();
+            chat.Services.AddScoped<NotificationTableManagementState>();
+            var navigation = chat.Services.GetRequiredService<BunitNavigationManager>();
+            navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
+            chat.Render<Sso>();
+            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
+                await Task.Delay(100);
+            chat.Render<MudPopoverProvider>();
+            return chat;
+        }
+
+        [Fact]
+        public async Task The_users_list_shows_the_tenants_users_when_it_opens_and_drops_one_removed_while_searching()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            await AddUser(admin, "mara@listed.com", null, "Chat with Bots");
+            await AddUser(admin, "marabel@listed.com", null, "Chat with Bots");
+            await using var chat = await AdminChat(_api);
+            string[] Shown(IRenderedComponent<UsersList> list) => list.FindAll("h5").Select(name => name.TextContent.ToLower()).ToArray();
+
+            var list = chat.Render<UsersList>();
+            list.WaitForAssertion(() => Assert.Contains("marabel", Shown(list)), TimeSpan.FromSeconds(10));
+            chat.Render<UserSearch>().Find("input").Input("mara");
+            Assert.Equal(["mara", "marabel"], Shown(list));
+            await list.FindAll("li").Single(user => user.QuerySelector("h5")!.TextContent.ToLower() == "marabel")
+                .QuerySelectorAll("button").Single(option => option.TextContent.Contains("Remove")).ClickAsync(new MouseEventArgs());
+
+            Assert.Equal(["mara"], Shown(list));
+        }
+
+        [Fact]
+        public async Task While_a_user_is_being_added_the_add_button_submits_no_more_and_the_searched_list_then_shows_them()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var held = new HeldRequests("/api/user/create");
+            await using var chat = await AdminChat(_api, held);
+            var list = chat.Render<UsersList>();
+            list.WaitForState(() => list.FindAll("h5").Any(), TimeSpan.FromSeconds(10));
+            chat.Render<UserSearch>().Find("input").Input("nadia");
+            var modal = chat.Render<ModalAddUser>();
+            await modal.InvokeAsync(() => modal.Instance.Instance.Open());
+            modal.Find("#adduser-name").Change("Nadia Park");
+            modal.Find("#adduser-email").Change("nadia@added.com");
+            var claims = modal.FindComponent<MudSelect<string>>();
+            await claims.InvokeAsync(() => claims.Instance.SelectedValuesChanged.InvokeAsync(["Chat with Bots"]));
+
+            var adding = modal.Find("form").SubmitAsync();
+            modal.WaitForAssertion(() => Assert.Equal("Adding...", modal.Find(".btn-action-modal").TextContent));
+            Assert.Equal("button", modal.Find(".btn-action-modal").GetAttribute("type"));
+            held.Release.SetResult();
+            await adding;
+
+            list.WaitForAssertion(() => Assert.Contains("Nadia Park", list.Markup));
+        }
+
+        [Fact]
+        public async Task The_edit_modal_shows_auto_delete_for_a_user_with_a_limit_date_and_not_for_the_next_one_without()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            await using var chat = await AdminChat(_api);
+            var modal = chat.Render<ModalEditUser>();
+            async Task<bool> AutoDeleteShownFor(User user)
+            {
+                modal.Instance.EditUser = user;
+                await modal.InvokeAsync(modal.Instance.Open);
+                var shown = modal.FindAll("#adduser-number-of-days").Any();
+                await modal.Find(".btn-cancel-modal").ClickAsync(new MouseEventArgs());
+                return shown;
+            }
+
+            Assert.True(await AutoDeleteShownFor(new User { Name = "Lena", Email = "lena@limited.com", LimitDate = DateTime.UtcNow.AddDays(10) }));
+            Assert.False(await AutoDeleteShownFor(new User { Name = "Omar", Email = "omar@limited.com" }));
+        }
+
+        [Fact]
+        public async Task An_import_without_a_chosen_layout_file_ends_its_loading_and_says_so()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            await using var chat = await AdminChat(_api);
+            var modal = chat.Render<ModalImportUsers>();
+            await modal.InvokeAsync(() => modal.Instance.Instance.Open());
+
+            await modal.Find(".btn-action-modal").ClickAsync(new MouseEventArgs());
+
+            Assert.Empty(modal.FindAll(".loading-general-ey"));
+            Assert.Single(chat.Services.GetRequiredService<ISnackbar>().ShownSnackbars);
         }
     }
 }

@@ -164,7 +164,7 @@ public class ModalAddUser : UsersBaseStateServices
     private void BuildFooter(RenderTreeBuilder builder)
     {
         builder.OpenElement(77, "button");
-        builder.AddAttribute(78, "type", Instance.IsLoading ? "" : "submit");
+        builder.AddAttribute(78, "type", Instance.IsLoading ? "button" : "submit");
         builder.AddAttribute(79, "form", _formId);
         builder.AddAttribute(80, "class", "btn btn-action-modal");
         builder.AddContent(81, Instance.IsLoading ? "Adding..." : "Add");
@@ -202,7 +202,14 @@ public class ModalAddUser : UsersBaseStateServices
         NewUser.Claims = selectedClaims.ToList();
 
         var newUser = await UserApiServices?.Create(NewUser)!;
+        if (newUser == null)
+        {
+            Instance.HideLoading();
+            return;
+        }
         UserListStateServices.UserList.Add(newUser!);
+        if (UserListStateServices.FilteredUserList != UserListStateServices.UserList)
+            UserListStateServices.FilteredUserList.Add(newUser!);
 
         UserManagementTableState?.NotifyChanged();
         UserListStateServices.NotifyChanged();

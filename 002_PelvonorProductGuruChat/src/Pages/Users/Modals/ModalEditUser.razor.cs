@@ -158,7 +158,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Users.Modals
             builder.AddAttribute(85, "Footer", (RenderFragment)(footerBuilder =>
             {
                 footerBuilder.OpenElement(86, "button");
-                footerBuilder.AddAttribute(87, "type", Instance.IsLoading ? "" : "submit");
+                footerBuilder.AddAttribute(87, "type", Instance.IsLoading ? "button" : "submit");
                 footerBuilder.AddAttribute(88, "form", _formId);
                 footerBuilder.AddAttribute(89, "class", "btn btn-action-modal");
                 footerBuilder.AddContent(90, Instance.IsLoading ? "Saving..." : "Edit");
@@ -205,6 +205,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Users.Modals
 
         public async Task Open()
         {
+            _autoDeletable = default;
+            _numberOfDays = default;
             if (EditUser.LimitDate != null && EditUser.LimitDate != default(DateTime))
             {
                 _autoDeletable = true;

@@ -99,7 +99,7 @@ public class UsersList : UsersBaseStateServices, IDisposable
         IsLoading = true;
         UserListState.UserList = await UserApiServices.GetByTenant();
         UserListState.OnStateChanged += UpdatePage;
-        UserListState.FilteredUserList = _users;
+        UserListState.FilteredUserList = UserListState.UserList;
         IsLoading = false;
     }
 
@@ -124,6 +124,7 @@ public class UsersList : UsersBaseStateServices, IDisposable
     {
         await UserApiServices.Delete(user.Email, AuthStateServices.GetAuthenticatedUser().CurrentTenantId);
         UserListState.UserList.Remove(user);
+        UserListState.FilteredUserList.Remove(user);
         UserListState.NotifyChanged();
     }
 

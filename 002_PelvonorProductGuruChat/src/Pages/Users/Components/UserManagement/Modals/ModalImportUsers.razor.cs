@@ -91,11 +91,16 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Users.Components.UserManagement.Modal
         {
             await Instance.ShowLoading();
 
-            if (await UserApiServices?.ImportFromFile(SelectedFile.Item1, SelectedFile.Item2))
+            if (SelectedFile.Item1 != null && await UserApiServices?.ImportFromFile(SelectedFile.Item1, SelectedFile.Item2))
             {
                 await Instance.HideLoading();
                 Snackbar.Add("The Layout is processing", Severity.Info);
                 await Instance.Close();
+            }
+            else
+            {
+                await Instance.HideLoading();
+                Snackbar.Add("The Layout could not be imported", Severity.Error);
             }
         }
 
