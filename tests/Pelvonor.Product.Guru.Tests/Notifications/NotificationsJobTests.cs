@@ -1,6 +1,10 @@
+extern alias Chat;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Bunit;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Notifications.Modals;
 using Microsoft.Extensions.DependencyInjection;
 using Pelvonor.Product.Guru.Application;
 using Pelvonor.Product.Guru.Domain;
@@ -94,6 +98,27 @@ namespace Pelvonor.Product.Guru.Tests.Notifications
 
             var welcome = await _api.WaitForEmail(email => email.To == "rosa@welcome.com" && email.Subject == "Welcome to the tenant");
             Assert.Equal("<p>Your account is ready</p>", welcome?.Body);
+        }
+
+        [Fact]
+        public async Task While_a_notification_is_being_added_the_add_button_submits_no_more_and_it_is_created_once()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var admin = await _api.SignedIn(ApiFactory.Admin);
+            var held = new UsersJobTests.HeldRequests("/api/notification/create");
+            await using var chat = await UsersJobTests.AdminChat(_api, held);
+            var modal = chat.Render<ModalAddNotification>();
+            await modal.InvokeAsync(() => modal.Instance.Instance.Open());
+            modal.Find("#notification-name").Change("Held notice");
+            modal.Find("#notification-subject").Change("Held subject");
+
+            var adding = modal.Find("form").SubmitAsync();
+            modal.WaitForAssertion(() => Assert.Equal("Adding...", modal.Find(".btn-action-modal").TextContent));
+            Assert.Equal("button", modal.Find(".btn-action-modal").GetAttribute("type"));
+            held.Release.SetResult();
+            await adding;
+
+            Assert.Equal(new[] { "Held notice" }, (await Table(admin, "Held")).Names);
         }
     }
 }

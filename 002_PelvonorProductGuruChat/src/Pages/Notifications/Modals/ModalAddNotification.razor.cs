@@ -165,7 +165,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Modals
         private void BuildFooter(RenderTreeBuilder builder)
         {
             builder.OpenElement(87, "button");
-            builder.AddAttribute(88, "type", Instance.IsLoading ? "" : "submit");
+            builder.AddAttribute(88, "type", Instance.IsLoading ? "button" : "submit");
             builder.AddAttribute(89, "form", _formId);
             builder.AddAttribute(90, "class", "btn btn-action-modal");
             builder.AddContent(91, Instance.IsLoading ? "Adding..." : "Add");
@@ -203,7 +203,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Modals
                 foreach (var file in selectedfiles)
                 {
                     var extention = Path.GetExtension(file.Name).ToLower();
-                    if (".txt".Contains(extention))
+                    if (extention == ".txt")
                     {
                           await using var memoryStream = file.OpenReadStream(maxAllowedSize: 262144000); //250MB                    
                             
