@@ -60,6 +60,7 @@ public class PromptService : IPromptService
         var apiEndpoint = "prompt/GetGuruTemplate";
 
         var response = await _apiPetitionHandler.GetAsync(apiEndpoint);
+        if (string.IsNullOrEmpty(response)) return null;
         using JsonDocument doc = JsonDocument.Parse(response);
         var str = doc.RootElement.GetProperty("Data").ToString();
 

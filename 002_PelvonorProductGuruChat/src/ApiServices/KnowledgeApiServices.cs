@@ -38,6 +38,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
             _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await _apiAuthServices.GetToken());
 
             var response = await _httpClient.GetAsync($"{_configuration["ApiUrl"]}/api/knowledgebase/downloadbase?id={fileUploadId.ToString()}&metadata={metadata.ToString()}");
+            if (!response.IsSuccessStatusCode) return null;
             var body = await response.Content.ReadAsStringAsync();
 
             using (JsonDocument doc = JsonDocument.Parse(body))

@@ -30,7 +30,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
         [HttpDelete("deletebase")]
         public async Task<IActionResult> DeleteBase(Guid id) => Ok(new { Success = await _fileUploadServices.Delete(id) });
 
-        /// <summary>The Chat does not look at the status: the answer always has "File".</summary>
+        /// <summary>The answer always has "File".</summary>
         [HttpGet("downloadbase")]
         public async Task<IActionResult> DownloadBase(Guid id, bool metadata = false)
         {

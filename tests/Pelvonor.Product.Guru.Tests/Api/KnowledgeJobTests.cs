@@ -1,11 +1,15 @@
+extern alias Chat;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Azure.Search.Documents;
+using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Cognitive.Search;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Pelvonor.Product.Guru.Application.Plugins;
 using Pelvonor.Product.Guru.Domain;
@@ -28,6 +32,16 @@ namespace Pelvonor.Product.Guru.Tests.Api
         public KnowledgeJobTests(ApiFactory api)
         {
             _api = api;
+        }
+
+        [Fact]
+        public async Task The_chats_download_gives_no_file_when_the_api_refuses_it_for_want_of_a_session()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var settings = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["ApiUrl"] = "http://localhost" }).Build();
+            var client = _api.CreateClient();
+
+            Assert.Null(await new KnowledgeApiServices(client, new ApiAuthServices(client, settings), settings).DownloadFile(Guid.NewGuid(), false));
         }
 
         private static async Task Until(Func<Task<bool>> condition)
