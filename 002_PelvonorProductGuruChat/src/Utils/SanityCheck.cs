@@ -25,8 +25,8 @@ namespace Pelvonor.Product.Guru.Chat.Utils
             }
 
             // 1. Create a regex pattern to detect URLs.
-            // Match any text containing a dot followed by a TLD, with optional scheme and subdomain
-            Regex linkRegex = new Regex(@"((http[s]?://)?(www\.)?\S+\.(com|net|org|info|edu|gov|mx|eu|co|br|io|biz)\S*)", RegexOptions.IgnoreCase);
+            // Match any text containing a dot followed by a TLD, with optional scheme and subdomain, outside tags and existing links
+            Regex linkRegex = new Regex(@"((http[s]?://)?(www\.)?[^\s<>""]+\.(com|net|org|info|edu|gov|mx|eu|co|br|io|biz)[^\s<>""]*)(?![^<]*>)(?![^<]*</a>)", RegexOptions.IgnoreCase);
 
             // 2. Replace URLs with hyperlinks.
             transform = linkRegex.Replace(transform, match =>

@@ -7,6 +7,9 @@ using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.C
 using Chat::Pelvonor.Product.Guru.Chat.StateServices;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.KnowledgeBases;
+using Chat::Pelvonor.Product.Guru.Chat.Shared.Component;
+using Chat::Pelvonor.Product.Guru.Chat.Utils;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using LORVELOR.Guru.Framework.Base.Extensions;
@@ -25,6 +28,34 @@ namespace Pelvonor.Product.Guru.Tests.Chat
         public ChatScreenTests(ApiFactory api)
         {
             _api = api;
+        }
+
+        [Fact]
+        public void A_link_or_image_the_answer_already_holds_stays_whole_and_a_bare_address_becomes_a_link()
+        {
+            var html = SanityCheck.TransformHtml("See <a href=\"https://www.pelvonor.com/help\">the help</a> and <img src=\"https://cdn.pelvonor.com/logo.png\"> or support.pelvonor.com<br>Thanks");
+
+            Assert.Equal("See <a href=\"https://www.pelvonor.com/help\">the help</a> and <img src=\"https://cdn.pelvonor.com/logo.png\"> or "
+                + "<a href=\"http://support.pelvonor.com\" target=\"_blank\">support.pelvonor.com</a><br>Thanks", html);
+        }
+
+        [Fact]
+        public async Task The_select2_script_gets_the_dropdown_parent_and_the_placeholder()
+        {
+            await using var chat = ChatFixture.CreateContext(_api);
+            chat.Render<Select2>(parameters => parameters.Add(select => select.Id, "bots").Add(select => select.DropDownParentId, "modal").Add(select => select.PlaceHolder, "Pick a bot"));
+            var options = chat.JSInterop.Invocations["select2Component.init"].First().Arguments[1];
+            Assert.Equal("""{"dropDownParentId":"modal","placeHolder":"Pick a bot"}""", JsonSerializer.Serialize(options, JsonSerializerOptions.Web));
+        }
+
+        [Fact]
+        public async Task The_drop_zone_takes_more_than_ten_chosen_files_up_to_its_count()
+        {
+            await using var chat = ChatFixture.CreateContext(_api);
+            List<IBrowserFile> loaded = null;
+            var zone = chat.Render<DropZone>(parameters => parameters.Add(drop => drop.MaxFileCount, 5).Add(drop => drop.FilesLoaded, files => loaded = files));
+            zone.FindComponent<InputFile>().UploadFiles(Enumerable.Range(1, 11).Select(i => InputFileContent.CreateFromText($"page {i}", $"page{i}.txt")).ToArray());
+            Assert.Equal(5, loaded?.Count);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Pelvonor.Product.Guru.Chat.Shared.Component
         async Task HandleFileChange(InputFileChangeEventArgs e)
         {
 
-            foreach (var browserFile in e.GetMultipleFiles(10))
+            foreach (var browserFile in e.GetMultipleFiles(e.FileCount))
             {
                 if (ValidateFile(browserFile))
                 {

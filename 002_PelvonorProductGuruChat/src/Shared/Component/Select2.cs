@@ -6,7 +6,7 @@ using Pelvonor.Product.Guru.Chat.Auth;
 
 namespace Pelvonor.Product.Guru.Chat.Shared.Component
 {
-    public class Select2 : ComponentBase
+    public class Select2 : ComponentBase, IDisposable
     {
         [Parameter]
         public RenderFragment ChildContent { get; set; }
@@ -39,7 +39,7 @@ namespace Pelvonor.Product.Guru.Chat.Shared.Component
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             
-            await JSRuntime.InvokeVoidAsync("select2Component.init", Id, (DropDownParentId, PlaceHolder));
+            await JSRuntime.InvokeVoidAsync("select2Component.init", Id, new { DropDownParentId, PlaceHolder });
             await JSRuntime.InvokeVoidAsync("select2Component.onChange", Id, ComponentRef,"Change_Select");
         }
         protected override void OnInitialized()
@@ -63,6 +63,10 @@ namespace Pelvonor.Product.Guru.Chat.Shared.Component
                 Value = value;
                 ValueChanged.InvokeAsync(Value);
             }
+        }
+        public void Dispose()
+        {
+            ComponentRef?.Dispose();
         }
     }
 }
