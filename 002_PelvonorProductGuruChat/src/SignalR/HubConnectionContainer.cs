@@ -26,12 +26,24 @@ namespace Pelvonor.Product.Guru.Chat.SignalR
 
         private void SubscribeToHubConnectionEvents()
         {
+            var connection = _hubConnection;
             _hubConnection.Closed += async (error) =>
             {
+                if (connection != _hubConnection) return;
                 Console.WriteLine("Connection closed. Attempting to reconnect...");
                 
-                await Task.Delay(new Random().Next(0, 5) * 1000); // Attempt to reconnect after a delay
-                await _hubConnection.StartAsync();
+                while (_hubConnection.State == HubConnectionState.Disconnected)
+                {
+                    await Task.Delay(new Random().Next(0, 5) * 1000); // Attempt to reconnect after a delay
+                    try
+                    {
+                        await _hubConnection.StartAsync();
+                    }
+                    catch (Exception e) when (e is not ObjectDisposedException)
+                    {
+                        // still unreachable: attempt again after the next delay
+                    }
+                }
                 await _hubConnection.SendAsync("Login", Configurations.JwtToken, "ChatBot");
             };
 
@@ -45,6 +57,7 @@ namespace Pelvonor.Product.Guru.Chat.SignalR
 
             _hubConnection.Reconnected += async newConnectionId =>
             {
+                if (connection != _hubConnection) return;
                 Console.WriteLine("Reconnected successfully. New connection ID: " + newConnectionId);
                 await _hubConnection.SendAsync("Login", Configurations.JwtToken, "ChatBot");
             };

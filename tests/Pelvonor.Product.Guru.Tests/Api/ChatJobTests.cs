@@ -1,7 +1,10 @@
+extern alias Chat;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.SignalR;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
@@ -19,6 +22,68 @@ namespace Pelvonor.Product.Guru.Tests.Api
         public ChatJobTests(ApiFactory api)
         {
             _api = api;
+        }
+
+        /// <summary>The test server, or, while Down, no answer at all: the requests under way are cut and new ones fail, as with a server that stopped.</summary>
+        private class Reachability
+        {
+            private CancellationTokenSource _cut = new();
+            public int RefusedNegotiations;
+
+            public bool Down
+            {
+                set
+                {
+                    if (value) _cut.Cancel();
+                    else _cut = new CancellationTokenSource();
+                }
+            }
+
+            public HttpMessageHandler Handler(HttpMessageHandler server) => new Cut(this, server);
+
+            private class Cut(Reachability reachability, HttpMessageHandler server) : DelegatingHandler(server)
+            {
+                protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+                {
+                    var cut = reachability._cut;
+                    try
+                    {
+                        cut.Token.ThrowIfCancellationRequested();
+                        using var both = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, cut.Token);
+                        return await base.SendAsync(request, both.Token);
+                    }
+                    catch (OperationCanceledException) when (cut.IsCancellationRequested)
+                    {
+                        if (request.RequestUri!.AbsolutePath.EndsWith("/negotiate")) Interlocked.Increment(ref reachability.RefusedNegotiations);
+                        throw new HttpRequestException("The server cannot be reached.");
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task The_chats_hub_connection_comes_back_when_the_api_is_reachable_again_after_closing_while_it_was_not()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null); // this test's own token, as a circuit has
+            var api = new Reachability();
+            await using var hub = new HubConnectionBuilder()
+                .WithUrl(new Uri(_api.Server.BaseAddress, "chathub"), options =>
+                {
+                    options.Transports = HttpTransportType.LongPolling;
+                    options.HttpMessageHandlerFactory = _ => api.Handler(_api.Server.CreateHandler());
+                })
+                .Build();
+            new HubConnectionContainer(hub);
+            await hub.StartAsync();
+
+            api.Down = true;
+            for (var i = 0; i < 150 && api.RefusedNegotiations == 0; i++)
+                await Task.Delay(100);
+            api.Down = false;
+            for (var i = 0; i < 150 && hub.State != HubConnectionState.Connected; i++)
+                await Task.Delay(100);
+
+            Assert.Equal(HubConnectionState.Connected, hub.State);
         }
 
         /// <summary>A bot with one .txt file per (name, text, tags, published), each indexed by the queue consumer (a published one as live).</summary>
