@@ -7,7 +7,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages;
 
 [Route("/")]
 [Layout(typeof(LeftMenuLayout))]
-public class Index : ComponentBase
+public class Index : ComponentBase, IDisposable
 {
     [Inject] private ContactBotStateServices ContactBotStateServices { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
@@ -30,5 +30,10 @@ public class Index : ComponentBase
     private void UpdateIndex()
     {
         StateHasChanged();
+    }
+
+    public void Dispose()
+    {
+        ContactBotStateServices.OnStateChanged -= UpdateIndex;
     }
 }
