@@ -5,12 +5,15 @@ using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
 using Chat::Pelvonor.Product.Guru.Chat.Auth;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
+using Chat::Pelvonor.Product.Guru.Chat.SignalR;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.KnowledgeBases;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Modals;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.Prompting.Prompts;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
@@ -59,6 +62,50 @@ namespace Pelvonor.Product.Guru.Tests.Chat
             context.Services.AddScoped<RightBarOpenCloseBtnStateServices>();
             context.Services.AddScoped<SystemPromptStateService>();
             context.Services.AddScoped<MasterPromptStateService>();
+            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
+            navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
+            context.Render<Sso>();
+            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
+                await Task.Delay(100);
+            return context;
+        }
+
+        /// <summary>The services of the Chat's Program.cs that its chat, saved-message and document screens inject (the hub connection
+        /// not started), signed in as the admin through /security/sso.</summary>
+        public static async Task<BunitContext> SignedInScreens(ApiFactory api)
+        {
+            var context = CreateContext(api);
+            context.Services.AddMudServices();
+            context.Services.AddScoped(_ => new HubConnectionBuilder().WithUrl("http://localhost/chathub").Build());
+            context.Services.AddScoped<HubConnectionContainer>();
+            context.Services.AddScoped<IBotApiServices, BotApiServices>();
+            context.Services.AddScoped<IBotAclApiServices, BotAclApiServices>();
+            context.Services.AddScoped<IBuiltDocumentApiServices, BuiltDocumentApiServices>();
+            context.Services.AddScoped<IChatMsgBookmarkApiServices, ChatMsgBookmarkApiServices>();
+            context.Services.AddScoped<IChatMsgFeedbackApiServices, ChatMsgFeedbackApiServices>();
+            context.Services.AddScoped<IChatMsgPromptTemplateApiServices, ChatMsgPromptTemplateApiServices>();
+            context.Services.AddScoped<IExcelDataDescriptorApiServices, ExcelDataDescriptorApiServices>();
+            context.Services.AddScoped<IKnowledgeApiServices, KnowledgeApiServices>();
+            context.Services.AddScoped<IPromptService, PromptService>();
+            context.Services.AddScoped<ITenantAclApiServices, TenantAclApiServices>();
+            context.Services.AddScoped<ITenantApiServices, TenantApiServices>();
+            context.Services.AddScoped(typeof(GenericStateService<>));
+            context.Services.AddScoped(typeof(ModalStateService<>));
+            context.Services.AddScoped(typeof(ExternalConversationState<>));
+            context.Services.AddScoped(typeof(KnowledgeBaseAdvanceViewStateService<>));
+            context.Services.AddScoped(typeof(KnowledgeSourceAnonymizerStateService<>));
+            context.Services.AddScoped<ContactBotStateServices>();
+            context.Services.AddScoped<ContactGroupsStateServices>();
+            context.Services.AddScoped<ChatMessagesStateService>();
+            context.Services.AddScoped<KnowledgeBaseStateService>();
+            context.Services.AddScoped<PlaygroundStateService>();
+            context.Services.AddScoped<ChangePromptInputStateServices>();
+            context.Services.AddScoped<SelectedTenantStateServices>();
+            context.Services.AddScoped<BotPromptEngineeringViewStateService>();
+            context.Services.AddScoped<RightBarOpenCloseBtnStateServices>();
+            context.Services.AddScoped<SavedMessagesListStateServices>();
+            context.Services.AddScoped<PromptTemplateStateServices>();
+            context.Services.AddScoped<ModalTablePromptTemplatesStateServices>();
             var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
             navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
             context.Render<Sso>();

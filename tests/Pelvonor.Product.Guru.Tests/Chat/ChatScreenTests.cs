@@ -3,6 +3,9 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Bunit;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.BotList;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.Messages;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices;
 using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
@@ -59,6 +62,61 @@ namespace Pelvonor.Product.Guru.Tests.Chat
 
             var saved = await Read(admin.GetAsync($"/api/bot/getById?botId={bot.Id}"), "Bot");
             Assert.Equal("Document Compare", saved.GetProperty("Plugins").GetProperty(DocumentCompare.ToString()).GetString());
+        }
+
+        [Fact]
+        public async Task A_favourite_bot_without_a_name_leaves_the_bot_list_showing_the_other_favourites()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            chat.Services.GetRequiredService<ContactGroupsStateServices>().ContactGroupsFiltered =
+                [new ContactGroup { Name = "Bots", ContactBots = [new ContactBot { Name = "", Favorite = true }, new ContactBot { Id = Guid.NewGuid(), Name = "Atlas", Favorite = true }] }];
+
+            Assert.Contains("Atlas", chat.Render<BotGroupList>().Markup);
+        }
+
+        /// <summary>A screen part that keeps the bot it last heard of.</summary>
+        private sealed class BotListener(ContactBotStateServices selected)
+        {
+            public ContactBot Heard { get; private set; }
+            public void Changed() => Heard = selected.Bot;
+        }
+
+        [Fact]
+        public void Two_parts_of_a_screen_listening_to_the_selected_bot_both_hear_a_new_selection()
+        {
+            var selected = new ContactBotStateServices(null);
+            var (title, side) = (new BotListener(selected), new BotListener(selected));
+            selected.OnStateChanged += title.Changed;
+            selected.OnStateChanged += side.Changed;
+
+            selected.Bot = new ContactBot { Name = "Atlas" };
+
+            Assert.Equal("Atlas", title.Heard?.Name);
+            Assert.Equal("Atlas", side.Heard?.Name);
+        }
+
+        [Fact]
+        public async Task An_open_conversation_shows_its_messages_with_their_own_times_and_the_private_data_under_its_own_heading()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            var bot = new ContactBot { Id = Guid.NewGuid(), Name = "Q" };
+            chat.Services.GetRequiredService<ContactBotStateServices>().Bot = bot;
+            var question = new ChatMsg { Id = Guid.NewGuid(), ContactUserId = bot.Id, AuthorType = ContactType.User, Message = "Write to ana@corp.example", CreatedAt = new DateTime(2024, 5, 1, 9, 15, 0) };
+            chat.Services.GetRequiredService<ChatMessagesStateService>().Messages = [question, new ChatMsg
+            {
+                Id = Guid.NewGuid(), ContactUserId = bot.Id, ContactName = bot.Name, AuthorType = ContactType.Bot, PromptId = question.Id, Completed = true,
+                Message = "Blocked", CreatedAt = question.CreatedAt.AddSeconds(7), References = [new SourceReference { Name = "policy.txt" }],
+                PersonalInformation = [new Entity { Text = "ana@corp.example", Category = "Email", ConfidenceScore = 0.8 }]
+            }];
+
+            var list = chat.Render<MessageList>();
+
+            Assert.Contains("Write to ana@corp.example", list.Markup);
+            Assert.Contains("09:15:00", list.Find("li.right .conversation-name small").TextContent);
+            var privateData = list.FindAll("button.accordion-button").Single(x => x.TextContent.Contains("Personally Identifiable Information"));
+            Assert.Contains("ana@corp.example", list.Find(privateData.GetAttribute("data-bs-target")).TextContent);
         }
     }
 }

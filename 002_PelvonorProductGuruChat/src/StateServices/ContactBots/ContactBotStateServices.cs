@@ -25,7 +25,7 @@ namespace Pelvonor.Product.Guru.Chat.StateServices.ContactBots
         {
             add
             {
-                if (TriggerEvent is null || TriggerEvent.GetInvocationList().ToList().All(x => x.Method.Name != value.Method.Name && !x.Target!.Equals(value)))
+                if (TriggerEvent is null || TriggerEvent.GetInvocationList().ToList().All(x => x.Method.Name != value.Method.Name || !Equals(x.Target, value.Target)))
                 {
                     TriggerEvent += value;
                 }

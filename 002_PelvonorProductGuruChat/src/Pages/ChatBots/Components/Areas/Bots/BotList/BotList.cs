@@ -29,7 +29,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.BotLis
 
             var favorites = ContactGroupsStateServices.ContactGroupsFiltered
                 .SelectMany(x => x.ContactBots)
-                .Where(x => x.Favorite)
+                .Where(x => x.Favorite && !string.IsNullOrEmpty(x.Name))
                 .ToList();
 
             if (favorites.Any())

@@ -96,7 +96,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddComponentParameter(49, "Size", MudBlazor.Size.Small);
                     itemBuilder.AddAttribute(50, "ChildContent", (RenderFragment)(avatarBuilder =>
                     {
-                        avatarBuilder.AddContent(51, instant.ContactName.Substring(0, 2));
+                        avatarBuilder.AddContent(51, instant.ContactName.Substring(0, Math.Min(2, instant.ContactName.Length)));
                     }));
                     itemBuilder.CloseComponent();
                     itemBuilder.CloseElement();
@@ -233,7 +233,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(146, "class", "accordion-button collapsed");
                         itemBuilder.AddAttribute(147, "type", "button");
                         itemBuilder.AddAttribute(148, "data-bs-toggle", "collapse");
-                        itemBuilder.AddAttribute(149, "data-bs-target", "#sources-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(149, "data-bs-target", "#personal-" + instant.Id.ToString());
                         itemBuilder.AddAttribute(150, "aria-expanded", "false");
                         itemBuilder.AddAttribute(151, "aria-controls", "collapseThree");
                         itemBuilder.AddMarkupContent(152, "<i class=\"bx bxs-shield-x text-danger\"></i> Personally Identifiable Information\r\n                                                                ");
@@ -241,7 +241,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.AddMarkupContent(153, "\r\n                                                            ");
                         itemBuilder.OpenElement(154, "div");
-                        itemBuilder.AddAttribute(155, "id", "sources-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(155, "id", "personal-" + instant.Id.ToString());
                         itemBuilder.AddAttribute(156, "class", "accordion-collapse collapse");
                         itemBuilder.AddAttribute(157, "aria-labelledby", "headingThree");
                         itemBuilder.AddAttribute(158, "data-bs-parent", "#accordionExample");
@@ -453,7 +453,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                 itemBuilder.AddMarkupContent(290, "<span class=\"me-1 text-muted\"><i class=\"bx bx-check-double bx-check\"></i></span>");
                 itemBuilder.OpenElement(291, "small");
                 itemBuilder.AddAttribute(292, "class", "text-muted mb-0 me-2");
-                itemBuilder.AddContent(293, DateTime.UtcNow.ToString("HH:mm:ss"));
+                itemBuilder.AddContent(293, instant.CreatedAt.ToString("HH:mm:ss"));
                 itemBuilder.CloseElement();
                 itemBuilder.AddMarkupContent(294, "You\r\n                                    ");
                 itemBuilder.CloseElement();
@@ -492,7 +492,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
     protected override async Task OnInitializedAsync()
     {
         await JsRuntime.InvokeVoidAsync("import", "/assets/js/pages/chat-conversation.js");
-        await VerifyGreeting();
+        await UpdateMessageList();
     }
 
     protected override void OnInitialized()
