@@ -1,6 +1,18 @@
+extern alias Chat;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Bunit;
+using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.SavedMessages.Components;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Tests.Chat;
 using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
@@ -86,6 +98,40 @@ namespace Pelvonor.Product.Guru.Tests.Api
             var reader = await _api.SignedIn("reader@pelvonor.example");
 
             Assert.Equal(HttpStatusCode.Forbidden, (await reader.GetAsync("/api/ChatMsgBookmark/get")).StatusCode);
+        }
+
+        [Fact]
+        public async Task A_saved_conversation_shows_the_question_at_the_time_it_was_asked()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            var asked = new DateTime(2024, 5, 1, 9, 15, 0);
+            chat.Services.GetRequiredService<GenericStateService<ChatMsgBookmark>>().StateValue = new ChatMsgBookmark
+            {
+                Prompt = new ChatMsg { AuthorType = ContactType.User, Message = "Where does the Zorblax fruit grow?", CreatedAt = asked },
+                Message = new ChatMsg { AuthorType = ContactType.Bot, ContactName = "Q", Message = "On the floating islands of Quenmar.", Completed = true, CreatedAt = asked.AddSeconds(7) }
+            };
+
+            var conversation = chat.Render<SavedMessageConversation>();
+
+            Assert.Contains("09:15:00", conversation.Find("li.right .conversation-name small").TextContent);
+        }
+
+        [Fact]
+        public async Task An_answer_the_api_does_not_save_keeps_the_save_form_open_with_its_name_and_says_so()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            chat.Services.GetRequiredService<ContactBotStateServices>().Bot = new ContactBot { Id = Guid.NewGuid(), Name = "Atlas" };
+            var modal = chat.Render<ModalSaveMessage>();
+            await modal.InvokeAsync(() => modal.Instance.Instance.Open());
+            await chat.Services.GetRequiredService<IApiPetitionHandler>().GetAsync("auth/logout"); // the session closes meanwhile
+
+            modal.Find("#message-name-saved").Change("Islands");
+            await modal.Find("form").SubmitAsync();
+
+            Assert.Equal("Islands", modal.Find("#message-name-saved").GetAttribute("value"));
+            Assert.Contains(chat.Services.GetRequiredService<ISnackbar>().ShownSnackbars, x => x.Message == "The message could not be saved");
         }
     }
 }

@@ -56,7 +56,7 @@ public class ModalSaveFeedback : ComponentBase
                 {
                     Console.WriteLine("Error: {0}", ex.Message);
                 }
-                message = null;
+                message = new ChatMsgFeedback();
 
                 Instance.Close();
             }

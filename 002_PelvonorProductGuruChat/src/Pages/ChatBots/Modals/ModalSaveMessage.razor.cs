@@ -36,6 +36,9 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
         [Inject]
         private IJSRuntime JSRuntime { get; set; }
 
+        [Inject]
+        private ISnackbar Snackbar { get; set; }
+
         public Shared.Component.Modal Instance { get; set; }
 
         public ChatMsgBookmark message = new ChatMsgBookmark();
@@ -105,20 +108,28 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 
                 if (!string.IsNullOrEmpty(message.Name) && !string.IsNullOrWhiteSpace(message.Name))
                 {
+                    ChatMsgBookmark saved = null;
                     try
                     {
                         message.TenantId = SelectedContactState.Bot.TenantId;
                         message.UserEmail = AuthStateServices.GetAuthenticatedUser().Email;
 
-                        await SavedMessageApiService.Create(message);
+                        saved = await SavedMessageApiService.Create(message);
                     }
                     catch (Exception)
                     {
 
                     }
 
-                    message = new ChatMsgBookmark();
-                    Instance.Close();
+                    if (saved == null)
+                    {
+                        Snackbar.Add("The message could not be saved", Severity.Error);
+                    }
+                    else
+                    {
+                        message = new ChatMsgBookmark();
+                        Instance.Close();
+                    }
                 }
 
                 Instance.HideLoading();

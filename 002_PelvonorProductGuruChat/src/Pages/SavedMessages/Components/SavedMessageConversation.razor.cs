@@ -83,7 +83,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.SavedMessages.Components
                         builder.OpenElement(36, "span");
                         builder.AddAttribute(37, "class", "username");
                         builder.AddAttribute(38, "style", "font-size: 10px;");
-                        builder.AddContent(39, message.ContactName.Substring(0, 2));
+                        builder.AddContent(39, message.ContactName.Substring(0, Math.Min(2, message.ContactName.Length)));
                         builder.CloseElement();
                         builder.CloseElement();
                         builder.CloseElement();
@@ -394,7 +394,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.SavedMessages.Components
                     builder.AddMarkupContent(233, "<span class=\"me-1 text-white\"><i class=\"bx bx-check-double bx-check\"></i></span>");
                     builder.OpenElement(234, "small");
                     builder.AddAttribute(235, "class", "text-muted mb-0 me-2");
-                    builder.AddContent(236, DateTime.UtcNow.ToString("HH:mm:ss"));
+                    builder.AddContent(236, message.CreatedAt.ToString("HH:mm:ss"));
                     builder.CloseElement();
                     builder.AddMarkupContent(237, "You\r\n                                                ");
                     builder.CloseElement();
