@@ -1,14 +1,25 @@
+extern alias Chat;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using Azure.Search.Documents;
+using Bunit;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components.KnowledgeBases.Advance;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components.KnowledgeBases.Basic;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.ContactBots;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.KnowledgeBases;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Cognitive.Search;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using Pelvonor.Product.Guru.Application.Plugins;
 using Pelvonor.Product.Guru.Domain;
+using Pelvonor.Product.Guru.Tests.Chat;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
@@ -197,6 +208,45 @@ namespace Pelvonor.Product.Guru.Tests.Api
 
             Assert.Equal(0, (await Read(admin.GetAsync($"/api/knowledgebase/getbases?contactBotId={bot}"), "Bases")).GetArrayLength());
             await Until(async () => (await Passages(file)).Count == 0);
+        }
+
+        [Fact]
+        public async Task The_side_bar_uploads_every_file_chosen_passes_over_one_too_large_and_its_anonymizer_label_switches_the_anonymizer()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            var (_, bot) = await AdminWithBot();
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            chat.Services.GetRequiredService<ContactBotStateServices>().Bot = new ContactBot { Id = bot, Name = "Harbour" };
+            var knowledges = chat.Render<Knowledges>();
+            knowledges.WaitForState(() => knowledges.FindComponents<InputFile>().Count == 1);
+
+            await knowledges.InvokeAsync(() => knowledges.FindComponent<InputFile>().Instance.OnChange.InvokeAsync(new InputFileChangeEventArgs([new BrowserFile("survey.pdf", 300L << 20)])));
+            knowledges.FindComponent<InputFile>().UploadFiles(Enumerable.Range(1, 11).Select(i => InputFileContent.CreateFromText($"Berth {i} takes ships up to {i * 10} metres.", $"berth{i}.txt")).ToArray());
+            Assert.Equal(11, chat.Services.GetRequiredService<KnowledgeBaseStateService>().ContactFiles.Count);
+
+            var anonymizer = knowledges.FindAll("label").Single(x => x.TextContent == "Source Anonymizer");
+            knowledges.Find("#" + anonymizer.GetAttribute("for")).Change(true);
+            Assert.True(chat.Services.GetRequiredService<KnowledgeSourceAnonymizerStateService<bool>>().StateValue);
+            Assert.False(chat.Services.GetRequiredService<PlaygroundStateService>().Playground);
+        }
+
+        [Fact]
+        public async Task The_advance_view_opens_with_no_bot_or_a_nameless_one_says_a_file_is_too_large_and_lets_go_of_the_bot_when_closed()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            chat.Render<MudPopoverProvider>();
+            chat.Render<MudSnackbarProvider>();
+            chat.Render<TopMainMessageKnowledge>();
+            var selected = chat.Services.GetRequiredService<ContactBotStateServices>();
+            selected.Bot = new ContactBot { Id = Guid.NewGuid(), Name = "" };
+            var view = chat.Render<UploadKnowledgeBases>();
+
+            await view.InvokeAsync(() => view.FindComponent<InputFile>().Instance.OnChange.InvokeAsync(new InputFileChangeEventArgs([new BrowserFile("survey.pdf", 300L << 20)])));
+            Assert.Contains(chat.Services.GetRequiredService<ISnackbar>().ShownSnackbars, x => x.Message == "survey.pdf: the file is larger than 100 MB");
+
+            await chat.DisposeComponentsAsync();
+            Assert.Null(typeof(ContactBotStateServices).GetField("TriggerEvent", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(selected));
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
             builder.AddAttribute(20, "class", "avatar-title rounded-circle text-uppercase text-black");
             builder.OpenElement(21, "span");
             builder.AddAttribute(22, "class", "username");
-            builder.AddContent(23, _selectedContact.Name.Substring(0, 1));
+            builder.AddContent(23, string.IsNullOrEmpty(_selectedContact?.Name) ? "" : _selectedContact.Name.Substring(0, 1));
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -83,13 +83,13 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
             builder.AddAttribute(28, "class", "text-truncate mb-0 font-size-18");
             builder.OpenElement(29, "a");
             builder.AddAttribute(30, "class", "user-profile-show text-reset");
-            builder.AddContent(31, _selectedContact.Name);
+            builder.AddContent(31, _selectedContact?.Name);
             builder.CloseElement();
             builder.CloseElement();
             builder.OpenElement(33, "span");
             builder.AddAttribute(34, "class");
             builder.AddAttribute(35, "style", "color: #a49fa2;font-size:12px;font-weight: 600;");
-            builder.AddContent(36, _selectedContact.Knowledges);
+            builder.AddContent(36, _selectedContact?.Knowledges);
             builder.CloseElement();
             builder.CloseElement();
 

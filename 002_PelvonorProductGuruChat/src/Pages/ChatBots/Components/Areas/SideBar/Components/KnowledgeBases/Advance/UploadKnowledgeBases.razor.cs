@@ -17,7 +17,7 @@ using Pelvonor.Product.Guru.Infrastructure;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Components.KnowledgeBases.Advance
 {
-    public class UploadKnowledgeBases : ComponentBase
+    public class UploadKnowledgeBases : ComponentBase, IDisposable
     {
         [Inject] private ISnackbar Snackbar { get; set; } = null!;
 
@@ -34,6 +34,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         private bool _isSuscribed { get; set; } = false;
 
         private ContactBot _selectedContact;
+
+        private Action _contactChangedHandler;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -176,10 +178,11 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
             _selectedContact = SelectedContactState.Bot;
             if (!_isSuscribed)
             {
-                SelectedContactState.OnStateChanged += async () =>
+                _contactChangedHandler = async () =>
                 {
                     await Update();
                 };
+                SelectedContactState.OnStateChanged += _contactChangedHandler;
             }
 
             await InvokeAsync(StateHasChanged);
@@ -198,7 +201,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
                 {
                     var extension = Path.GetExtension(_file.Name).ToLower();
 
-                    if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension))
+                    if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension) && _file.Size <= 104857600L)
                     {
                         await using var stream = _file.OpenReadStream(104857600L);
 
@@ -210,6 +213,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
                         SelectedFiles.Add(new(customBrowserFile, data));
 
                     }
+                    else if (_file.Size > 104857600L)
+                        Snackbar.Add($"{_file.Name}: the file is larger than 100 MB", Severity.Warning);
                     else
                         Snackbar.Add($"{_file.Name}: this type of file is not accepted", Severity.Warning);
                 }
@@ -271,5 +276,10 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         }
 
         private static string DefaultDragClass = "relative rounded-lg border-2 border-dashed pa-4 mt-4 mud-width-full mud-height-full z-10";
+
+        public void Dispose()
+        {
+            SelectedContactState.OnStateChanged -= _contactChangedHandler;
+        }
     }
 }

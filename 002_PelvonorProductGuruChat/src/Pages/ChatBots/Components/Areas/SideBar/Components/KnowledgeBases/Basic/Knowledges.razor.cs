@@ -107,11 +107,11 @@ public class Knowledges : ComponentBase, IDisposable
         builder.OpenElement(14, "div");
         builder.AddAttribute(15, "class", "form-check form-switch");
         builder.AddAttribute(16, "style", "padding: 0");
-        builder.AddMarkupContent(17, "<label class=\"form-check-label\" for=\"check-sanitize-data\" style=\"font-size: 12px;\">Playground</label>\r\n            ");
+        builder.AddMarkupContent(17, "<label class=\"form-check-label\" for=\"check-playground\" style=\"font-size: 12px;\">Playground</label>\r\n            ");
         builder.OpenElement(18, "input");
         builder.AddAttribute(19, "type", "checkbox");
         builder.AddAttribute(20, "class", "form-check-input");
-        builder.AddAttribute(21, "id", "check-sanitize-data");
+        builder.AddAttribute(21, "id", "check-playground");
         builder.AddAttribute(22, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandlePlaygroundChange));
         builder.AddAttribute(23, "value", PlaygroundStateService.Playground);
         builder.AddAttribute(24, "style", "float: right");
@@ -392,7 +392,7 @@ public class Knowledges : ComponentBase, IDisposable
     private async Task HandleFileChange(InputFileChangeEventArgs args)
     {
         SelectedFiles.Clear();
-        var files = args.GetMultipleFiles(maximumFileCount: 10);
+        var files = args.GetMultipleFiles(maximumFileCount: args.FileCount);
         
         if (files.Any())
         {
@@ -400,7 +400,7 @@ public class Knowledges : ComponentBase, IDisposable
             {
                 var extension = Path.GetExtension(iteratorFile.Name).ToLower();
 
-                if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension))
+                if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension) && iteratorFile.Size <= 262144000)
                 {
                     await using var stream = iteratorFile.OpenReadStream(maxAllowedSize: 262144000);
                     using var memoryStream = new MemoryStream();
