@@ -1,11 +1,19 @@
+extern alias Chat;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Bunit;
+using Chat::Pelvonor.Product.Guru.Chat.Global;
+using Chat::Pelvonor.Product.Guru.Chat.Pages.Documents.Modals;
+using Chat::Pelvonor.Product.Guru.Chat.StateServices.Base;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Pelvonor.Product.Guru.Tests.Chat;
 using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
@@ -145,6 +153,24 @@ namespace Pelvonor.Product.Guru.Tests.Api
             var listed = (await Listed(admin)).Select(x => x.GetProperty("Id").GetGuid()).ToArray();
             Assert.Contains(kept, listed);
             Assert.DoesNotContain(deleted, listed);
+        }
+
+        [Fact]
+        public async Task The_build_modal_passes_over_a_template_over_100_MB_and_builds_for_the_bot_it_shows_first()
+        {
+            new CircuitState().CreateInboundActivityHandler(_ => Task.CompletedTask)(null);
+            await BotWithKnowledge(await _api.SignedIn(ApiFactory.Admin));
+            await using var chat = await ChatFixture.SignedInScreens(_api);
+            var modal = chat.Render<BuildDocumentModal>();
+            await modal.InvokeAsync(() => modal.Instance.Instance.Open());
+            var shown = modal.WaitForElement("select option").GetAttribute("value");
+
+            await modal.InvokeAsync(() => modal.FindComponent<InputFile>().Instance.OnChange.InvokeAsync(new InputFileChangeEventArgs([new BrowserFile("annual.docx", 300L << 20)])));
+            modal.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Template(), "brief.docx"));
+            await modal.Find("form").SubmitAsync();
+
+            var document = chat.Services.GetRequiredService<GenericStateService<Pelvonor.Product.Guru.Domain.BuiltDocument>>().StateValue;
+            Assert.Equal(shown, document.ContactBotId.ToString());
         }
     }
 }

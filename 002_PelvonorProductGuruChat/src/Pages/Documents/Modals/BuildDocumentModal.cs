@@ -88,7 +88,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Modals
             builder.AddAttribute(34, "Footer", (RenderFragment)(footerBuilder =>
             {
                 footerBuilder.OpenElement(35, "button");
-                footerBuilder.AddAttribute(36, "type", Instance.IsLoading ? "" : "submit");
+                footerBuilder.AddAttribute(36, "type", Instance.IsLoading ? "button" : "submit");
                 footerBuilder.AddAttribute(37, "form", _formId);
                 footerBuilder.AddAttribute(38, "class", "btn btn-action-modal");
                 footerBuilder.AddContent(39, Instance.IsLoading ? "Processing..." : "Build Document");
@@ -108,6 +108,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Modals
         {
             Document = new BuiltDocument();
             await ContactGroupsStateServices.RefreshListFromServer();
+            _selectedContactBot = ContactGroupsStateServices.ContactListGroup.SelectMany(x => x.ContactBots).FirstOrDefault()?.Id ?? Guid.Empty;
         }
 
         private async Task HandleSubmit()
@@ -132,7 +133,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Modals
             var file = args.File;
             var fileExtension = Path.GetExtension(file.Name).ToLower();
 
-            if (!StaticConfiguration.AcceptedFilesExtensions.Contains(fileExtension)) return;
+            if (!StaticConfiguration.AcceptedFilesExtensions.Contains(fileExtension) || file.Size > 104857600) return;
 
             // Convert the file to a byte array
             await using var stream = file.OpenReadStream(104857600);
