@@ -52,11 +52,11 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
                 await Instance.ShowLoading();
 
                 NewBot.TenantName = AuthStateServices.GetAuthenticatedUser().CurrentTenantName;
+                await ContactGroupsStateServices.CreateBot(NewBot);
                 await Instance.HideLoading();
 
                 await Instance.Close(null);
                 InvokeAsync(StateHasChanged);
-                await ContactGroupsStateServices.CreateBot(NewBot);
                 NewBot = new();
 
             }

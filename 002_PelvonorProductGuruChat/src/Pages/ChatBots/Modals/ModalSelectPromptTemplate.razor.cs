@@ -21,7 +21,7 @@ using Pelvonor.Product.Guru.Domain;
 
 namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 {
-    public class ModalSelectPromptTemplate : ChatMessageBaseStateServices
+    public class ModalSelectPromptTemplate : ChatMessageBaseStateServices, IDisposable
     {
         private string _formId = "";
         [Inject]
@@ -40,6 +40,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 
         public ChatMsgPromptTemplate message { get; set; }
         public string PromptContent { get; set; }
+
+        private Action _onTableChanged;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -124,12 +126,13 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 
             _formId = $"{ContactBotStateServices.Bot.Id}-modal-select-prompt";
 
-            ModalTablePromptTemplateStateServices.OnStateChanged += async () =>
+            _onTableChanged = async () =>
             {
                 Update();
 
                 await InvokeAsync(StateHasChanged);
             };
+            ModalTablePromptTemplateStateServices.OnStateChanged += _onTableChanged;
         }
 
         public Func<Task> OnRowSelected { get; set; }
@@ -150,6 +153,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
             var contactBotId = ContactBotStateServices.Bot.Id;
 
             var items = await PromptTemplateApiService.Get(contactBotId);
+            if (state.SortLabel == "Name" && state.SortDirection != SortDirection.None)
+                items = (state.SortDirection == SortDirection.Ascending ? items.OrderBy(x => x.Name) : items.OrderByDescending(x => x.Name)).ToList();
 
             totalItems = items.Count();
             pagedData = items.ToList().Skip(state.Page * state.PageSize).Take(state.PageSize).ToList();
@@ -169,5 +174,10 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
 
         [Inject]
         private ClaimsChecker ClaimsChecker { get; set; }
+
+        public void Dispose()
+        {
+            ModalTablePromptTemplateStateServices.OnStateChanged -= _onTableChanged;
+        }
     }
 }

@@ -27,11 +27,11 @@ public class SavedMessageList : SavedMessagesBaseStatesServices, IDisposable
     protected override async Task OnInitializedAsync()
     {
         IsLoading = true;
-        _messages = await ChatMsgBookmarkApi.Get();
         _onMessagesChanged = async () => { await UpdatePage(); };
         _onSelectedChanged = async () => { await InvokeAsync(StateHasChanged); };
         SavedMessagesListState.OnStateChanged += _onMessagesChanged;
         SelectedSavedMessageState.OnStateChanged += _onSelectedChanged;
+        _messages = await ChatMsgBookmarkApi.Get();
         SavedMessagesListState.Messages = _messages;
         SavedMessagesListState.MessagesFiltered = _messages;
         IsLoading = false;

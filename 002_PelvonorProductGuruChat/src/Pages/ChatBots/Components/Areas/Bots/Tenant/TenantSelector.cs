@@ -114,7 +114,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Bots.Tenant
         {
             if (SelectedTenantState.User == null || SelectedTenantState.User.CurrentTenantId == default)
             {
-                return Tuple.Create("", "bx-circle");
+                return Tuple.Create("", "bx bx-circle");
             }
 
             if (SelectedTenantState.User.CurrentTenantId != tenantAcl.TenantId)

@@ -67,7 +67,7 @@ public class Information : ComponentBase, IDisposable
             builder.AddAttribute(15, "class", "flex-3");
             builder.OpenElement(16, "button");
             builder.AddAttribute(17, "style", "width: 100%; cursor: " + (_saving ? "not-allowed" : "pointer"));
-            builder.AddAttribute(18, "type", _saving ? "" : "submit");
+            builder.AddAttribute(18, "type", _saving ? "button" : "submit");
             builder.AddAttribute(19, "class", "btn btn-main");
             builder.AddAttribute(20, "form", _formId);
             builder.AddContent(21, _saving ? "Saving..." : "Save");
