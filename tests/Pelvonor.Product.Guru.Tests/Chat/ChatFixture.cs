@@ -62,11 +62,7 @@ namespace Pelvonor.Product.Guru.Tests.Chat
             context.Services.AddScoped<RightBarOpenCloseBtnStateServices>();
             context.Services.AddScoped<SystemPromptStateService>();
             context.Services.AddScoped<MasterPromptStateService>();
-            var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
-            navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
-            context.Render<Sso>();
-            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
-                await Task.Delay(100);
+            await SignInAsAdmin(context, api);
             return context;
         }
 
@@ -106,12 +102,18 @@ namespace Pelvonor.Product.Guru.Tests.Chat
             context.Services.AddScoped<SavedMessagesListStateServices>();
             context.Services.AddScoped<PromptTemplateStateServices>();
             context.Services.AddScoped<ModalTablePromptTemplatesStateServices>();
+            await SignInAsAdmin(context, api);
+            return context;
+        }
+
+        /// <summary>Signs the context in as the admin through /security/sso and waits until it lands on /ChatBots.</summary>
+        public static async Task SignInAsAdmin(BunitContext context, ApiFactory api)
+        {
             var navigation = context.Services.GetRequiredService<BunitNavigationManager>();
             navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
             context.Render<Sso>();
             for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
                 await Task.Delay(100);
-            return context;
         }
     }
 }

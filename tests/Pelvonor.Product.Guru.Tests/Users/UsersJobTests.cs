@@ -4,10 +4,8 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Bunit;
-using Bunit.TestDoubles;
 using Chat::Pelvonor.Product.Guru.Chat.ApiServices;
 using Chat::Pelvonor.Product.Guru.Chat.Global;
-using Chat::Pelvonor.Product.Guru.Chat.Pages.Security;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.Areas.UsersList;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.Areas.UsersList.Search;
 using Chat::Pelvonor.Product.Guru.Chat.Pages.Users.Components.UserManagement.Modals;
@@ -303,11 +301,7 @@ namespace Pelvonor.Product.Guru.Tests.Users
             chat.Services.AddScoped<UserManagementTableState>();
             chat.Services.AddScoped<NotificationsStateServices>();
             chat.Services.AddScoped<NotificationTableManagementState>();
-            var navigation = chat.Services.GetRequiredService<BunitNavigationManager>();
-            navigation.NavigateTo($"/security/sso?pid={await api.SignInAtPlatform(ApiFactory.Admin)}");
-            chat.Render<Sso>();
-            for (var i = 0; i < 100 && !navigation.Uri.Contains("/ChatBots"); i++)
-                await Task.Delay(100);
+            await ChatFixture.SignInAsAdmin(chat, api);
             chat.Render<MudPopoverProvider>();
             return chat;
         }
