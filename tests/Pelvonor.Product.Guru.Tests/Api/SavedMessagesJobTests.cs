@@ -13,6 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Pelvonor.Product.Guru.Domain;
 using Pelvonor.Product.Guru.Tests.Chat;
+using Pelvonor.Product.Guru.Tests.Users;
 using static Pelvonor.Product.Guru.Tests.Api.ApiFactory;
 
 namespace Pelvonor.Product.Guru.Tests.Api
@@ -106,17 +107,7 @@ namespace Pelvonor.Product.Guru.Tests.Api
             var admin = await _api.SignedIn(ApiFactory.Admin);
             var bot = Guid.NewGuid();
             var saved = await Save(admin, "Mine", bot, Guid.NewGuid());
-            var me = await Read(admin.GetAsync("/api/user/get"), "Data");
-            await Read(admin.PostAsJsonAsync("/api/user/create", new
-            {
-                Email = "colleague@pelvonor.example",
-                Name = "Colleague",
-                Claims = new[] { "Save Response" },
-                CurrentTenantId = me.GetProperty("CurrentTenantId").GetGuid(),
-                CurrentTenantName = me.GetProperty("CurrentTenantName").GetString(),
-                CurrentCountry = me.GetProperty("CurrentCountry").GetString(),
-                CurrentAccountCode = me.GetProperty("CurrentAccountCode").GetString()
-            }), "User");
+            await UsersJobTests.AddUser(admin, "colleague@pelvonor.example", null, "Save Response");
             var colleague = await _api.SignedIn("colleague@pelvonor.example");
             var renamed = JsonSerializer.Deserialize<Dictionary<string, object>>(saved.GetRawText());
             renamed["Name"] = "Theirs";

@@ -3,7 +3,6 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
@@ -79,7 +78,6 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
             var result =  await kernel.InvokeAsync(GetFunction(kernel), context);
 
             var output = result.GetValue<string>()?.Replace("[done]", "").TrimEnd("```".ToArray()); ;
-            output = output == null ? null : Regex.Replace(output, "^```json", "");
 
             output = output?.Replace("```json", "").Replace("```", "");
 
