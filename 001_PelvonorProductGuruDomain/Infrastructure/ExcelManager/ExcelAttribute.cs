@@ -5,6 +5,5 @@ namespace Pelvonor.Product.Guru.Infrastructure.ExcelManager
     public class ExcelAttribute : Attribute
     {
         public string ColumnName { get; set; }
-        public string ColumnNames { get => ColumnName; set => ColumnName = value; }
     }
 }

@@ -17,10 +17,10 @@ namespace Pelvonor.Product.Guru.Domain
 
         public override bool Equals(object o)
         {
-            var user = o as BotACL;
-            if (user?.Id is null)
+            var botAcl = o as BotACL;
+            if (botAcl?.Id is null)
                 return false;
-            return user.Id == Id;
+            return botAcl.Id == Id;
         }
 
         public override int GetHashCode()

@@ -4,21 +4,21 @@ namespace Pelvonor.Product.Guru.Domain
 {
     public class ChatMsgFeedbackModel
     {
-        [Excel(ColumnNames = "Tenant Name")]
+        [Excel(ColumnName = "Tenant Name")]
         public string TenantName { get; set; }
-        [Excel(ColumnNames = "Bot Name")]
+        [Excel(ColumnName = "Bot Name")]
         public string BotName { get; set; }
-        [Excel(ColumnNames = "User Email")]
+        [Excel(ColumnName = "User Email")]
         public string UserEmail { get; set; }
-        [Excel(ColumnNames = "Prompt")]
+        [Excel(ColumnName = "Prompt")]
         public string Prompt { get; set; }
-        [Excel(ColumnNames = "Bot")]
+        [Excel(ColumnName = "Bot")]
         public string Bot { get; set; }
-        [Excel(ColumnNames = "Created Data")]
+        [Excel(ColumnName = "Created Data")]
         public string CreatedData { get; set; }
-        [Excel(ColumnNames = "Positive Comment")]
+        [Excel(ColumnName = "Positive Comment")]
         public string PositiveComment { get; set; }
-        [Excel(ColumnNames = "Comment")]
+        [Excel(ColumnName = "Comment")]
         public string Comment { get; set; }
     }
 }

@@ -36,10 +36,8 @@ namespace Pelvonor.Product.Guru.Domain
             CollectionsMarshal.SetCount(newVector, vectorDimentions);
 
             var destinationArray = CollectionsMarshal.AsSpan(newVector);
-            int position = 0;
             var sourceSpan = new ReadOnlySpan<float>(emptyEmbeddingArray);
-            sourceSpan.CopyTo(destinationArray.Slice(position, sourceSpan.Length));
-            position += sourceSpan.Length;
+            sourceSpan.CopyTo(destinationArray);
 
             VectorText = newVector;
 

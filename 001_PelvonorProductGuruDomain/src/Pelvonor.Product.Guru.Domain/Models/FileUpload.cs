@@ -34,7 +34,6 @@ namespace Pelvonor.Product.Guru.Domain
 
     public class FileUploadChunk : CosmosDbBase, IDocumentReaderRange
     {
-        private IDocumentReaderRange _documentReaderRangeImplementation;
         public Guid FileIdentifier { get; set; }
         public Guid ContactBotId { get; set; }
         public string Author { get; set; }

@@ -1,6 +1,6 @@
 namespace Pelvonor.Product.Guru.Domain
 {
-    public class Tag()
+    public class Tag
     {
         string _key;
         public string Key
