@@ -27,7 +27,7 @@ namespace Pelvonor.Product.Guru.Api.Controllers
 
         [HttpGet("fileUploadedFinished")]
         public async Task<IActionResult> FileUploadedFinished(Guid fileUploadId) =>
-            Ok(new { Success = await _integrationServices.FileUplaodedFinished(fileUploadId) });
+            Ok(new { Success = await _integrationServices.FileUploadedFinished(fileUploadId) });
 
         /// <summary>The bot's answer without its knowledge restriction, in the response.</summary>
         [HttpPost("answer")]

@@ -40,9 +40,9 @@ namespace Pelvonor.Product.Guru.Application
             return await _promptTemplateRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId && x.UserEmail == userEmail);
         }
 
-        public async Task<ChatMsgPromptTemplate> GetById(Guid savedPrpmptTemplateId)
+        public async Task<ChatMsgPromptTemplate> GetById(Guid promptTemplateId)
         {
-            return await _promptTemplateRepository.GetItemAsync(savedPrpmptTemplateId, savedPrpmptTemplateId.ToString());
+            return await _promptTemplateRepository.GetItemAsync(promptTemplateId, promptTemplateId.ToString());
         }
     }
 }

@@ -4,7 +4,7 @@ namespace Pelvonor.Product.Guru.Application
 {
     public interface IChatMsgPromptTemplateServices
     {
-        Task<ChatMsgPromptTemplate> Create(ChatMsgPromptTemplate feedbackMessage);
+        Task<ChatMsgPromptTemplate> Create(ChatMsgPromptTemplate promptTemplate);
         Task<List<ChatMsgPromptTemplate>> Get(string username, Guid ContactBotId);
     }
 }

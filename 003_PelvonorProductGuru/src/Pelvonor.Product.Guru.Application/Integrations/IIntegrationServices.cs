@@ -2,7 +2,7 @@ namespace Pelvonor.Product.Guru.Application.Integrations;
 
 public interface IIntegrationServices
 {
-    Task<byte[]> GetOcrFile(Guid fileUplaodedId);
-    Task<bool> FileUplaodedFinished(Guid fileUplaodedId);
+    Task<byte[]> GetOcrFile(Guid fileUploadId);
+    Task<bool> FileUploadedFinished(Guid fileUploadId);
     Task<string> AnswerPromptWithoutRestriction(Guid botId, string prompt);
 }

@@ -30,9 +30,9 @@ public class IntegrationsServices: IIntegrationServices
         return data;
     }
 
-    public async Task<bool> FileUplaodedFinished(Guid fileUplaodedId)
+    public async Task<bool> FileUploadedFinished(Guid fileUploadId)
     {
-        var file = await _fileUploadServices.GetById(fileUplaodedId);
+        var file = await _fileUploadServices.GetById(fileUploadId);
         return file != null && file.Status == (int)FileStatus.Processed && !file.Indexing;
     }
 

@@ -6,7 +6,7 @@ namespace Pelvonor.Product.Guru.Application.Plugins
         public string DataDescriptor { get; } =
             "Tabla mx_invoices_db.dbo.networkstatsmonthly: Year (int), Month (int), SenderCode (varchar), ReceiverCode (varchar), DocumentType (varchar), Documents (int), Amount (decimal)";
 
-        public Tuple<bool, string>? ExcecuteQuery(string sql) => new XlsxSqlPlugin().ExecuteQuery(sql);
+        public Tuple<bool, string>? ExecuteQuery(string sql) => new XlsxSqlPlugin().ExecuteQuery(sql);
     }
 
     /// <summary>The invoice portal's document collection, queried with the Cosmos DB SQL the model writes.</summary>

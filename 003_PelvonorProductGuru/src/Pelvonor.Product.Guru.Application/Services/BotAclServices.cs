@@ -80,9 +80,9 @@ namespace Pelvonor.Product.Guru.Application
             }
         }
 
-        public async Task<BotACL> GetById(Guid botId)
+        public async Task<BotACL> GetById(Guid botAclId)
         {
-            return await _botAclRepository.GetItemAsync(botId, botId.ToString());
+            return await _botAclRepository.GetItemAsync(botAclId, botAclId.ToString());
         }
 
         public async Task<List<BotACL>> GetByBotId(Guid botId)

@@ -12,7 +12,7 @@ public interface IBotAclServices
 
     Task<bool> Delete(string userEmail, Guid tenantId);
 
-    Task<BotACL> GetById(Guid botId);
+    Task<BotACL> GetById(Guid botAclId);
 
     Task<List<BotACL>> GetByBotId(Guid botId);
 }

@@ -294,7 +294,7 @@ namespace Pelvonor.Product.Guru.Application
 
                     questionEnglishQuery = await GptGetResponse(prompt.TokenId.ToString(), promptData, optionsForDBQuery, "", false, false, false, null, prompt.Source);
 
-                    var executionResult = pluginTool.ExcecuteQuery(questionEnglishQuery);
+                    var executionResult = pluginTool.ExecuteQuery(questionEnglishQuery);
 
                     if (executionResult is null)
                         break;
@@ -999,7 +999,7 @@ namespace Pelvonor.Product.Guru.Application
             }
         }
 
-        private async Task<List<SearchResult<SystemPlugins>>> GetPuginFromSearch(Guid contactBotId, string keywordTask)
+        private async Task<List<SearchResult<SystemPlugins>>> GetPluginFromSearch(Guid contactBotId, string keywordTask)
         {
             List<SearchResult<SystemPlugins>> plugins = [];
 
