@@ -132,19 +132,19 @@ namespace Pelvonor.Product.Guru.Application
                             var validTextElements = commentTextElements.OfType<DocumentFormat.OpenXml.Wordprocessing.Text>();
 
                             var content = string.Join("", validTextElements.Select(t => t.Text));
-                            var promp = comment.InnerText.Replace("@eyguru", "") + ", contexto:" + content;
-                            Console.WriteLine("Pregunta al GPT: "+ promp);
-                            var prompt = await _promptServices.AnswerPrompt(new PromptRequest()
+                            var prompt = comment.InnerText.Replace("@eyguru", "") + ", contexto:" + content;
+                            Console.WriteLine("Pregunta al GPT: "+ prompt);
+                            var answer = await _promptServices.AnswerPrompt(new PromptRequest()
                             {
                                 ContactBotId = documentTemplate.ContactBotId,
                                 MessageId = Guid.Empty,
                                 Messages = new List<ChatMsg>(),
                                 Playground = false,
-                                Prompt = promp,
+                                Prompt = prompt,
                                 UserName = documentTemplate.Author,
                                 Source = "Built Document",
                             });
-                            var result = HtmlStringManager.CleanSummary(prompt);
+                            var result = HtmlStringManager.CleanSummary(answer);
                             result = HtmlStringManager.ExtractTextFromHtml(result);
                             result = result.ReplaceWords(StaticConfiguration.ReplaceTags, Environment.NewLine);
 
@@ -184,18 +184,18 @@ namespace Pelvonor.Product.Guru.Application
                                         runs[i+1].RemoveAllChildren<DocumentFormat.OpenXml.Wordprocessing.Text>();
                                     }
 
-                                    var promp = comment.InnerText;
-                                    var prompt = await _promptServices.AnswerPrompt(new PromptRequest()
+                                    var prompt = comment.InnerText;
+                                    var answer = await _promptServices.AnswerPrompt(new PromptRequest()
                                     {
                                         ContactBotId = documentTemplate.ContactBotId,
                                         MessageId = Guid.Empty,
                                         Messages = new List<ChatMsg>(),
                                         Playground = false,
-                                        Prompt = promp,
+                                        Prompt = prompt,
                                         UserName = documentTemplate.Author,
                                         Source = "Built Document",
                                     });
-                                    var result = HtmlStringManager.CleanSummary(prompt);
+                                    var result = HtmlStringManager.CleanSummary(answer);
                                     result = HtmlStringManager.ExtractTextFromHtml(result);
                                     result = result.ReplaceWords(StaticConfiguration.ReplaceTags, Environment.NewLine);
                                     runs[i].AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(result));
@@ -228,8 +228,8 @@ namespace Pelvonor.Product.Guru.Application
                 });
 
                 // Convert the stream object into a byte array
-                var byteStream = fileStream.ToArray();
-                return await SaveResult(id, byteStream, contactBot);
+                var documentBytes = fileStream.ToArray();
+                return await SaveResult(id, documentBytes, contactBot);
             }
         }
 

@@ -51,9 +51,9 @@ public class PartialPromptServices : IPartialPromptServices
     {
         try
         {
-            var card = await GetById(partialPromptId);
-            card.Deleted = true;
-            return await Update(card) != null;
+            var partialPrompt = await GetById(partialPromptId);
+            partialPrompt.Deleted = true;
+            return await Update(partialPrompt) != null;
         }
         catch
         {

@@ -60,9 +60,9 @@ public class PromptEngineeringServices : IPromptEngineeringServices
     {
         try
         {
-            var card = await GetById(promptEngineeringId);
-            card.Deleted = true;
-            return await Update(card) != null;
+            var promptEngineering = await GetById(promptEngineeringId);
+            promptEngineering.Deleted = true;
+            return await Update(promptEngineering) != null;
         }
         catch
         {

@@ -208,12 +208,12 @@ public class UserServices : IUserServices
     public async Task<User> ChangeTenant(string email, Guid tenantId)
     {
         var user = await GetByEmail(email);
-        var tanentAcl = (await _tenantAclServices.GetByUserAndTenant(user.Email, tenantId)).FirstOrDefault();
-        user.Claims = tanentAcl.Claims;
-        user.CurrentTenantId = tanentAcl.TenantId;
-        user.CurrentTenantName = tanentAcl.TenantName;
-        user.CurrentCountry = tanentAcl.Country;
-        user.CurrentAccountCode = tanentAcl.AccountCode;
+        var tenantAcl = (await _tenantAclServices.GetByUserAndTenant(user.Email, tenantId)).FirstOrDefault();
+        user.Claims = tenantAcl.Claims;
+        user.CurrentTenantId = tenantAcl.TenantId;
+        user.CurrentTenantName = tenantAcl.TenantName;
+        user.CurrentCountry = tenantAcl.Country;
+        user.CurrentAccountCode = tenantAcl.AccountCode;
         return await Update(user);
     }
 

@@ -101,7 +101,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
 
                 var buildDocuments = await _buildDocumentRepository.GetItemsAsync(x => x.Author == email);
 
-                var promptDataS =
+                var promptData =
                     await _promptDataServicesRepository.GetItemsAsync(x => x.UserName == email );
 
                 var newRow = new
@@ -112,7 +112,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
                     TotalConnections = tokensInformations.Any() ? $"{tokensInformations.Count}" : "No ha ingresado",
                     IntentConnections = "",
                     NewVisitor = "",
-                    Prompt = promptDataS.Any() ? $"{promptDataS.Count}" : "No ha ingresado",
+                    Prompt = promptData.Any() ? $"{promptData.Count}" : "No ha ingresado",
                     Documents = buildDocuments.Any() ? $"{buildDocuments.Count}" : "No ha ingresado",
 
                 };

@@ -56,17 +56,17 @@ namespace Pelvonor.Product.Guru.Application
 
             if (bot.Author != bot.Owner)
             {
-                BotACL botAcl_ = new BotACL();
-                botAcl_.Id = (bot.Id.ToString() + bot.Owner).ToGuid();
-                botAcl_.PartitionKey = botAcl_.Id.ToString();
-                botAcl_.TenantId = bot.TenantId;
-                botAcl_.Email = bot.Owner;
-                botAcl_.ContactBotname = bot.Name;
-                botAcl_.TenantName = bot.TenantName;
-                botAcl_.ContactBotId = bot.Id;
-                botAcl_.ChangedAt = DateTime.UtcNow;
-                botAcl_.CreatedAt = DateTime.UtcNow;
-                await _botAclRepository.CreateItemAsync(botAcl_);
+                BotACL ownerBotAcl = new BotACL();
+                ownerBotAcl.Id = (bot.Id.ToString() + bot.Owner).ToGuid();
+                ownerBotAcl.PartitionKey = ownerBotAcl.Id.ToString();
+                ownerBotAcl.TenantId = bot.TenantId;
+                ownerBotAcl.Email = bot.Owner;
+                ownerBotAcl.ContactBotname = bot.Name;
+                ownerBotAcl.TenantName = bot.TenantName;
+                ownerBotAcl.ContactBotId = bot.Id;
+                ownerBotAcl.ChangedAt = DateTime.UtcNow;
+                ownerBotAcl.CreatedAt = DateTime.UtcNow;
+                await _botAclRepository.CreateItemAsync(ownerBotAcl);
             }
 
             var response = await _botRepository.CreateItemAsync(bot);
@@ -81,8 +81,8 @@ namespace Pelvonor.Product.Guru.Application
                 var bot = await GetById(botId);
                 bot.Deleted = true;
                 await Update(bot);
-                var pdfs = await _fileUploadRepository.GetItemsAsync(x => x.ContactBotId == botId && !x.Deleted);
-                foreach (var file in pdfs)
+                var files = await _fileUploadRepository.GetItemsAsync(x => x.ContactBotId == botId && !x.Deleted);
+                foreach (var file in files)
                 {
                     _queueService.Send(file.Id.ToString(), "guru-ondeletefile" + _configuration["Slot"]);
                 }
@@ -105,8 +105,8 @@ namespace Pelvonor.Product.Guru.Application
 
             List<ContactBot> bots = new List<ContactBot>();
             #region TenantPrincipalBots
-            var tenantacl = await _botAclRepository.GetItemsAsync(x => !x.Deleted && x.Email == email && x.TenantId == tenantId);
-            bots.AddRange(await GetById(tenantacl.Select(x => x.ContactBotId).ToList()));
+            var botAcls = await _botAclRepository.GetItemsAsync(x => !x.Deleted && x.Email == email && x.TenantId == tenantId);
+            bots.AddRange(await GetById(botAcls.Select(x => x.ContactBotId).ToList()));
             #endregion
 
             #region Publicbots 

@@ -13,13 +13,13 @@ namespace Pelvonor.Product.Guru.Application
     {
         private readonly IBlobService _blobService;
         private readonly IConfiguration _configuration;
-        private readonly ICosmosDbService<FileUploadChunk> _fileUploadChunckRepository;
+        private readonly ICosmosDbService<FileUploadChunk> _fileUploadChunkRepository;
         private IQueueService _queueService;
 
         public FileUploadChunkServices(IBlobService blobService, ICosmosDbService<FileUploadChunk> fileUploadRepository, IConfiguration configuration, IQueueService queueService)
         {
             _blobService = blobService;
-            _fileUploadChunckRepository = fileUploadRepository;
+            _fileUploadChunkRepository = fileUploadRepository;
             _configuration = configuration;
             _queueService = queueService;
         }
@@ -39,36 +39,36 @@ namespace Pelvonor.Product.Guru.Application
 
             await _blobService.Upload(_configuration["Blob:Container"], GetFileUploadPath(fileUpload) ?? throw new InvalidOperationException(), file);
 
-            var result = await _fileUploadChunckRepository.CreateItemAsync(fileUpload);
+            var result = await _fileUploadChunkRepository.CreateItemAsync(fileUpload);
             return result.Resource;
         }
 
         public async Task<bool> Delete(Guid id)
         {
-            await _fileUploadChunckRepository.DeleteItemAsync(id, id.ToString());
+            await _fileUploadChunkRepository.DeleteItemAsync(id, id.ToString());
             return true;
         }
 
         public async Task<FileUploadChunk> Update(FileUploadChunk file)
         {
             file.ChangedAt = DateTime.UtcNow;
-            var result = await _fileUploadChunckRepository.UpsertItemAsync(file);
+            var result = await _fileUploadChunkRepository.UpsertItemAsync(file);
             return result;
         }
         #region Get Methods
         public async Task<List<FileUploadChunk>> Get(Guid contactBotId)
         {
-            return await _fileUploadChunckRepository.GetItemsAsync(x => x.ContactBotId == contactBotId);
+            return await _fileUploadChunkRepository.GetItemsAsync(x => x.ContactBotId == contactBotId);
         }
 
         public async Task<List<FileUploadChunk>> GetByFileIdentifier(Guid fileIdentifier)
         {
-            return await _fileUploadChunckRepository.GetItemsAsync(x => x.FileIdentifier == fileIdentifier);
+            return await _fileUploadChunkRepository.GetItemsAsync(x => x.FileIdentifier == fileIdentifier);
         }
 
         public async Task<FileUploadChunk> GetById(Guid guid)
         {
-            return await _fileUploadChunckRepository.GetItemAsync(guid, guid.ToString());
+            return await _fileUploadChunkRepository.GetItemAsync(guid, guid.ToString());
         }
 
         #endregion
@@ -77,7 +77,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<byte[]> GetFile(Guid id)
         {
-            var fileUpload = await _fileUploadChunckRepository.GetItemAsync(id, id.ToString());
+            var fileUpload = await _fileUploadChunkRepository.GetItemAsync(id, id.ToString());
             var path = GetFileUploadPath(fileUpload);
 
             if (path != null)
@@ -92,7 +92,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task DeleteFile(Guid id)
         {
-            var fileUpload = await _fileUploadChunckRepository.GetItemAsync(id, id.ToString());
+            var fileUpload = await _fileUploadChunkRepository.GetItemAsync(id, id.ToString());
             string? path = GetFileUploadPath(fileUpload);
             if (path != null)
             {
@@ -130,7 +130,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<int> ChunkCount(Guid fileIdentifier)
         {
-            var count = await _fileUploadChunckRepository.CountItemsAsync(x => x.FileIdentifier == fileIdentifier);
+            var count = await _fileUploadChunkRepository.CountItemsAsync(x => x.FileIdentifier == fileIdentifier);
             return count;
         }
 

@@ -55,9 +55,9 @@ namespace Pelvonor.Product.Guru.Application
         {
             try
             {
-                var id = await GetById(tenantAclId);
-                id.Deleted = true;
-                await Update(id);
+                var tenantAcl = await GetById(tenantAclId);
+                tenantAcl.Deleted = true;
+                await Update(tenantAcl);
                 return true;
             }
             catch (Exception)

@@ -45,9 +45,9 @@ namespace Pelvonor.Product.Guru.Application
         {
             try
             {
-                var id = await GetById(tenantId);
-                id.Deleted = true;
-                await Update(id);
+                var tenant = await GetById(tenantId);
+                tenant.Deleted = true;
+                await Update(tenant);
                 return true;
             }
             catch (Exception)

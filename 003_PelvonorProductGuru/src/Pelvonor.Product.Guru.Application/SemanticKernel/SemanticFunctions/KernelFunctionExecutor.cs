@@ -13,10 +13,10 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
 
         private static KernelFunction GetFunction(Kernel kernel, SemanticFunctionProperties sfProperties)
         {
-            var promptRemplate = sfProperties.PromptTemplate +
+            var promptTemplate = sfProperties.PromptTemplate +
                 "#{{$about}}\r\n                                           #{{$input}}";
             
-            return kernel.CreateFunctionFromPrompt(promptRemplate,
+            return kernel.CreateFunctionFromPrompt(promptTemplate,
                 new OpenAIPromptExecutionSettings()
                 {
                     MaxTokens=sfProperties.MaxTokenResponse ?? 4000,

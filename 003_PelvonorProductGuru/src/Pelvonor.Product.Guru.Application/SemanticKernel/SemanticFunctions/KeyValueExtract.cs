@@ -123,8 +123,8 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
 
                 foreach (Match match in matches)
                 {
-                    var str2 = match.Groups[1].Value;
-                    var qandaresponses = JsonConvert.DeserializeObject<List<QandAResponse>>(str2);
+                    var jsonString = match.Groups[1].Value;
+                    var qandaresponses = JsonConvert.DeserializeObject<List<QandAResponse>>(jsonString);
 
                     returned.AddRange(qandaresponses);
                 }

@@ -596,7 +596,7 @@ namespace Pelvonor.Product.Guru.Application
             else
             {
                 var count = 1;
-                var files = likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Count();
+                var fileCount = likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Count();
                 Dictionary<string, string> response = [];
 
                 foreach (var fileName in likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Select(y => y.Key).ToList())
@@ -609,7 +609,7 @@ namespace Pelvonor.Product.Guru.Application
                      $"</br></br></br><b>[{fileName}]</b></br>",
                      prompt.TokenId.ToString());
 
-                    var respTmp = await SendLimitedResponseToClientFromTemplate(
+                    var fileResponse = await SendLimitedResponseToClientFromTemplate(
                         prompt,
                         maxPrevMessagesToken,
                         bot,
@@ -621,12 +621,12 @@ namespace Pelvonor.Product.Guru.Application
 
                     response.Add(
                         fileName,
-                        respTmp
+                        fileResponse
                         );
 
-                    resultStr += respTmp;
+                    resultStr += fileResponse;
 
-                    if (count >= 3 || files == count)
+                    if (count >= 3 || fileCount == count)
                     {
                         if (_hubContext.State != HubConnectionState.Connected)
                             await _hubContext.StartAsync();
@@ -636,7 +636,7 @@ namespace Pelvonor.Product.Guru.Application
                          $"</br></br></br><b>Summary</b></br>",
                          prompt.TokenId.ToString());
 
-                        var valNews = response.Select(
+                        var documentResponses = response.Select(
                                respByDoc =>
                                {
                                    return new DataIndex
@@ -649,11 +649,11 @@ namespace Pelvonor.Product.Guru.Application
 
                         prompt.Prompt = "(Responder utilizando un resumen largo y detallado con todas las fuentes posibles):" + prompt.Prompt;
 
-                        var respt = await SendLimitedResponseToClientFromTemplate(
+                        var summaryResponse = await SendLimitedResponseToClientFromTemplate(
                             prompt,
                             maxPrevMessagesToken,
                             bot,
-                            valNews,
+                            documentResponses,
                             maxToken,
                             responseToken,
                             false,
@@ -661,7 +661,7 @@ namespace Pelvonor.Product.Guru.Application
                             true
                             );
 
-                        resultStr += respt;
+                        resultStr += summaryResponse;
                         break;
                     }
 
@@ -1124,11 +1124,11 @@ namespace Pelvonor.Product.Guru.Application
             if (piiResult == null)
                 return null;
 
-            var newDist = piiResult.Entities
+            var distinctEntities = piiResult.Entities
                 .GroupBy(obj => new { obj.Category, obj.Text })
                 .Select(group => group.First())
                 .ToList();
-            piiResult.Entities = newDist;
+            piiResult.Entities = distinctEntities;
 
             return piiResult;
         }
