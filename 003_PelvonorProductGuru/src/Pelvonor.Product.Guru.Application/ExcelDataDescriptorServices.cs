@@ -82,7 +82,7 @@ namespace Pelvonor.Product.Guru.Application
         public async Task<ExcelDataDescriptor> ProcessExcelToDescriptor(Guid fileUploadId)
         {
             var (fileUpload, blob) = await _fileUploadServices.GetFile(fileUploadId, false);
-            return await ProcessExcelToDescriptor(new MemoryStream(blob) as Stream, fileUpload);
+            return await ProcessExcelToDescriptor(new MemoryStream(blob), fileUpload);
         }
 
         public async Task<ExcelDataDescriptor> ProcessExcelToDescriptor(Stream blob, FileUpload fileUpload)

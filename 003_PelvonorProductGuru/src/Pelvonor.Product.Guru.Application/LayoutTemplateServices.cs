@@ -25,8 +25,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<LayoutProcess> Get(Guid id)
         {
-            var templates = await _layoutTemplateRepository.GetItemAsync(id, id.ToString());
-            return templates;
+            return await _layoutTemplateRepository.GetItemAsync(id, id.ToString());
         }
 
         public async Task<Tuple<LayoutProcess, byte[]>> GetFile(Guid id)

@@ -80,8 +80,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<List<Notification>> GetByTenant(Guid tenantId)
         {
-            var notification = await this._notificationRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId);
-            return notification;
+            return await this._notificationRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId);
         }
 
         /// <summary>
@@ -125,8 +124,7 @@ namespace Pelvonor.Product.Guru.Application
 
         public async Task<List<Notification>> GetType(Guid tenantId, NotificationType notificationType)
         {
-            var notification = await this._notificationRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId && (int)x.Type == (int)notificationType);
-            return notification;
+            return await this._notificationRepository.GetItemsAsync(x => x.Deleted == false && x.TenantId == tenantId && (int)x.Type == (int)notificationType);
         }
 
         private string GetNotificationContentPath(Notification notification)

@@ -126,7 +126,6 @@ namespace Pelvonor.Product.Guru.Application.Reports
             var fileNameGuid = Guid.NewGuid();
             const string fileExtension = ".csv";
             var fileName = fileNameGuid + fileExtension;
-            _ = _configuration["Blob:Container"];
 
             using ZipFile zip = new ZipFile();
 
@@ -171,7 +170,6 @@ namespace Pelvonor.Product.Guru.Application.Reports
             var fileNameGuid = Guid.NewGuid();
             const string fileExtension = ".xlsx";
             var fileName = fileNameGuid + fileExtension;
-            _ = _configuration["Blob:Container"];
 
             using ZipFile zip = new ZipFile();
             try
@@ -187,7 +185,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
             MemoryStream output = new MemoryStream();
             zip.Save(output);
 
-            var zipName = fileName.Replace(".xlsx", ".zip");
+            var zipName = fileName.Replace(fileExtension, ".zip");
 
             await _blobService.Upload(_configuration["Blob:Container"], GetFileUploadPath("Prompts") + $"{zipName}",
                 output.ToArray());

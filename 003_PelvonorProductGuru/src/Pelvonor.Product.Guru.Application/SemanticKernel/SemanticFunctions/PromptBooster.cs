@@ -77,7 +77,7 @@ namespace Pelvonor.Product.Guru.Application.SemanticKernel.SemanticFunctions
 
             var result =  await kernel.InvokeAsync(GetFunction(kernel), context);
 
-            var output = result.GetValue<string>()?.Replace("[done]", "").TrimEnd("```".ToArray()); ;
+            var output = result.GetValue<string>()?.Replace("[done]", "").TrimEnd("```".ToArray());
 
             output = output?.Replace("```json", "").Replace("```", "");
 

@@ -811,7 +811,7 @@ namespace Pelvonor.Product.Guru.Application
             if (string.IsNullOrEmpty(prompt.Prompt))
                 return likeEmbeddings;
 
-            if (await _fileUploadRepository.CountItemsAsync(x => x.ContactBotId == prompt.ContactBotId && x.Status == 1 && !x.Deleted) <= 0)
+            if (await _fileUploadRepository.CountItemsAsync(x => x.ContactBotId == prompt.ContactBotId && x.Status == (int)FileStatus.Processed && !x.Deleted) <= 0)
                 return likeEmbeddings;
 
             var result = await GetKbFromSearch(prompt.ContactBotId, prompt.Prompt, prompt.Playground, 95, 15, true, fileUploadId, prompt.FilterAllTags, prompt.FilterAnyTags , prompt.Source);
@@ -878,19 +878,18 @@ namespace Pelvonor.Product.Guru.Application
             };
 
             //Enviar a guardar en cola
-            var cleanedData = promptData;
             try
             {
                 _queueService.Send(
-                  JsonSerializer.Serialize(cleanedData),
+                  JsonSerializer.Serialize(promptData),
                    $"guru-prompt-analysis{_configuration["Slot"]}");
             }
             catch (Exception)
             {
                 //retry com master prompt no value
-                cleanedData.MasterPrompt = "Cleaned (Size)";
+                promptData.MasterPrompt = "Cleaned (Size)";
                 _queueService.Send(
-                   JsonSerializer.Serialize(cleanedData),
+                   JsonSerializer.Serialize(promptData),
                    $"guru-prompt-analysis{_configuration["Slot"]}");
             }
         }
