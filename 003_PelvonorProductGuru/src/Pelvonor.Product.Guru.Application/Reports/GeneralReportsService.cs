@@ -101,7 +101,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
 
                 var buildDocuments = await _buildDocumentRepository.GetItemsAsync(x => x.Author == email);
 
-                var promptDataS =
+                var promptData =
                     await _promptDataServicesRepository.GetItemsAsync(x => x.UserName == email );
 
                 var newRow = new
@@ -112,7 +112,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
                     TotalConnections = tokensInformations.Any() ? $"{tokensInformations.Count}" : "No ha ingresado",
                     IntentConnections = "",
                     NewVisitor = "",
-                    Prompt = promptDataS.Any() ? $"{promptDataS.Count}" : "No ha ingresado",
+                    Prompt = promptData.Any() ? $"{promptData.Count}" : "No ha ingresado",
                     Documents = buildDocuments.Any() ? $"{buildDocuments.Count}" : "No ha ingresado",
 
                 };
@@ -126,7 +126,6 @@ namespace Pelvonor.Product.Guru.Application.Reports
             var fileNameGuid = Guid.NewGuid();
             const string fileExtension = ".csv";
             var fileName = fileNameGuid + fileExtension;
-            _ = _configuration["Blob:Container"];
 
             using ZipFile zip = new ZipFile();
 
@@ -171,7 +170,6 @@ namespace Pelvonor.Product.Guru.Application.Reports
             var fileNameGuid = Guid.NewGuid();
             const string fileExtension = ".xlsx";
             var fileName = fileNameGuid + fileExtension;
-            _ = _configuration["Blob:Container"];
 
             using ZipFile zip = new ZipFile();
             try
@@ -187,7 +185,7 @@ namespace Pelvonor.Product.Guru.Application.Reports
             MemoryStream output = new MemoryStream();
             zip.Save(output);
 
-            var zipName = fileName.Replace(".xlsx", ".zip");
+            var zipName = fileName.Replace(fileExtension, ".zip");
 
             await _blobService.Upload(_configuration["Blob:Container"], GetFileUploadPath("Prompts") + $"{zipName}",
                 output.ToArray());

@@ -294,7 +294,7 @@ namespace Pelvonor.Product.Guru.Application
 
                     questionEnglishQuery = await GptGetResponse(prompt.TokenId.ToString(), promptData, optionsForDBQuery, "", false, false, false, null, prompt.Source);
 
-                    var executionResult = pluginTool.ExcecuteQuery(questionEnglishQuery);
+                    var executionResult = pluginTool.ExecuteQuery(questionEnglishQuery);
 
                     if (executionResult is null)
                         break;
@@ -596,7 +596,7 @@ namespace Pelvonor.Product.Guru.Application
             else
             {
                 var count = 1;
-                var files = likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Count();
+                var fileCount = likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Count();
                 Dictionary<string, string> response = [];
 
                 foreach (var fileName in likeEmbeddings.OrderByDescending(x => x.Score).GroupBy(x => x.Document.FileName).Select(y => y.Key).ToList())
@@ -609,7 +609,7 @@ namespace Pelvonor.Product.Guru.Application
                      $"</br></br></br><b>[{fileName}]</b></br>",
                      prompt.TokenId.ToString());
 
-                    var respTmp = await SendLimitedResponseToClientFromTemplate(
+                    var fileResponse = await SendLimitedResponseToClientFromTemplate(
                         prompt,
                         maxPrevMessagesToken,
                         bot,
@@ -621,12 +621,12 @@ namespace Pelvonor.Product.Guru.Application
 
                     response.Add(
                         fileName,
-                        respTmp
+                        fileResponse
                         );
 
-                    resultStr += respTmp;
+                    resultStr += fileResponse;
 
-                    if (count >= 3 || files == count)
+                    if (count >= 3 || fileCount == count)
                     {
                         if (_hubContext.State != HubConnectionState.Connected)
                             await _hubContext.StartAsync();
@@ -636,7 +636,7 @@ namespace Pelvonor.Product.Guru.Application
                          $"</br></br></br><b>Summary</b></br>",
                          prompt.TokenId.ToString());
 
-                        var valNews = response.Select(
+                        var documentResponses = response.Select(
                                respByDoc =>
                                {
                                    return new DataIndex
@@ -649,11 +649,11 @@ namespace Pelvonor.Product.Guru.Application
 
                         prompt.Prompt = "(Responder utilizando un resumen largo y detallado con todas las fuentes posibles):" + prompt.Prompt;
 
-                        var respt = await SendLimitedResponseToClientFromTemplate(
+                        var summaryResponse = await SendLimitedResponseToClientFromTemplate(
                             prompt,
                             maxPrevMessagesToken,
                             bot,
-                            valNews,
+                            documentResponses,
                             maxToken,
                             responseToken,
                             false,
@@ -661,7 +661,7 @@ namespace Pelvonor.Product.Guru.Application
                             true
                             );
 
-                        resultStr += respt;
+                        resultStr += summaryResponse;
                         break;
                     }
 
@@ -811,7 +811,7 @@ namespace Pelvonor.Product.Guru.Application
             if (string.IsNullOrEmpty(prompt.Prompt))
                 return likeEmbeddings;
 
-            if (await _fileUploadRepository.CountItemsAsync(x => x.ContactBotId == prompt.ContactBotId && x.Status == 1 && !x.Deleted) <= 0)
+            if (await _fileUploadRepository.CountItemsAsync(x => x.ContactBotId == prompt.ContactBotId && x.Status == (int)FileStatus.Processed && !x.Deleted) <= 0)
                 return likeEmbeddings;
 
             var result = await GetKbFromSearch(prompt.ContactBotId, prompt.Prompt, prompt.Playground, 95, 15, true, fileUploadId, prompt.FilterAllTags, prompt.FilterAnyTags , prompt.Source);
@@ -878,19 +878,18 @@ namespace Pelvonor.Product.Guru.Application
             };
 
             //Enviar a guardar en cola
-            var cleanedData = promptData;
             try
             {
                 _queueService.Send(
-                  JsonSerializer.Serialize(cleanedData),
+                  JsonSerializer.Serialize(promptData),
                    $"guru-prompt-analysis{_configuration["Slot"]}");
             }
             catch (Exception)
             {
                 //retry com master prompt no value
-                cleanedData.MasterPrompt = "Cleaned (Size)";
+                promptData.MasterPrompt = "Cleaned (Size)";
                 _queueService.Send(
-                   JsonSerializer.Serialize(cleanedData),
+                   JsonSerializer.Serialize(promptData),
                    $"guru-prompt-analysis{_configuration["Slot"]}");
             }
         }
@@ -999,7 +998,7 @@ namespace Pelvonor.Product.Guru.Application
             }
         }
 
-        private async Task<List<SearchResult<SystemPlugins>>> GetPuginFromSearch(Guid contactBotId, string keywordTask)
+        private async Task<List<SearchResult<SystemPlugins>>> GetPluginFromSearch(Guid contactBotId, string keywordTask)
         {
             List<SearchResult<SystemPlugins>> plugins = [];
 
@@ -1124,11 +1123,11 @@ namespace Pelvonor.Product.Guru.Application
             if (piiResult == null)
                 return null;
 
-            var newDist = piiResult.Entities
+            var distinctEntities = piiResult.Entities
                 .GroupBy(obj => new { obj.Category, obj.Text })
                 .Select(group => group.First())
                 .ToList();
-            piiResult.Entities = newDist;
+            piiResult.Entities = distinctEntities;
 
             return piiResult;
         }
