@@ -25,7 +25,7 @@ namespace Pelvonor.Product.Guru.Chat.Auth
                 return true;
             }
 
-            return tokenClaims.Exists(cjwt => claims.Contains(cjwt)) ? true : false;
+            return tokenClaims.Exists(claim => claims.Contains(claim));
         }
 
         public List<string> GetTokenClaims()

@@ -6,7 +6,7 @@ public class GenericStateService<T> : StateServiceBase
 
     public T? StateValue
     {
-        get => _stateValue is null ? default : _stateValue;
+        get => _stateValue;
         set
         {
             _stateValue = value;

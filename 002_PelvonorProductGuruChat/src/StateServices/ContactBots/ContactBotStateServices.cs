@@ -9,7 +9,7 @@ namespace Pelvonor.Product.Guru.Chat.StateServices.ContactBots
 
         public ContactBot? Bot
         {
-            get => _selectContactBot is null ? null : _selectContactBot;
+            get => _selectContactBot;
             set
             {
                 _selectContactBot = value;

@@ -13,7 +13,7 @@ public class NotificationsStateServices : StateServiceBase
 
     public List<Notification>? Notificacions
     {
-        get { if (_notificacions is null) return null!; else return _notificacions; }
+        get => _notificacions;
         set { _notificacions = value!; NotifyChanged(); }
     }
 }
