@@ -145,11 +145,11 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
             var listResponse = new List<FileUpload>();
             _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await _apiAuthServices.GetToken());
 
-            var totalSize = await _httpClient.GetAsync($"{_configuration["ApiUrl"]}/api/knowledgebase/GetTotalDocumentsSize?contactBotId={contactBotId}");
+            var totalSizeResponse = await _httpClient.GetAsync($"{_configuration["ApiUrl"]}/api/knowledgebase/GetTotalDocumentsSize?contactBotId={contactBotId}");
 
-            if (totalSize.IsSuccessStatusCode)
+            if (totalSizeResponse.IsSuccessStatusCode)
             {
-                dynamic totalSizeContext = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await totalSize.Content.ReadAsStringAsync());
+                dynamic totalSizeContext = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await totalSizeResponse.Content.ReadAsStringAsync());
 
                 var availableSpace = totalSizeContext.AvailableSpace;
                 bool validation = totalSizeContext.Validation;
@@ -180,13 +180,13 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
                                 ContactBotId = contactBotId,
                                 SanitizeData = file.SanitizeData
                             };
-                            var assistantRequest = new FileUploadRequest
+                            var uploadRequest = new FileUploadRequest
                             {
                                 FileUpload = fileUpload,
                                 Content = await selectedFile.Item2.ConvertFileToBase64()
                             };
 
-                            response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadfile", assistantRequest);
+                            response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadfile", uploadRequest);
                         }
 
                         if (response.IsSuccessStatusCode)
@@ -225,13 +225,13 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
                 ContactBotId = contactBotId,
                 SanitizeData = file.SanitizeData
             };
-            var assistantRequest = new FileUploadRequest
+            var uploadRequest = new FileUploadRequest
             {
                 FileUpload = fileUpload,
                 Content = await selectedFile.Item2.ConvertFileToBase64()
             };
 
-            var response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadfile", assistantRequest);
+            var response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadfile", uploadRequest);
 
             if (response.IsSuccessStatusCode)
             {
@@ -292,7 +292,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
 
                 bool isFinalChunk = chunkNumber == totalChunks - 1;
 
-                var assistantRequest = new FileUploadChunkRequest
+                var chunkRequest = new FileUploadChunkRequest
                 {
                     FileName = fileName,
                     ChunkNumber = chunkNumber + 1,
@@ -307,7 +307,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
                 };
 
 
-                response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadFileChunks", assistantRequest);
+                response = await _httpClient.PostAsJsonAsync(_configuration["ApiUrl"] + "/api/knowledgebase/uploadFileChunks", chunkRequest);
 
                 if (!response.IsSuccessStatusCode)
                     return response;
