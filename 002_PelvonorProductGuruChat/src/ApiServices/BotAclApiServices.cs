@@ -48,9 +48,9 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
             return JsonSerializer.Deserialize<bool>(jsonDocument.RootElement.GetProperty("Success"));
         }
 
-        public async Task<BotACL?> GetById(Guid botId)
+        public async Task<BotACL?> GetById(Guid botAclId)
         {
-            var response = await _apiPetitionHandler.GetAsync("botacl/getById", new { botAclId = botId });
+            var response = await _apiPetitionHandler.GetAsync("botacl/getById", new { botAclId });
 
             if (string.IsNullOrEmpty(response))
                 return null;

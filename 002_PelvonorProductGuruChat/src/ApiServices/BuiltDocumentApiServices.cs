@@ -17,11 +17,11 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
             _apiPetitionHandler = apiPetitionHandler;
         }
 
-        public async Task<BuiltDocument> Create(BuiltDocument bot, byte[] templateContent)
+        public async Task<BuiltDocument> Create(BuiltDocument document, byte[] templateContent)
         {
             var request = new BuildDocumentRequest
             {
-                Document = bot,
+                Document = document,
                 TemplateContent = await templateContent.ConvertFileToBase64()
             };
 

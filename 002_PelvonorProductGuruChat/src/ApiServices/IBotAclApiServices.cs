@@ -17,7 +17,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
 
 		Task<bool> Delete(Guid botAclId);
 
-		Task<BotACL?> GetById(Guid botId);
+		Task<BotACL?> GetById(Guid botAclId);
 
 		Task<List<BotACL>?> GetByBotId(Guid botId);
 	}

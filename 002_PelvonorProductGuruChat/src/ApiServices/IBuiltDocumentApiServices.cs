@@ -11,7 +11,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
 {
 	public interface IBuiltDocumentApiServices
 	{
-		Task<BuiltDocument> Create(BuiltDocument bot, byte[] templateContent);
+		Task<BuiltDocument> Create(BuiltDocument document, byte[] templateContent);
 
 		Task<List<BuiltDocument>?> Get();
 

@@ -16,7 +16,7 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
 		Task<Notification?> Create(Notification notification, byte[]? content = null);
 		Task<Notification?> GetById(Guid notificationId);
 		Task<List<Notification>?> Get();
-		Task<Notification?> Update(Notification notificacion);
+		Task<Notification?> Update(Notification notification);
 		Task<bool> Delete(Guid notificationId);
 		Task<Tuple<int, List<Notification>?>> GetNotificationsPaginated(TablePaginationState state);
 		Task<string> DownloadContent(Guid notificationId);

@@ -10,6 +10,6 @@ namespace Pelvonor.Product.Guru.Chat.ApiServices
 {
 	public interface IPluginApiServices
 	{
-        Task<CompareFileDetail?> GetCompareFileDetail(Guid contactBotId);
+        Task<CompareFileDetail?> GetCompareFileDetail(Guid messageId);
 	}
 }

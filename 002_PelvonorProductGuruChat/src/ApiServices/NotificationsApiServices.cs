@@ -65,9 +65,9 @@ public class NotificationsApiServices : INotificationsApiServices
         return JsonSerializer.Deserialize<List<Notification>>(str);
     }
 
-    public async Task<Notification> Update(Notification notificacion)
+    public async Task<Notification> Update(Notification notification)
     {
-        var strResponse = await _apiPetitionHandler.PostAsync("notification/update", notificacion);
+        var strResponse = await _apiPetitionHandler.PostAsync("notification/update", notification);
 
         if (string.IsNullOrEmpty(strResponse)) return null;
         using JsonDocument doc = JsonDocument.Parse(strResponse);

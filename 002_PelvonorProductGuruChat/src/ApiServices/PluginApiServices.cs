@@ -37,8 +37,8 @@ public class PluginApiServices : IPluginApiServices
 
         if (string.IsNullOrEmpty(response)) return null;
         using JsonDocument doc = JsonDocument.Parse(response);
-        var outputResponseproperty = doc.RootElement.GetProperty("Response");
-        var compareFileDetailString = Regex.Unescape(outputResponseproperty.GetString()).Replace("/n", "\n");
+        var responseProperty = doc.RootElement.GetProperty("Response");
+        var compareFileDetailString = Regex.Unescape(responseProperty.GetString()).Replace("/n", "\n");
         return JsonConvert.DeserializeObject<CompareFileDetail>(compareFileDetailString);
     }
 }

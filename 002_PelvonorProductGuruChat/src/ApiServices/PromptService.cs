@@ -27,8 +27,8 @@ public class PromptService : IPromptService
 
         if (string.IsNullOrEmpty(strResponse)) return null;
         using JsonDocument doc = JsonDocument.Parse(strResponse);
-        var responseSproperty = doc.RootElement.GetProperty("Response");
-        var result = responseSproperty.GetProperty("Result");
+        var responseProperty = doc.RootElement.GetProperty("Response");
+        var result = responseProperty.GetProperty("Result");
 
         return new Tuple<string, string>(actualPrompt, result.GetString().Replace("Prompt:", "").Replace("\"", ""));
     }
