@@ -37,7 +37,7 @@ public class ContactGroupsStateServices : StateServiceBase
     public async Task RefreshListFromServer()
     {
         var bots = await _botApiServices.GetUserBots(); // Optimistic getting
-        var list = new List<ContactGroup>()
+        var contactList = new List<ContactGroup>()
         {
             new ContactGroup()
             {
@@ -48,7 +48,6 @@ public class ContactGroupsStateServices : StateServiceBase
             }
         };
 
-        var contactList = list;
         var group = contactList.FirstOrDefault(x => x.Name == "Bots");
 
         foreach (var bot in bots)

@@ -20,8 +20,7 @@ namespace Pelvonor.Product.Guru.Chat.StateServices.KnowledgeBases
             get => _playground.TryGetValue(SelectedContactStateService.Bot.Id, out bool value) && value;
             set
             {
-                var indicator = SelectedContactStateService.Bot.Id;
-                _playground[indicator] = value;
+                _playground[SelectedContactStateService.Bot.Id] = value;
                 NotifyChanged();
             }
         }
