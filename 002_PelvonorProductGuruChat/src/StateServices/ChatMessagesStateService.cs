@@ -198,11 +198,11 @@ public class ChatMessagesStateService : StateServiceBase
         {
             if (match.Groups.Count >= 3)
             {
-                var gpt = match.Groups[0].Value.Replace("<br>", "\n");
+                var codeBlock = match.Groups[0].Value.Replace("<br>", "\n");
                 // ignore html markdown
-                if (!gpt.ToLower().Trim().StartsWith("```") || gpt.ToLower().Trim().IndexOf("html", 3, StringComparison.OrdinalIgnoreCase) < 3)
+                if (!codeBlock.ToLower().Trim().StartsWith("```") || codeBlock.ToLower().Trim().IndexOf("html", 3, StringComparison.OrdinalIgnoreCase) < 3)
                 {
-                    string replacement = Markdown.ToHtml(gpt);
+                    string replacement = Markdown.ToHtml(codeBlock);
                     msg.Message = msg.Message.Replace(match.Groups[0].Value, replacement);
                 }
             }
