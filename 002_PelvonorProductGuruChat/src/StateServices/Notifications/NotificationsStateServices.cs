@@ -5,15 +5,15 @@ namespace Pelvonor.Product.Guru.Chat.StateServices.Notifications;
 
 public class NotificationsStateServices : StateServiceBase
 {
-    private List<Notification> _notificacions;
+    private List<Notification> _notifications;
     public NotificationsStateServices()
     {
-        _notificacions = new List<Notification>();
+        _notifications = new List<Notification>();
     }
 
-    public List<Notification>? Notificacions
+    public List<Notification>? Notifications
     {
-        get => _notificacions;
-        set { _notificacions = value!; NotifyChanged(); }
+        get => _notifications;
+        set { _notifications = value!; NotifyChanged(); }
     }
 }
