@@ -6,17 +6,7 @@ namespace Pelvonor.Product.Guru.Chat.StateServices.Base
 
         public event Action OnStateChanged
         {
-            add
-            {
-                if (TriggerEvent is null)
-                {
-                    TriggerEvent += value;
-                }
-                else
-                {
-                    TriggerEvent += value;
-                }
-            }
+            add => TriggerEvent += value;
             remove => TriggerEvent -= value;
         }
 
