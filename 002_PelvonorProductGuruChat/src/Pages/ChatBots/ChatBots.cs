@@ -56,7 +56,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots
 
         private async Task OpenNewBotModal()
         {
-            var contactGrop = CreateBotModalStateService.StateValue;
+            var contactGroup = CreateBotModalStateService.StateValue;
             AddBotModal.NewBot = new ContactBot();
             AddBotModal.NewBot.Id = Guid.NewGuid();
             AddBotModal.NewBot.CreatedAt = DateTime.UtcNow;
@@ -66,8 +66,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots
             AddBotModal.NewBot.Owner = AuthStateServices.GetAuthenticatedUser().Email;
             AddBotModal.NewBot.Alias= AddBotModal.NewBot.Name;
             AddBotModal.NewBot.PartitionKey = AddBotModal.NewBot.Id.ToString();
-            AddBotModal.NewBot.GroupId = contactGrop.Id;
-            AddBotModal.NewBot.GroupName = contactGrop.Name;
+            AddBotModal.NewBot.GroupId = contactGroup.Id;
+            AddBotModal.NewBot.GroupName = contactGroup.Name;
             await AddBotModal.Instance.Open();
         }
 

@@ -47,7 +47,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
                 body.OpenComponent<EditForm>(6);
                 body.AddComponentParameter(7, "Model", BotUser);
                 body.AddComponentParameter(8, "id", _formId);
-                body.AddComponentParameter(9, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleAddBotSubmit));
+                body.AddComponentParameter(9, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleAddUserSubmit));
                 body.AddAttribute(10, "ChildContent", (RenderFragment<EditContext>)(context => form =>
                 {
                     form.OpenElement(11, "div");
@@ -113,7 +113,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
             _users = await UserApiServices.GetByTenant();
         }
 
-        private async Task HandleAddBotSubmit()
+        private async Task HandleAddUserSubmit()
         {
             if (SelectedContactState?.Bot != null)
             {

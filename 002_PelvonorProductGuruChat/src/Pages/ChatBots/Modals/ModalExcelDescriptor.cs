@@ -22,7 +22,7 @@ public class ModalExcelDescriptor : ComponentBase
         { "INT", "Integer" },
     };
 
-    Func<string, string> convertFunc = ci => dataTypes[ci];
+    Func<string, string> convertFunc = dataType => dataTypes[dataType];
 
     [Inject] private ClaimsChecker ClaimsChecker { get; set; }
     [Inject]

@@ -162,10 +162,10 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Modals
             return new TableData<ChatMsgPromptTemplate>() { TotalItems = totalItems, Items = pagedData };
         }
 
-        private async void OnTableRowClicked(TableRowClickEventArgs<ChatMsgPromptTemplate> p)
+        private async void OnTableRowClicked(TableRowClickEventArgs<ChatMsgPromptTemplate> args)
         {
-            PromptContent = p.Item.MessageContent;
-            PromptTemplateState.PromptTemplate = p.Item;
+            PromptContent = args.Item.MessageContent;
+            PromptTemplateState.PromptTemplate = args.Item;
 
             await InvokeAsync(OnRowSelected);
 

@@ -52,18 +52,18 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
         }
         builder.OpenComponent<Virtualize<ChatMsg>>(24);
         builder.AddComponentParameter(25, "Items", Messages.OrderBy(x => x.CreatedAt).ToList());
-        builder.AddComponentParameter(26, "ChildContent", (RenderFragment<ChatMsg>)(instant => itemBuilder =>
+        builder.AddComponentParameter(26, "ChildContent", (RenderFragment<ChatMsg>)(message => itemBuilder =>
         {
-            if (instant.AuthorType == ContactType.Bot)
+            if (message.AuthorType == ContactType.Bot)
             {
-                if (string.IsNullOrEmpty(instant.Message))
+                if (string.IsNullOrEmpty(message.Message))
                 {
                     itemBuilder.OpenElement(27, "li");
-                    itemBuilder.AddAttribute(28, "id", instant.Id);
+                    itemBuilder.AddAttribute(28, "id", message.Id);
                     itemBuilder.AddElementReferenceCapture(29, value => receivedMessageRef = value);
-                    if (instant.AlertMessages != null && instant.AlertMessages.Any())
+                    if (message.AlertMessages != null && message.AlertMessages.Any())
                     {
-                        foreach (var alert in instant.AlertMessages)
+                        foreach (var alert in message.AlertMessages)
                         {
                             itemBuilder.OpenElement(30, "div");
                             itemBuilder.AddAttribute(31, "class", "alert alert-dark");
@@ -84,7 +84,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                 else
                 {
                     itemBuilder.OpenElement(39, "li");
-                    itemBuilder.AddAttribute(40, "id", instant.Id);
+                    itemBuilder.AddAttribute(40, "id", message.Id);
                     itemBuilder.AddAttribute(41, "class", "chat-list botresponse");
                     itemBuilder.AddElementReferenceCapture(42, value => receivedMessageRef = value);
                     itemBuilder.OpenElement(43, "div");
@@ -96,7 +96,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddComponentParameter(49, "Size", MudBlazor.Size.Small);
                     itemBuilder.AddAttribute(50, "ChildContent", (RenderFragment)(avatarBuilder =>
                     {
-                        avatarBuilder.AddContent(51, instant.ContactName.Substring(0, Math.Min(2, instant.ContactName.Length)));
+                        avatarBuilder.AddContent(51, message.ContactName.Substring(0, Math.Min(2, message.ContactName.Length)));
                     }));
                     itemBuilder.CloseComponent();
                     itemBuilder.CloseElement();
@@ -109,8 +109,8 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddAttribute(58, "class", "ctext-wrap-content");
                     itemBuilder.OpenElement(59, "div");
                     itemBuilder.AddAttribute(60, "class", "mb-0 ctext-content");
-                    itemBuilder.AddContent(61, new MarkupString(SanityCheck.TransformHtml(instant.Message)));
-                    if (!instant.Completed)
+                    itemBuilder.AddContent(61, new MarkupString(SanityCheck.TransformHtml(message.Message)));
+                    if (!message.Completed)
                     {
                         itemBuilder.AddMarkupContent(62, "<br>\r\n                                                        <lottie-player src=\"/assets/images/json/106181-chat-typing.json\" background=\"transparent\" speed=\"1\" style=\"width: 60px;\" loop autoplay></lottie-player>");
                     }
@@ -120,7 +120,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddAttribute(66, "type", "button");
                     itemBuilder.AddAttribute(67, "tabindex", "0");
                     itemBuilder.AddAttribute(68, "class", "align-items-center");
-                    itemBuilder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveFeedbackModal(instant.Id, true))));
+                    itemBuilder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveFeedbackModal(message.Id, true))));
                     itemBuilder.AddMarkupContent(70, "<i class=\"bx bx-like ms-2 text-muted\"></i>");
                     itemBuilder.CloseElement();
                     itemBuilder.AddMarkupContent(71, "\r\n                                                        ");
@@ -128,12 +128,12 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddAttribute(73, "type", "button");
                     itemBuilder.AddAttribute(74, "tabindex", "0");
                     itemBuilder.AddAttribute(75, "class", "align-items-center");
-                    itemBuilder.AddAttribute(76, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveFeedbackModal(instant.Id, false))));
+                    itemBuilder.AddAttribute(76, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveFeedbackModal(message.Id, false))));
                     itemBuilder.AddMarkupContent(77, "<i class=\"bx bx-dislike ms-2 text-muted\"></i>");
                     itemBuilder.CloseElement();
                     itemBuilder.CloseElement();
                     itemBuilder.CloseElement();
-                    if (instant.References.Any())
+                    if (message.References.Any())
                     {
                         itemBuilder.AddMarkupContent(78, "<br>");
                         itemBuilder.OpenElement(79, "div");
@@ -149,7 +149,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(89, "class", "accordion-button collapsed");
                         itemBuilder.AddAttribute(90, "type", "button");
                         itemBuilder.AddAttribute(91, "data-bs-toggle", "collapse");
-                        itemBuilder.AddAttribute(92, "data-bs-target", "#sources-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(92, "data-bs-target", "#sources-" + message.Id.ToString());
                         itemBuilder.AddAttribute(93, "aria-expanded", "false");
                         itemBuilder.AddAttribute(94, "aria-controls", "collapseThree");
                         itemBuilder.AddMarkupContent(95, "<i class=\"ri-attachment-2\"></i> Sources\r\n                                                                ");
@@ -157,7 +157,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.AddMarkupContent(96, "\r\n                                                            ");
                         itemBuilder.OpenElement(97, "div");
-                        itemBuilder.AddAttribute(98, "id", "sources-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(98, "id", "sources-" + message.Id.ToString());
                         itemBuilder.AddAttribute(99, "class", "accordion-collapse collapse");
                         itemBuilder.AddAttribute(100, "aria-labelledby", "headingThree");
                         itemBuilder.AddAttribute(101, "data-bs-parent", "#accordionExample");
@@ -165,7 +165,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(103, "class", "accordion-body");
                         itemBuilder.OpenElement(104, "div");
                         itemBuilder.AddAttribute(105, "class", "d-flex d-flex-row");
-                        foreach (var docRef in instant.References)
+                        foreach (var docRef in message.References)
                         {
                             itemBuilder.OpenElement(106, "div");
                             itemBuilder.AddAttribute(107, "class", "col-md-6");
@@ -217,7 +217,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.CloseElement();
                     }
-                    if (instant.PersonalInformation.Any())
+                    if (message.PersonalInformation.Any())
                     {
                         itemBuilder.AddMarkupContent(135, "<br>");
                         itemBuilder.OpenElement(136, "div");
@@ -233,7 +233,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(146, "class", "accordion-button collapsed");
                         itemBuilder.AddAttribute(147, "type", "button");
                         itemBuilder.AddAttribute(148, "data-bs-toggle", "collapse");
-                        itemBuilder.AddAttribute(149, "data-bs-target", "#personal-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(149, "data-bs-target", "#personal-" + message.Id.ToString());
                         itemBuilder.AddAttribute(150, "aria-expanded", "false");
                         itemBuilder.AddAttribute(151, "aria-controls", "collapseThree");
                         itemBuilder.AddMarkupContent(152, "<i class=\"bx bxs-shield-x text-danger\"></i> Personally Identifiable Information\r\n                                                                ");
@@ -241,7 +241,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.AddMarkupContent(153, "\r\n                                                            ");
                         itemBuilder.OpenElement(154, "div");
-                        itemBuilder.AddAttribute(155, "id", "personal-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(155, "id", "personal-" + message.Id.ToString());
                         itemBuilder.AddAttribute(156, "class", "accordion-collapse collapse");
                         itemBuilder.AddAttribute(157, "aria-labelledby", "headingThree");
                         itemBuilder.AddAttribute(158, "data-bs-parent", "#accordionExample");
@@ -249,7 +249,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(160, "class", "accordion-body");
                         itemBuilder.OpenElement(161, "div");
                         itemBuilder.AddAttribute(162, "class", "d-flex d-flex-row");
-                        foreach (var entity in instant.PersonalInformation)
+                        foreach (var entity in message.PersonalInformation)
                         {
                             itemBuilder.OpenElement(163, "span");
                             itemBuilder.AddAttribute(164, "class", "badge rounded-pill bg-danger");
@@ -266,7 +266,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.CloseElement();
                     }
-                    if (instant.Actions.Any())
+                    if (message.Actions.Any())
                     {
                         itemBuilder.AddMarkupContent(169, "<br>");
                         itemBuilder.OpenElement(170, "div");
@@ -282,7 +282,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(180, "class", "accordion-button collapsed");
                         itemBuilder.AddAttribute(181, "type", "button");
                         itemBuilder.AddAttribute(182, "data-bs-toggle", "collapse");
-                        itemBuilder.AddAttribute(183, "data-bs-target", "#actions-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(183, "data-bs-target", "#actions-" + message.Id.ToString());
                         itemBuilder.AddAttribute(184, "aria-expanded", "false");
                         itemBuilder.AddAttribute(185, "aria-controls", "collapseThree");
                         itemBuilder.AddMarkupContent(186, "<i class=\"bx bx-analyse\"></i> Actions\r\n                                                                ");
@@ -290,7 +290,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.AddMarkupContent(187, "\r\n                                                            ");
                         itemBuilder.OpenElement(188, "div");
-                        itemBuilder.AddAttribute(189, "id", "actions-" + instant.Id.ToString());
+                        itemBuilder.AddAttribute(189, "id", "actions-" + message.Id.ToString());
                         itemBuilder.AddAttribute(190, "class", "accordion-collapse collapse");
                         itemBuilder.AddAttribute(191, "aria-labelledby", "headingThree");
                         itemBuilder.AddAttribute(192, "data-bs-parent", "#accordionExample");
@@ -298,7 +298,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(194, "class", "accordion-body");
                         itemBuilder.OpenElement(195, "div");
                         itemBuilder.AddAttribute(196, "class", "d-flex d-flex-row");
-                        foreach (var pluginAction in instant.Actions)
+                        foreach (var pluginAction in message.Actions)
                         {
                             itemBuilder.OpenElement(197, "div");
                             itemBuilder.AddAttribute(198, "class", "col-md-12");
@@ -332,9 +332,9 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.CloseElement();
                         itemBuilder.CloseElement();
                     }
-                    if (instant.AlertMessages != null && instant.AlertMessages.Any())
+                    if (message.AlertMessages != null && message.AlertMessages.Any())
                     {
-                        foreach (var alert in instant.AlertMessages)
+                        foreach (var alert in message.AlertMessages)
                         {
                             itemBuilder.OpenElement(215, "div");
                             itemBuilder.AddAttribute(216, "class", "alert alert-dark");
@@ -367,19 +367,19 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                         itemBuilder.AddAttribute(235, "type", "button");
                         itemBuilder.AddAttribute(236, "tabindex", "0");
                         itemBuilder.AddAttribute(237, "class", "dropdown-item d-flex justify-content-between align-items-center");
-                        itemBuilder.AddAttribute(238, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveMessageModal(instant.Id))));
+                        itemBuilder.AddAttribute(238, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSaveMessageModal(message.Id))));
                         itemBuilder.AddMarkupContent(239, "Save <i class=\"bx bx-save ms-2 text-muted\"></i>");
                         itemBuilder.CloseElement();
                         itemBuilder.CloseElement();
                         itemBuilder.CloseElement();
                     }
                     itemBuilder.CloseElement();
-                    if (instant.NextQuestions.Any())
+                    if (message.NextQuestions.Any())
                     {
                         itemBuilder.OpenElement(240, "div");
                         itemBuilder.AddAttribute(241, "style", "margin-bottom:20px; color: #fff");
                         itemBuilder.AddMarkupContent(242, "\r\n                                                Next Questions:\r\n                                                <br>");
-                        foreach (var question in instant.NextQuestions.Take(4))
+                        foreach (var question in message.NextQuestions.Take(4))
                         {
                             itemBuilder.OpenElement(243, "span");
                             itemBuilder.AddAttribute(244, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ClickPromptNextQuestion(question))));
@@ -392,11 +392,11 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     }
                     itemBuilder.OpenElement(248, "div");
                     itemBuilder.AddAttribute(249, "class", "conversation-name");
-                    itemBuilder.AddContent(250, instant.ContactName);
+                    itemBuilder.AddContent(250, message.ContactName);
                     itemBuilder.AddMarkupContent(251, "\r\n                                            ");
                     itemBuilder.OpenElement(252, "small");
                     itemBuilder.AddAttribute(253, "class", "text-muted mb-0 ms-2");
-                    itemBuilder.AddContent(254, instant.CreatedAt.ToString("HH:mm:ss"));
+                    itemBuilder.AddContent(254, message.CreatedAt.ToString("HH:mm:ss"));
                     itemBuilder.CloseElement();
                     itemBuilder.CloseElement();
                     itemBuilder.CloseElement();
@@ -404,11 +404,11 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.CloseElement();
                 }
             }
-            if (instant.AuthorType == ContactType.User)
+            if (message.AuthorType == ContactType.User)
             {
                 itemBuilder.OpenElement(255, "li");
                 itemBuilder.AddAttribute(256, "class", "chat-list right");
-                itemBuilder.AddAttribute(257, "id", instant.Id);
+                itemBuilder.AddAttribute(257, "id", message.Id);
                 itemBuilder.AddElementReferenceCapture(258, value => receivedMessageRef = value);
                 itemBuilder.OpenElement(259, "div");
                 itemBuilder.AddAttribute(260, "class", "conversation-list");
@@ -421,7 +421,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                 itemBuilder.AddAttribute(267, "class", "ctext-wrap-content");
                 itemBuilder.OpenElement(268, "p");
                 itemBuilder.AddAttribute(269, "class", "mb-0 ctext-content");
-                itemBuilder.AddContent(270, instant.Message);
+                itemBuilder.AddContent(270, message.Message);
                 itemBuilder.CloseElement();
                 itemBuilder.CloseElement();
                 if (!ExternalConversation.StateValue)
@@ -440,7 +440,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                     itemBuilder.AddAttribute(282, "type", "button");
                     itemBuilder.AddAttribute(283, "tabindex", "0");
                     itemBuilder.AddAttribute(284, "class", "dropdown-item d-flex justify-content-between align-items-center");
-                    itemBuilder.AddAttribute(285, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSavePromptTemplate(instant.Id))));
+                    itemBuilder.AddAttribute(285, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ShowSavePromptTemplate(message.Id))));
                     itemBuilder.AddMarkupContent(286, "Save Prompt Template <i class=\"bx bx-save ms-2 text-muted\"></i>");
                     itemBuilder.CloseElement();
                     itemBuilder.CloseElement();
@@ -453,7 +453,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
                 itemBuilder.AddMarkupContent(290, "<span class=\"me-1 text-muted\"><i class=\"bx bx-check-double bx-check\"></i></span>");
                 itemBuilder.OpenElement(291, "small");
                 itemBuilder.AddAttribute(292, "class", "text-muted mb-0 me-2");
-                itemBuilder.AddContent(293, instant.CreatedAt.ToString("HH:mm:ss"));
+                itemBuilder.AddContent(293, message.CreatedAt.ToString("HH:mm:ss"));
                 itemBuilder.CloseElement();
                 itemBuilder.AddMarkupContent(294, "You\r\n                                    ");
                 itemBuilder.CloseElement();
@@ -577,7 +577,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
         await ModalSaveMessage.Instance.Open();
     }
 
-    private async Task ShowSaveFeedbackModal(Guid messageId, bool type)
+    private async Task ShowSaveFeedbackModal(Guid messageId, bool positive)
     {
         var user = AuthStateServices.GetAuthenticatedUser();
         var email = user?.Email ?? "anonymous";
@@ -591,7 +591,7 @@ public class MessageList : ChatMessageBaseStateServices, IDisposable
         ModalSaveFeedback.message.TenantId = ContactBotStateServices.Bot.TenantId;
         ModalSaveFeedback.message.TenantName = ContactBotStateServices.Bot.TenantName;
         ModalSaveFeedback.message.UserEmail = email;
-        ModalSaveFeedback.message.PositiveComment = type;
+        ModalSaveFeedback.message.PositiveComment = positive;
         await ModalSaveFeedback.Instance.Open();
     }
 

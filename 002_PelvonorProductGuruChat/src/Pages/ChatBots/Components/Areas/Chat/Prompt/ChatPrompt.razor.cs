@@ -98,7 +98,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.Prompt
             // Aplicar listerner para reconexao dos sockets
             if (firstRender)
             {
-                _hubClosedHandler = async (error) => await ReconectHub(error);
+                _hubClosedHandler = async (error) => await ReconnectHub(error);
                 HubConnectionContainer.GetHubConnection().Closed += _hubClosedHandler;
             }
         }
@@ -215,7 +215,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.Prompt
         /// <summary>
         /// Define a delay and wait for reconnect with random time
         /// </summary>
-        private async Task ReconectHub(Exception? e)
+        private async Task ReconnectHub(Exception? e)
         {
             if(e != null)
             {

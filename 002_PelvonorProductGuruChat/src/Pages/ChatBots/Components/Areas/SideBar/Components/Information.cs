@@ -341,8 +341,8 @@ public class Information : ComponentBase, IDisposable
             _selectedContact = SelectedContactStateService.Bot;
 
             var group = ContactGroupsStateServices.ContactListGroup.FirstOrDefault(x => x.Id == result.GroupId);
-            var findId = group.ContactBots.FindIndex(x => x.Id == result.Id);
-            group.ContactBots[findId] = result;
+            var botIndex = group.ContactBots.FindIndex(x => x.Id == result.Id);
+            group.ContactBots[botIndex] = result;
 
             loadingBar.Hide();
             _saving = false;

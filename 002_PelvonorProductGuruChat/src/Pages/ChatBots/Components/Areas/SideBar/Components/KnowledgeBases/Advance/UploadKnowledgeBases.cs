@@ -31,7 +31,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
 
         private bool IsUploading { get; set; } = false;
 
-        private bool _isSuscribed { get; set; } = false;
+        private bool _isSubscribed { get; set; } = false;
 
         private ContactBot _selectedContact;
 
@@ -176,7 +176,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         protected override async Task OnInitializedAsync()
         {
             _selectedContact = SelectedContactState.Bot;
-            if (!_isSuscribed)
+            if (!_isSubscribed)
             {
                 _contactChangedHandler = async () =>
                 {
@@ -197,26 +197,26 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
 
             if (files.Any())
             {
-                foreach (var _file in files)
+                foreach (var file in files)
                 {
-                    var extension = Path.GetExtension(_file.Name).ToLower();
+                    var extension = Path.GetExtension(file.Name).ToLower();
 
-                    if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension) && _file.Size <= 104857600L)
+                    if (StaticConfiguration.AcceptedFilesExtensions.Contains(extension) && file.Size <= 104857600L)
                     {
-                        await using var stream = _file.OpenReadStream(104857600L);
+                        await using var stream = file.OpenReadStream(104857600L);
 
                         using MemoryStream memoryStream = new();
                         await stream.CopyToAsync(memoryStream);
                         var data = memoryStream.ToArray();
-                        var customBrowserFile = new CustomBrowserFile(_file);
+                        var customBrowserFile = new CustomBrowserFile(file);
                         customBrowserFile.SanitizeData = KnowledgeSourceAnonymizerStateService.StateValue;
                         SelectedFiles.Add(new(customBrowserFile, data));
 
                     }
-                    else if (_file.Size > 104857600L)
-                        Snackbar.Add($"{_file.Name}: the file is larger than 100 MB", Severity.Warning);
+                    else if (file.Size > 104857600L)
+                        Snackbar.Add($"{file.Name}: the file is larger than 100 MB", Severity.Warning);
                     else
-                        Snackbar.Add($"{_file.Name}: this type of file is not accepted", Severity.Warning);
+                        Snackbar.Add($"{file.Name}: this type of file is not accepted", Severity.Warning);
                 }
 
                 if (SelectedFiles.Any())

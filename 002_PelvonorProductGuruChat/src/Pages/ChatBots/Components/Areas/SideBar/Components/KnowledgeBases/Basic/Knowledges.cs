@@ -93,7 +93,7 @@ public class Knowledges : ComponentBase, IDisposable
         builder.OpenElement(6, "span");
         builder.AddAttribute(7, "style", "display: flex; align-items: center; border-bottom: 1px dotted");
         builder.AddAttribute(8, "class", "pointer");
-        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandelDisplayDropZone));
+        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDisplayDropZone));
         builder.AddMarkupContent(10, "<h6 class=\"font-size-13 text-white mb-0\" style=\"margin-right: 10px;\">Advance View</h6>\r\n            <i class=\"bx bxs-cog\"></i>");
         builder.CloseElement();
         builder.CloseElement();
@@ -344,10 +344,10 @@ public class Knowledges : ComponentBase, IDisposable
     /// <summary>
     /// Gets the CSS style class for a panel based on the file upload status.
     /// </summary>
-    /// <param name="uploadMessage">The file upload containing the status.</param>
+    /// <param name="fileUpload">The file upload containing the status.</param>
     /// <returns>The CSS style class corresponding to the status.</returns>
-    private string GetPanelStyleClass(FileUpload uploadMessage) =>
-        uploadMessage switch
+    private string GetPanelStyleClass(FileUpload fileUpload) =>
+        fileUpload switch
         {
             { Status: 0, Live: false } => "info-panel",
             { Status: 1, Live: false } => "warning-panel",
@@ -406,11 +406,11 @@ public class Knowledges : ComponentBase, IDisposable
                     using var memoryStream = new MemoryStream();
                     await stream.CopyToAsync(memoryStream);
 
-                    byte[] convertedby = memoryStream.ToArray();
+                    byte[] fileBytes = memoryStream.ToArray();
 
                     var customBrowserFile = new CustomBrowserFile(iteratorFile);
                     customBrowserFile.SanitizeData = KnowledgeSourceAnonymizerStateService.StateValue;
-                    SelectedFiles.Add(new Tuple<CustomBrowserFile, byte[]>(customBrowserFile, convertedby));
+                    SelectedFiles.Add(new Tuple<CustomBrowserFile, byte[]>(customBrowserFile, fileBytes));
                 }
             }
 
@@ -436,7 +436,7 @@ public class Knowledges : ComponentBase, IDisposable
        await JSRuntime.InvokeVoidAsync("DownloadFile", data, fileName);
     }
 
-    private async void HandelDisplayDropZone()
+    private async void HandleDisplayDropZone()
     {
         KnowledgeBaseAdvanceViewState.StateValue = !KnowledgeBaseAdvanceViewState.StateValue;
         await JSRuntime.InvokeVoidAsync("CloseSideBar");
