@@ -37,7 +37,7 @@ public class ModalSaveFeedback : ComponentBase
         if (SelectedContactState?.Bot != null)
         {
             User authenticatedUser = AuthStateServices.GetAuthenticatedUser();
-            Guid userId = authenticatedUser != null && Guid.TryParse(authenticatedUser.Id.ToString(), out Guid userIdParse) ? userIdParse : Guid.Empty;
+            Guid userId = authenticatedUser?.Id ?? Guid.Empty;
             string userEmail = authenticatedUser?.Email ?? "anonymous";
             Instance.ShowLoading();
 

@@ -235,8 +235,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat.Prompt
         private async Task HandleInput()
         {
             await JsRuntime.InvokeVoidAsync("resizeTextarea", _textareaRef);
-            var height = await JsRuntime.InvokeAsync<string>("getTextareaHeight", _textareaRef);
-            _textareaHeight = height;
+            _textareaHeight = await JsRuntime.InvokeAsync<string>("getTextareaHeight", _textareaRef);
             StateHasChanged();
         }
         private async Task HandleKeyDown(KeyboardEventArgs e)

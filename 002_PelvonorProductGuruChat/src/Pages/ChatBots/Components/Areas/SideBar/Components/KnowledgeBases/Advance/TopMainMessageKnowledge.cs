@@ -153,8 +153,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.SideBar.Com
         {
             _selectedContact.Favorite = !_selectedContact.Favorite;
 
-            var c = await _botApiServices.Update(_selectedContact);
-            SelectedContactStateService.Bot = c;
+            SelectedContactStateService.Bot = await _botApiServices.Update(_selectedContact);
         }
 
         private string HandleFavoriteIcon()
