@@ -63,17 +63,17 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
 
         public async Task LoadContent()
         {
-            List<PromptEngineering> tempPrompts = await PromptEngineeringApiServices.GetAll();
+            List<PromptEngineering> promptEngineerings = await PromptEngineeringApiServices.GetAll();
             try
             {
                 
            
-                if (tempPrompts!=null && tempPrompts.Any())
+                if (promptEngineerings!=null && promptEngineerings.Any())
                 {
-                    await UpdateState(tempPrompts.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.System) ?? new PromptEngineering());
+                    await UpdateState(promptEngineerings.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.System) ?? new PromptEngineering());
 
                     PromptEngineering promptEngineering =
-                        tempPrompts.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.Master);
+                        promptEngineerings.FirstOrDefault(x => x.Type == (int)PromptsEngineeringTypes.Master);
                     if (promptEngineering != null)
                     {
                         await UpdateState(promptEngineering);
@@ -138,7 +138,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
         {
             if (existingPrompt.Id != Guid.Empty)
             {
-                existingPrompt= await UpdatePrompText(existingPrompt, content);
+                existingPrompt= await UpdatePromptText(existingPrompt, content);
 
                 var resultEdit = await PromptEngineeringApiServices.Update(existingPrompt);
                 await UpdateState(resultEdit);
@@ -153,7 +153,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
                 Type = promptType
             };
 
-            newPrompt=  await UpdatePrompText(newPrompt, content);
+            newPrompt=  await UpdatePromptText(newPrompt, content);
 
             return Tuple.Create(false, newPrompt);
         }
@@ -172,7 +172,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting
             }
         }
 
-        private async Task<PromptEngineering> UpdatePrompText(PromptEngineering promptEngineering, string content)
+        private async Task<PromptEngineering> UpdatePromptText(PromptEngineering promptEngineering, string content)
         {
             switch (promptEngineering.Type)
             {

@@ -25,7 +25,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
         bool striped = false;
         bool bordered = false;
         bool hover = true;
-        private string searchString1 = "";
+        private string searchString = "";
 
 
         [Inject] private IJSRuntime JSRuntime { get; set; }
@@ -60,7 +60,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
             builder.AddComponentParameter(5, "Bordered", bordered);
             builder.AddComponentParameter(6, "Striped", striped);
             builder.AddComponentParameter(7, "SortLabel", "Sort By");
-            builder.AddComponentParameter(8, "Filter", new Func<BuiltDocument, bool>(FilterFunc1));
+            builder.AddComponentParameter(8, "Filter", new Func<BuiltDocument, bool>(FilterBySearchString));
             builder.AddComponentParameter(9, "CurrentPage", currentPage);
             builder.AddComponentParameter(10, "SelectedItem", selectedDocument);
             builder.AddComponentParameter(11, "SelectedItemChanged", EventCallback.Factory.Create<BuiltDocument>(this, value => selectedDocument = value));
@@ -87,8 +87,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
             builder.AddComponentParameter(6, "AdornmentIcon", Icons.Material.Filled.Search);
             builder.AddComponentParameter(7, "IconSize", Size.Medium);
             builder.AddComponentParameter(8, "Class", "mt-0 search-bar");
-            builder.AddComponentParameter(9, "Value", searchString1);
-            builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<string>(this, value => searchString1 = value));
+            builder.AddComponentParameter(9, "Value", searchString);
+            builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<string>(this, value => searchString = value));
             builder.CloseComponent();
         }
 
@@ -210,16 +210,16 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
         }
 
 
-        private async Task Delete(Guid fileUploadId)
+        private async Task Delete(Guid documentId)
         {
-            await BuiltDocumentApiServices.Delete(fileUploadId);
+            await BuiltDocumentApiServices.Delete(documentId);
             await LoadDocuments();
             await mudTable.ReloadServerData();
         }
 
-        private async Task Download(Guid fileUploadId, string fileName)
+        private async Task Download(Guid documentId, string fileName)
         {
-           string fileContent =  await BuiltDocumentApiServices.DownloadBuiltDocument(fileUploadId);
+           string fileContent =  await BuiltDocumentApiServices.DownloadBuiltDocument(documentId);
            await JSRuntime.InvokeVoidAsync("DownloadFile", fileContent, fileName);
         }
 
@@ -248,7 +248,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Documents.Components
             await LoadDocuments();
         }
 
-        private bool FilterFunc1(BuiltDocument builtDocument) => FilterFunc(builtDocument, searchString1);
+        private bool FilterBySearchString(BuiltDocument builtDocument) => FilterFunc(builtDocument, searchString);
         private bool FilterFunc(BuiltDocument builtDocument, string searchString)
         {
             if (string.IsNullOrWhiteSpace(searchString))

@@ -257,18 +257,18 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Components
 
         private async Task<TableData<Notification>> HandleServerData(TableState state, CancellationToken cancellationToken)
         {
-            var myState = state.Cast<TableState, TablePaginationState>();
+            var pagination = state.Cast<TableState, TablePaginationState>();
 
-            myState.SearchText = searchString;
+            pagination.SearchText = searchString;
 
             if (state.PageSize > 0)
             {
-                myState.PageSize = state.PageSize;
+                pagination.PageSize = state.PageSize;
                 pageSize = state.PageSize;
             }
             else
             {
-                myState.PageSize = pageSize;
+                pagination.PageSize = pageSize;
             }
 
             if (state.Page > 0)
@@ -276,7 +276,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Components
                 currentPageNumber = state.Page;
             }
 
-            var (count, data) = await _NotificationsApiServices?.GetNotificationsPaginated(myState);
+            var (count, data) = await _NotificationsApiServices?.GetNotificationsPaginated(pagination);
 
             return new TableData<Notification>()
                 { TotalItems = count, Items = data };
@@ -311,9 +311,9 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Components
 
         private async Task Download(Notification notification)
         {
-            var _fileContent = await _NotificationsApiServices.DownloadContent(notification.Id);
+            var fileContent = await _NotificationsApiServices.DownloadContent(notification.Id);
 
-            await JSRuntime.InvokeVoidAsync("DownloadFile", _fileContent, notification.Name+".txt");
+            await JSRuntime.InvokeVoidAsync("DownloadFile", fileContent, notification.Name+".txt");
         }
     }
 }

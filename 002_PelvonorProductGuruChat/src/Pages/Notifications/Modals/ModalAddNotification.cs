@@ -202,19 +202,18 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Modals
             {
                 foreach (var file in selectedfiles)
                 {
-                    var extention = Path.GetExtension(file.Name).ToLower();
-                    if (extention == ".txt")
+                    var extension = Path.GetExtension(file.Name).ToLower();
+                    if (extension == ".txt")
                     {
-                          await using var memoryStream = file.OpenReadStream(maxAllowedSize: 262144000); //250MB                    
+                          await using var stream = file.OpenReadStream(maxAllowedSize: 262144000); //250MB                    
                             
                         
 
-                          using var ms = new MemoryStream();
-                            await memoryStream.CopyToAsync(ms);
+                          using var memoryStream = new MemoryStream();
+                            await stream.CopyToAsync(memoryStream);
 
                        
-                        var NotificationsFile = ms.ToArray();
-                        SelectedFile = NotificationsFile;
+                        SelectedFile = memoryStream.ToArray();
 
 
                     }
