@@ -192,7 +192,7 @@ public class Knowledges : ComponentBase, IDisposable
     private void BuildFileCard(RenderTreeBuilder builder, FileUpload fileUpload)
     {
         var fileFullName = fileUpload.FileName + "." + fileUpload.Extension;
-        var isProcessing = fileUpload is { Status: 0, Live: false } || fileUpload is { Indexing: true };
+        var isProcessing = fileUpload is { Status: (int)FileStatus.Uploaded, Live: false } || fileUpload is { Indexing: true };
 
         builder.OpenElement(52, "div");
         builder.AddAttribute(53, "class", "card p-2 border mb-2 " + GetPanelStyleClass(fileUpload));
@@ -251,13 +251,13 @@ public class Knowledges : ComponentBase, IDisposable
                 "Download metadata <i class=\"bx bx-cloud-download text-muted ms-2\"></i>");
         }
 
-        if (fileUpload is { Status: 1, Live: false })
+        if (fileUpload is { Status: (int)FileStatus.Processed, Live: false })
         {
             AddMenuButton(builder, 93, () => OnPublishClick(fileUpload.Id),
                 "Publish <i class=\"bx bx-message-square-check text-muted ms-2\"></i>");
         }
 
-        if (fileUpload is { Status: 1, Live: true })
+        if (fileUpload is { Status: (int)FileStatus.Processed, Live: true })
         {
             AddMenuButton(builder, 97, () => OnUnPublishClick(fileUpload.Id),
                 "UnPublish <i class=\"bx bx-message-square-dots text-muted ms-2\"></i>");
@@ -349,9 +349,9 @@ public class Knowledges : ComponentBase, IDisposable
     private string GetPanelStyleClass(FileUpload fileUpload) =>
         fileUpload switch
         {
-            { Status: 0, Live: false } => "info-panel",
-            { Status: 1, Live: false } => "warning-panel",
-            { Status: 1, Live: true } => "success-panel",
+            { Status: (int)FileStatus.Uploaded, Live: false } => "info-panel",
+            { Status: (int)FileStatus.Processed, Live: false } => "warning-panel",
+            { Status: (int)FileStatus.Processed, Live: true } => "success-panel",
             _ => string.Empty
         };
 
