@@ -93,7 +93,7 @@ public class Knowledges : ComponentBase, IDisposable
         builder.OpenElement(6, "span");
         builder.AddAttribute(7, "style", "display: flex; align-items: center; border-bottom: 1px dotted");
         builder.AddAttribute(8, "class", "pointer");
-        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandelDisplayDropZone));
+        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDisplayDropZone));
         builder.AddMarkupContent(10, "<h6 class=\"font-size-13 text-white mb-0\" style=\"margin-right: 10px;\">Advance View</h6>\r\n            <i class=\"bx bxs-cog\"></i>");
         builder.CloseElement();
         builder.CloseElement();
@@ -192,7 +192,7 @@ public class Knowledges : ComponentBase, IDisposable
     private void BuildFileCard(RenderTreeBuilder builder, FileUpload fileUpload)
     {
         var fileFullName = fileUpload.FileName + "." + fileUpload.Extension;
-        var isProcessing = fileUpload is { Status: 0, Live: false } || fileUpload is { Indexing: true };
+        var isProcessing = fileUpload is { Status: (int)FileStatus.Uploaded, Live: false } || fileUpload is { Indexing: true };
 
         builder.OpenElement(52, "div");
         builder.AddAttribute(53, "class", "card p-2 border mb-2 " + GetPanelStyleClass(fileUpload));
@@ -251,13 +251,13 @@ public class Knowledges : ComponentBase, IDisposable
                 "Download metadata <i class=\"bx bx-cloud-download text-muted ms-2\"></i>");
         }
 
-        if (fileUpload is { Status: 1, Live: false })
+        if (fileUpload is { Status: (int)FileStatus.Processed, Live: false })
         {
             AddMenuButton(builder, 93, () => OnPublishClick(fileUpload.Id),
                 "Publish <i class=\"bx bx-message-square-check text-muted ms-2\"></i>");
         }
 
-        if (fileUpload is { Status: 1, Live: true })
+        if (fileUpload is { Status: (int)FileStatus.Processed, Live: true })
         {
             AddMenuButton(builder, 97, () => OnUnPublishClick(fileUpload.Id),
                 "UnPublish <i class=\"bx bx-message-square-dots text-muted ms-2\"></i>");
@@ -344,14 +344,14 @@ public class Knowledges : ComponentBase, IDisposable
     /// <summary>
     /// Gets the CSS style class for a panel based on the file upload status.
     /// </summary>
-    /// <param name="uploadMessage">The file upload containing the status.</param>
+    /// <param name="fileUpload">The file upload containing the status.</param>
     /// <returns>The CSS style class corresponding to the status.</returns>
-    private string GetPanelStyleClass(FileUpload uploadMessage) =>
-        uploadMessage switch
+    private string GetPanelStyleClass(FileUpload fileUpload) =>
+        fileUpload switch
         {
-            { Status: 0, Live: false } => "info-panel",
-            { Status: 1, Live: false } => "warning-panel",
-            { Status: 1, Live: true } => "success-panel",
+            { Status: (int)FileStatus.Uploaded, Live: false } => "info-panel",
+            { Status: (int)FileStatus.Processed, Live: false } => "warning-panel",
+            { Status: (int)FileStatus.Processed, Live: true } => "success-panel",
             _ => string.Empty
         };
 
@@ -406,11 +406,11 @@ public class Knowledges : ComponentBase, IDisposable
                     using var memoryStream = new MemoryStream();
                     await stream.CopyToAsync(memoryStream);
 
-                    byte[] convertedby = memoryStream.ToArray();
+                    byte[] fileBytes = memoryStream.ToArray();
 
                     var customBrowserFile = new CustomBrowserFile(iteratorFile);
                     customBrowserFile.SanitizeData = KnowledgeSourceAnonymizerStateService.StateValue;
-                    SelectedFiles.Add(new Tuple<CustomBrowserFile, byte[]>(customBrowserFile, convertedby));
+                    SelectedFiles.Add(new Tuple<CustomBrowserFile, byte[]>(customBrowserFile, fileBytes));
                 }
             }
 
@@ -436,7 +436,7 @@ public class Knowledges : ComponentBase, IDisposable
        await JSRuntime.InvokeVoidAsync("DownloadFile", data, fileName);
     }
 
-    private async void HandelDisplayDropZone()
+    private async void HandleDisplayDropZone()
     {
         KnowledgeBaseAdvanceViewState.StateValue = !KnowledgeBaseAdvanceViewState.StateValue;
         await JSRuntime.InvokeVoidAsync("CloseSideBar");
