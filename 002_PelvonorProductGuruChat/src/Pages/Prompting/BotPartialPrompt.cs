@@ -143,7 +143,7 @@ public class BotPartialPrompt : PromptingBaseStateServices, IDisposable
 
             await botPrompt!.Instance.LoadHTMLContent(BotPromptStateService.StateValue.BotPrompt);
 
-            DynamicCloseButtonTopMainStateServices.StateValue = false;
+            RightBarOpenCloseBtnStateServices.StateValue = false;
         }
     }
 

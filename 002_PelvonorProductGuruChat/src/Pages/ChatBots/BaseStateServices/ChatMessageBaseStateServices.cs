@@ -55,7 +55,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.BaseStateServices
         public BotPromptEngineeringViewStateService BotPromptEngineeringViewStateService { get; set; }
 
         [Inject]
-        public RightBarOpenCloseBtnStateServices DynamicCloseButtonTopMainStateServices { get; set; }
+        public RightBarOpenCloseBtnStateServices RightBarOpenCloseBtnStateServices { get; set; }
 
         [Inject]
         public ChatMessagesStateService ChatMessagesStateService { get; set; }

@@ -16,9 +16,6 @@ public class NotificationBaseStateServices : ComponentBase
     public NotificationsStateServices NotificationsState { get; set; }
 
     [Inject]
-    public NotificationTableManagementState NotificationTableState { get; set; }
-
-    [Inject]
     public GenericStateService<Notification> AddNotificationModalStateService { get; set; }
 
     [Inject]

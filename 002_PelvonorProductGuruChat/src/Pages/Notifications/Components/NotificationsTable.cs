@@ -252,7 +252,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Components
 
         protected override async Task OnInitializedAsync()
         {
-            NotificationTableState.OnStateChanged += ReloadData;
+            NotificationTableManagementState.OnStateChanged += ReloadData;
         }
 
         private async Task<TableData<Notification>> HandleServerData(TableState state, CancellationToken cancellationToken)
@@ -306,7 +306,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Notifications.Components
 
         public void Dispose()
         {
-            NotificationTableState.OnStateChanged -= ReloadData;
+            NotificationTableManagementState.OnStateChanged -= ReloadData;
         }
 
         private async Task Download(Notification notification)

@@ -30,8 +30,6 @@ namespace Pelvonor.Product.Guru.Chat.Pages.Prompting.BaseStateServices
         [Inject]
         public GenericStateService<PromptEngineering> BotPromptStateService { get; set; }
         [Inject]
-        public RightBarOpenCloseBtnStateServices DynamicCloseButtonTopMainStateServices { get; set; }
-        [Inject]
         public ExternalConversationState<bool> ExternalConversation { get; set; }
         [Inject]
         public IJSRuntime JSRuntime { get; set; }

@@ -39,7 +39,7 @@ namespace Pelvonor.Product.Guru.Chat.Shared.Menu.MenuElements
         {
             await Authenticate.Logout();
             AuthStateServices.Logout();
-            NavManager.NavigateTo("/security/authorize");
+            NavigationManager.NavigateTo("/security/authorize");
         }
 
         private void OpenChatBotPage()

@@ -38,8 +38,8 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat
             _botPromptEngineeringViewEnabled=BotPromptEngineeringViewStateService.Show;
             _isExternalConversationEnabled = ExternalConversation.StateValue;
 
-            DynamicCloseButtonTopMainStateServices.StateValue = false;
-            DynamicCloseButtonTopMainStateServices.OnStateChanged += UpdateChatContainer;
+            RightBarOpenCloseBtnStateServices.StateValue = false;
+            RightBarOpenCloseBtnStateServices.OnStateChanged += UpdateChatContainer;
             ContactBotStateServices.OnStateChanged += UpdateChatContainer;
             BotPromptEngineeringViewStateService.OnStateChanged += UpdateChatContainer;
             KnowledgeBaseAdvanceViewState.OnStateChanged+= UpdateChatContainer;
@@ -61,7 +61,7 @@ namespace Pelvonor.Product.Guru.Chat.Pages.ChatBots.Components.Areas.Chat
         public void Dispose()
         {
             ContactBotStateServices.OnStateChanged-=UpdateChatContainer;
-            DynamicCloseButtonTopMainStateServices.OnStateChanged-=UpdateChatContainer;
+            RightBarOpenCloseBtnStateServices.OnStateChanged-=UpdateChatContainer;
             BotPromptEngineeringViewStateService.OnStateChanged -= UpdateChatContainer;
             KnowledgeBaseAdvanceViewState.OnStateChanged -= UpdateChatContainer;
         }
