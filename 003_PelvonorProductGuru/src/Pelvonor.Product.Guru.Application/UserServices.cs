@@ -185,7 +185,7 @@ public class UserServices : IUserServices
             state.PageSize,
             state.Page * state.PageSize,
             OrderType.Descending,
-            dynamicOrderBy: orderBy
+            sortLabel: orderBy
         );
         return Tuple.Create(await _tenantAclRepository.CountItemsAsync(predicate), data.Items);
     }

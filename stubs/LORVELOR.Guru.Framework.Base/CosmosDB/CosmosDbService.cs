@@ -87,11 +87,10 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.C
             Task.FromResult(Query(predicate).Select(JsonFileStore.Copy).ToList());
 
         public Task<CosmosDbResult<T>> GetItemsAsync(Expression<Func<T, bool>> predicate, int take, int skip, OrderType order,
-            Expression<Func<T, object>> orderBy = null, string sortLabel = null, string dynamicOrderBy = null)
+            Expression<Func<T, object>> orderBy = null, string sortLabel = null)
         {
             IEnumerable<T> items = Query(predicate);
-            var label = string.IsNullOrWhiteSpace(sortLabel) ? dynamicOrderBy : sortLabel;
-            var parts = (label ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var parts = (sortLabel ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var property = parts.Length > 0
                 ? typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .FirstOrDefault(p => string.Equals(p.Name, parts[0], StringComparison.OrdinalIgnoreCase))

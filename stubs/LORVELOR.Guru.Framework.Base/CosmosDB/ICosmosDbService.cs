@@ -19,12 +19,12 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.C
         Task<List<T>> GetItemsAsync();
         Task<List<T>> GetItemsAsync(Expression<Func<T, bool>> predicate);
         /// <summary>
-        /// One page of items. The order comes from, in this priority: the sort label ("Property ASC|DESC", callers name it
-        /// <paramref name="sortLabel"/> or <paramref name="dynamicOrderBy"/>), then <paramref name="orderBy"/> with <paramref name="order"/>,
+        /// One page of items. The order comes from, in this priority: the sort label (<paramref name="sortLabel"/>,
+        /// "Property ASC|DESC"), then <paramref name="orderBy"/> with <paramref name="order"/>,
         /// then CreatedAt with <paramref name="order"/>; OrderType.NonOrdered keeps insertion order. take &lt;= 0 means no limit.
         /// </summary>
         Task<CosmosDbResult<T>> GetItemsAsync(Expression<Func<T, bool>> predicate, int take, int skip, OrderType order,
-            Expression<Func<T, object>> orderBy = null, string sortLabel = null, string dynamicOrderBy = null);
+            Expression<Func<T, object>> orderBy = null, string sortLabel = null);
         Task<T> FirstOrDefaultAsync(Expression<Func<T, bool>> predicate);
         Task<int> CountItemsAsync(Expression<Func<T, bool>> predicate);
         Task DeleteItemAsync(Guid id, string partitionKey);
